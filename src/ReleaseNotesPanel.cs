@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ReleaseNotesPanel : MenuPanel
+{
+    public GameObject group;
+    public int yOffset;
+
+    /// <summary>
+    /// Marks the notes as seen and adds one button per note. Repeated calls add duplicate buttons.
+    /// </summary>
+    public override void Init()
+    {
+        PlayerData player = GameController.GetPlayerData();
+        player.seenReleaseNotes = true;
+
+        List<ReleaseNote> notesList = ReleaseNote.GetReleaseList();
+        foreach (ReleaseNote note in notesList)
+        {
+            GameObject obj = (GameObject) Instantiate(Resources.Load("MenuButton"));
+            Text text = obj.GetComponentInChildren<Text>();
+            text.text = note.title;
+            obj.transform.SetParent(group.transform);
+        }
+    }
+}
