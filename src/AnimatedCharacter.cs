@@ -4,11 +4,7 @@ using System.Collections;
 
 using UnityEngine.AI;
 
-[System.Serializable]
-public class AnimationFinishedDelegate:UnityEngine.Events.UnityEvent
-{
-
-}
+public delegate void AnimationFinishedDelegate();
 
 /// <summary>
 /// Drives one warrior's Animator from its NavMeshAgent, swaps weapon and head models loaded from

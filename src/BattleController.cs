@@ -422,6 +422,11 @@ public class BattleController : MonoBehaviour
         return state;
     }
 
+    public bool IsGameOver()
+    {
+        return state == GameState.GameOver;
+    }
+
     IEnumerator GameOverCoroutine()
     {
         if (tutorialBattle)

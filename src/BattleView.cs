@@ -1,4 +1,3 @@
-using Messages;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -372,7 +371,7 @@ public class BattleView : MonoBehaviour
 
 		gameUI.SetFactionIconActive(0, true);
 
-		if (BattleController.playbackMode != BattleController.Modes.Normal)
+		if (BattleController.playbackMode != PlaybackMode.Normal)
 		{
 			gameUI.SetFactionIconActive(1, true);
 
@@ -764,7 +763,7 @@ public class BattleView : MonoBehaviour
 
 		character.Move(destination);
 
-		if (!character.player.IsLocal && BattleController.playbackMode == BattleController.Modes.Normal)
+		if (!character.player.IsLocal && BattleController.playbackMode == PlaybackMode.Normal)
 		{
             if (character.hiddenState != HiddenState.Visible &&
                 newState == HiddenState.Hint)
@@ -801,7 +800,7 @@ public class BattleView : MonoBehaviour
 
 		// Announce the enemy only on its change from not visible to visible, and only in normal
 		// playback.
-		if (!character.player.IsLocal && BattleController.playbackMode == BattleController.Modes.Normal &&
+		if (!character.player.IsLocal && BattleController.playbackMode == PlaybackMode.Normal &&
 			character.hiddenState != HiddenState.Visible && 
 				newState == HiddenState.Visible)
 		{
@@ -888,7 +887,7 @@ public class BattleView : MonoBehaviour
 		character.player.UpdateHiddenState(character);
 		character.RefreshHiddenState();
 
-		if (!character.player.IsLocal && BattleController.playbackMode == BattleController.Modes.Normal
+		if (!character.player.IsLocal && BattleController.playbackMode == PlaybackMode.Normal
 				&& oldState != HiddenState.Visible && 
 					character.hiddenState == HiddenState.Visible)
 		{

@@ -560,7 +560,7 @@ public class Character : MonoBehaviour {
                 item.SetOwner(this);
                 // Levels and weight are only applied to items that loaded. A failed request leaves
                 // the slot null and it is skipped.
-                item.Level = (int)data.GetItemLevel(item.GetItemType());
+                item.Level = data.GetItemLevel(item.GetItemType());
                 totalWeight += item.GetWeight();
             }
         }
@@ -1097,7 +1097,7 @@ public class Character : MonoBehaviour {
     /* Stealth */
     public void RefreshHiddenState() {
         // Local characters and playback are never hidden from view.
-        if (player.IsLocal || BattleController.playbackMode != PlaybackMode.NONE) {
+        if (player.IsLocal || BattleController.playbackMode != PlaybackMode.Normal) {
             return;
         }
 

@@ -166,7 +166,7 @@ public class HeadRenderer:MonoBehaviour
                 yield return null;
             }
 
-            Item itemData = itemRequest.asset;
+            ItemData itemData = itemRequest.asset;
 
             GameObject model = itemData.GetModelVariant( new string[] { data.template, WarbandTemplate.GetWarbandStringFromType(data.warband) });
             sb.Append(model.name);

@@ -177,7 +177,7 @@ public class InfoDisplay : MonoBehaviour
 
                         // The local player sees no injury outcome during live play; replays and
                         // other players show recovered, injured or dead.
-                        if (player.IsLocal && BattleController.playbackMode == PlaybackMode.None)
+                        if (player.IsLocal && BattleController.playbackMode == PlaybackMode.Normal)
                         {
                             // If the local human player, show a generic out of action.
                             resultText.text = Localisation.GetString("t.battle.hitinfo.outofaction");

@@ -118,7 +118,7 @@ public class InjuryPanel : MonoBehaviour
         // Heal is only offered under the same conditions that fill the list with something other
         // than "none".
         healButton.gameObject.SetActive(character.HasPermanentInjury() || character.mentalHistory.Count > 0 || character.injury > 0);
-        healButton.GetComponent<HealButton>().Init(HealType.Heal, character, Heal);
+        healButton.GetComponent<HealButton>().Init(HealType.HEAL, character, Heal);
 
         resourcePanel.Reset();
         resourcePanel.DisplayFate(PlayerData.GetFate());

@@ -155,7 +155,7 @@ public class InjuryResolver : MonoBehaviour
 		var leadership = int.MinValue + 1;
 		for   (int i = 0; i < warband.characters.Count; i++)
 		{
-			if (!warband.characters[i].dead && warband.characters[i].type == CharacterType.Leader)
+			if (!warband.characters[i].dead && warband.characters[i].type == WarriorType.Leader)
 			{
 				var stat = warband.characters[i].stats.Get(Characteristic.Leadership);
 				if (stat > leadership)
@@ -288,7 +288,7 @@ public class InjuryResolver : MonoBehaviour
         var result = (RecoveryResult)rand.ChanceFromTable(table);
 
 		// Only leaders can be robbed; anyone else rolled as robbed recovers fully.
-		if (character.data.type != CharacterType.Leader && result == RecoveryResult.Robbed)
+		if (character.data.type != WarriorType.Leader && result == RecoveryResult.Robbed)
 		{
 			result = RecoveryResult.Full;
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 
-public class MenuScreen : MonoBehaviour {
+public partial class MenuScreen : MonoBehaviour {
 
 	public MenuPanel panel;
 

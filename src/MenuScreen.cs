@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// Switches between menu panels and shows or hides the background textures according to each
 /// panel's property.
 /// </summary>
-public class MenuScreen : MonoBehaviour
+public partial class MenuScreen : MonoBehaviour
 {
     [SerializeField]
     private List<MenuPanel> panels = new List<MenuPanel>();

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.AI;
-using ExtensionMethods;
 
 [System.Serializable]
 public class ActionInfo
@@ -701,7 +700,7 @@ public class Player : MonoBehaviour {
 		
 		// Distance is truncated to whole units, so 4.9 travelled with a Move of 4 counts as Run,
 		// but 4.9 with a Move of 5 counts as Walk.
-		activeCharacter.lastMoveRate = (int)travelledDistance > activeCharacter.GetMove() ? MoveRate.Run : MoveRate.Walk;
+		activeCharacter.lastMoveRate = (int)travelledDistance > activeCharacter.GetMove() ? MoveRate.Run : MoveRate.Move;
 		activeCharacter.lastMoveDistance = (int)travelledDistance;
 		
 		rangedAttacks = activeCharacter.GetShotCount();

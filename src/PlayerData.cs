@@ -15,6 +15,8 @@ public class PlayerData
 	public List<string> tutorialCompleted = new List<string>();
 	public List<string> warbandTutorialCompleted = new List<string>();
 	public List<string> hints = new List<string>();
+	public List<bool> helpPages = new List<bool>();
+	public bool seenReleaseNotes = false;
 
 	public bool IsValid { get; private set; }
 	private int permissions;

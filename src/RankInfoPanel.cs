@@ -29,7 +29,7 @@ public class RankInfoPanel : MonoBehaviour {
             SkillData skill = Skills.FindSkill(data.skills[i], data.trees);
 
             // Skills that cannot be found, and attribute skills, get no item.
-            if (skill != null && skill.type != SkillType.ATTRIBUTE) {
+            if (skill != null && skill.type != SkillType.Stat) {
 
                 historyItems.Add(AddSkillItem(skill));
 

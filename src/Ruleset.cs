@@ -453,7 +453,7 @@ public class Ruleset : MonoBehaviour
     /// Only the Ground and Obstacles layers are tested, so other characters never block a melee
     /// line.
     /// </summary>
-    public bool AttackCheck(Vector3 position, Vector3 targetPosition, float playerOffset, float targetOffset)
+    public bool AttackCheck(Vector3 position, Vector3 targetPosition, float playerOffset = 1.5f, float targetOffset = 1.5f)
     {
         Vector3 origin = position;
         origin.y += playerOffset;
@@ -511,14 +511,14 @@ public class Ruleset : MonoBehaviour
             distanceModifier += attacker.GetCoverMod(data.coverMod);
         }
 
-        if (attacker.lastMoveRate >= MoveRate.Walk)
+        if (attacker.lastMoveRate >= MoveRate.Move)
         {
             distanceModifier += weapon.GetMoveMod(data.moveMod);
         }
 
         // A target that moved adds a flat penalty plus the distance it moved. The weapon scales
         // this.
-        int moveMod = defender.lastMoveRate > MoveRate.Stationary ? data.defMoveMod + defender.lastMoveDistance : 0;
+        int moveMod = defender.lastMoveRate > MoveRate.None ? data.defMoveMod + defender.lastMoveDistance : 0;
         distanceModifier += weapon.GetMoveMod(moveMod);
         distanceModifier += attacker.shotsTaken * data.multipleShotMod;
 
@@ -550,7 +550,7 @@ public class Ruleset : MonoBehaviour
 
         if (weapon.Ammo == 0)
         {
-            attacker.availableActions &= ~Actions.Shoot;
+            attacker.availableActions &= ~Actions.RangeAttack;
         }
 
         int value = GetRangeToHit(attacker, defender);

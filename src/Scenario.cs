@@ -213,7 +213,7 @@ public class Scenario : MonoBehaviour {
 			pickupRange = occupy.radius;
 			break;
 		case ScenarioType.DefendTheFind:
-			Spawn spawn = map.GetSpawnForScenario(ScenarioType.DefendTheFind);
+			Spawn spawn = map.GetSpawnForScenario(ScenarioType.DefendTheFind, true);
 			pickupOrigin = spawn.transform.position;
 			pickupRange = spawn.range;
 			break;

@@ -41,6 +41,14 @@ public class TutorialManager : MonoBehaviour
             data.tutorialProgress.Clear();
     }
 
+    /// <summary>
+    /// Opening the help panel starts the tutorial again from the player's saved progress.
+    /// </summary>
+    public void StartTutorialPanel()
+    {
+        StartTutorial(false);
+    }
+
     public static bool GetSkillFlag()
     {
         if (_instance)

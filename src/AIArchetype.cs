@@ -1,0 +1,5 @@
+public enum AIArchetype
+{
+    Melee = 0,
+    Ranged = 1
+}

@@ -1,0 +1,1 @@
+public delegate void ApiResponse(ApiError err, string text, params object[] args);

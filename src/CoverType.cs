@@ -1,0 +1,5 @@
+public enum CoverType
+{
+    None = 0,
+    FullCover = 1
+}

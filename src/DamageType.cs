@@ -1,0 +1,6 @@
+public enum DamageType
+{
+    None = 0,
+    Melee = 1,
+    Ranged = 2
+}

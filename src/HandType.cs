@@ -1,0 +1,4 @@
+public enum HandType
+{
+    Normal = 0
+}

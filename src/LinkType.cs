@@ -1,0 +1,5 @@
+public enum LinkType
+{
+    Jump = 0,
+    Ladder = 1
+}

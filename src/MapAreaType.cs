@@ -1,0 +1,6 @@
+/// <summary>
+/// Its values live only in the scenario data.
+/// </summary>
+public enum MapAreaType
+{
+}

@@ -1,0 +1,3 @@
+using UnityEngine.AI;
+
+public delegate void PathCompleteDelegate(bool error, NavMeshPath path);

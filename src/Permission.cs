@@ -1,0 +1,7 @@
+/// <summary>
+/// Bit value of the account permissions the server sends.
+/// </summary>
+public enum Permission
+{
+    API_ACCESS = 1
+}

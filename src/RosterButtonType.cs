@@ -1,0 +1,4 @@
+public enum RosterButtonType
+{
+    Warband = 0
+}

@@ -1,0 +1,7 @@
+public enum SkillDependencyType
+{
+    List = 0,
+    Stat = 1,
+    Count = 2,
+    Item = 3
+}

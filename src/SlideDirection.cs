@@ -1,0 +1,7 @@
+public enum SlideDirection
+{
+    Right = 0,
+    Left = 1,
+    Up = 2,
+    Down = 3
+}

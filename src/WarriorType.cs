@@ -1,0 +1,8 @@
+/// <summary>
+/// 0 is an ordinary warrior.
+/// </summary>
+public enum WarriorType
+{
+    Leader = 1,
+    HiredSword = 2
+}

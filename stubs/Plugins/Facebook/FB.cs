@@ -1,0 +1,31 @@
+// Stand-in for Facebook.Unity.FB (Facebook SDK; the real SDK is not available here). Nothing is sent.
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+
+    public delegate void HideUnityDelegate(bool isUnityShown);
+
+    public static class FB
+    {
+        public static bool IsInitialized { get; private set; }
+
+        /// <summary>
+        /// Initialises at once and calls onInitComplete.
+        /// </summary>
+        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        {
+            IsInitialized = true;
+            if (onInitComplete != null)
+            {
+                onInitComplete();
+            }
+        }
+
+        /// <summary>
+        /// App launch tracking: nothing to do here.
+        /// </summary>
+        public static void ActivateApp()
+        {
+        }
+    }
+}

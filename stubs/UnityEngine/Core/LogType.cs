@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.LogType (the engine is not available here).
+
+namespace UnityEngine
+{
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+}

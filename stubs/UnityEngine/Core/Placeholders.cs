@@ -1,0 +1,187 @@
+// Part of the stand-in engine: placeholders for scene and prefab content that is not in the repository.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Generic stand-ins for content the editor would have wired: null object fields of project components get
+    /// a child object, a ScriptableObject or a blank asset; missing prefabs are placeholder GameObjects.
+    /// </summary>
+    internal static class Placeholders
+    {
+        internal const string GameAssemblyName = "Assembly-CSharp";
+        private static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+        private static Dictionary<string, Type> gameTypes;
+
+        internal static bool IsGameType(Type type)
+        {
+            return type.Assembly.GetName().Name == GameAssemblyName;
+        }
+
+        internal static void Reset()
+        {
+            prefabs.Clear();
+        }
+
+        /// <summary>
+        /// Gives each null public or [SerializeField] field of a project component whose type is a GameObject,
+        /// a Component, a ScriptableObject or an asset a placeholder. Types already being filled up the chain stay null.
+        /// </summary>
+        internal static void Fill(Component component, HashSet<Type> chain)
+        {
+            HashSet<Type> inner = chain == null ? new HashSet<Type>() : new HashSet<Type>(chain);
+            inner.Add(component.GetType());
+            foreach (FieldInfo field in Fields(component.GetType()))
+            {
+                if (!Object.IsNull(field.GetValue(component) as Object))
+                {
+                    continue;
+                }
+                Type type = field.FieldType;
+                Object value = null;
+                try
+                {
+                    if (type == typeof(GameObject))
+                    {
+                        value = NewChild(component, field.Name);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(type))
+                    {
+                        if (!type.IsAbstract && !inner.Contains(type))
+                        {
+                            GameObject child = NewChild(component, field.Name);
+                            value = type == typeof(Transform) ? child.transformRef : child.AddComponentInternal(type, inner);
+                        }
+                    }
+                    else if (typeof(ScriptableObject).IsAssignableFrom(type))
+                    {
+                        if (!type.IsAbstract && !inner.Contains(type))
+                        {
+                            value = NewAsset(type, field.Name);
+                        }
+                    }
+                    else if (!type.IsAbstract && type != typeof(Object))
+                    {
+                        value = NewAsset(type, field.Name);
+                    }
+                }
+                catch (Exception)
+                {
+                    value = null;
+                }
+                if (!Object.IsNull(value))
+                {
+                    field.SetValue(component, value);
+                }
+            }
+        }
+
+        /// <summary>Public and [SerializeField] instance fields of engine object types, declared in project classes.</summary>
+        private static IEnumerable<FieldInfo> Fields(Type type)
+        {
+            for (Type t = type; t != null && IsGameType(t); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsInitOnly && typeof(Object).IsAssignableFrom(f.FieldType) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+                    {
+                        yield return f;
+                    }
+                }
+            }
+        }
+
+        /// <summary>A marked child (with a RectTransform, which also serves as a plain Transform, so UI lookups work).</summary>
+        private static GameObject NewChild(Component owner, string name)
+        {
+            GameObject child = new GameObject(name, owner.transform, true);
+            child.placeholder = true;
+            return child;
+        }
+
+        /// <summary>A ScriptableObject (filled from Resources/&lt;CreateAssetMenu fileName&gt;.json when there is one) or a blank asset.</summary>
+        internal static Object NewAsset(Type type, string name)
+        {
+            Object asset;
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                asset = ScriptableObject.CreateInstance(type);
+                CreateAssetMenuAttribute menu = (CreateAssetMenuAttribute)Attribute.GetCustomAttribute(type, typeof(CreateAssetMenuAttribute));
+                if (menu != null && !string.IsNullOrEmpty(menu.fileName))
+                {
+                    string file = Path.Combine(Application.dataPath, "Resources", menu.fileName + ".json");
+                    if (File.Exists(file))
+                    {
+                        JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+                    }
+                }
+            }
+            else
+            {
+                asset = Activator.CreateInstance(type, true) as Object;
+            }
+            if (!ReferenceEquals(asset, null))
+            {
+                asset.name = name;
+            }
+            return asset;
+        }
+
+        /// <summary>The project class of that name deriving from baseType (an engine object type), if there is one.</summary>
+        internal static Type GameType(string name, Type baseType)
+        {
+            if (gameTypes == null)
+            {
+                Assembly game = Array.Find(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == GameAssemblyName);
+                if (game == null)
+                {
+                    try
+                    {
+                        game = Assembly.Load(GameAssemblyName);
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
+                }
+                gameTypes = new Dictionary<string, Type>();
+                foreach (Type t in game.GetTypes())
+                {
+                    if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition
+                        && (!gameTypes.ContainsKey(t.Name) || string.IsNullOrEmpty(t.Namespace)))
+                    {
+                        gameTypes[t.Name] = t;
+                    }
+                }
+            }
+            Type type;
+            return gameTypes.TryGetValue(name, out type) && baseType.IsAssignableFrom(type) ? type : null;
+        }
+
+        /// <summary>
+        /// The placeholder prefab of a path (one per path): outside every scene, so it gets no messages;
+        /// it carries the project component named like the path's last segment.
+        /// </summary>
+        internal static GameObject Prefab(string path)
+        {
+            GameObject prefab;
+            if (prefabs.TryGetValue(path, out prefab) && !Object.IsNull(prefab))
+            {
+                return prefab;
+            }
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            prefab = new GameObject(name, null, true);
+            prefab.placeholder = true;
+            Type type = GameType(name, typeof(Component));
+            if (type != null)
+            {
+                prefab.AddComponentInternal(type, null);
+            }
+            prefabs[path] = prefab;
+            return prefab;
+        }
+    }
+}

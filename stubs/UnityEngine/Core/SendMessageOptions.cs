@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.SendMessageOptions (the engine is not available here).
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
+    }
+}
