@@ -1,7 +1,6 @@
 // Stand-in for AssetBundles.AssetBundleLoadBundleOperation (asset bundle manager plugin; the real plugin is not available here).
 using System;
-using System.Net.Http;
-using System.Threading.Tasks;
+using UnityEngine.Networking;
 
 namespace AssetBundles
 {
@@ -11,9 +10,7 @@ namespace AssetBundles
     /// </summary>
     public class AssetBundleLoadBundleOperation : AssetBundleLoadOperation
     {
-        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
-
-        private readonly Task<string> download;
+        private readonly UnityWebRequest download;
         private bool done;
 
         public string Error { get; private set; }
@@ -32,39 +29,27 @@ namespace AssetBundles
         }
 
         /// <summary>
-        /// Starts fetching url; the operation is done when the answer (or the failure) arrives.
+        /// Starts fetching url with the engine's web request; the operation is done when the answer
+        /// (or the failure) arrives.
         /// </summary>
         public AssetBundleLoadBundleOperation(Uri url)
         {
-            download = Fetch(url);
-        }
-
-        private static async Task<string> Fetch(Uri url)
-        {
-            try
-            {
-                using (HttpResponseMessage response = await client.GetAsync(url).ConfigureAwait(false))
-                {
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        return "HTTP " + (int)response.StatusCode + " " + response.ReasonPhrase + " for " + url;
-                    }
-
-                    await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                    return null;
-                }
-            }
-            catch (Exception e)
-            {
-                return e.Message + " (" + url + ")";
-            }
+            download = UnityWebRequest.Get(url.ToString());
+            download.Send();
         }
 
         public override bool IsDone()
         {
-            if (!done && download != null && download.IsCompleted)
+            if (!done && download != null && download.isDone)
             {
-                Error = download.Result;
+                if (download.isError)
+                {
+                    Error = download.error + " (" + download.url + ")";
+                }
+                else if (download.responseCode >= 400)
+                {
+                    Error = "HTTP " + download.responseCode + " for " + download.url;
+                }
                 done = true;
                 if (Error != null)
                 {

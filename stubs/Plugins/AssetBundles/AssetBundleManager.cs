@@ -321,31 +321,15 @@ namespace AssetBundles
                 return requested;
             }
 
-            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            // The subclass lives beside the class the code asks for.
+            Type candidate = requested.Assembly.GetType(typeName);
+            if (candidate != null && requested.IsAssignableFrom(candidate) && !candidate.IsAbstract)
             {
-                foreach (Type candidate in GetTypes(assembly))
-                {
-                    if ((candidate.Name == typeName || candidate.FullName == typeName) && requested.IsAssignableFrom(candidate) && !candidate.IsAbstract)
-                    {
-                        return candidate;
-                    }
-                }
+                return candidate;
             }
 
             error = "$type " + typeName + " is not a " + requested.Name;
             return null;
-        }
-
-        private static Type[] GetTypes(System.Reflection.Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (System.Reflection.ReflectionTypeLoadException e)
-            {
-                return Array.FindAll(e.Types, t => t != null);
-            }
         }
     }
 }

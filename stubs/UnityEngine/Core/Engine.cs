@@ -98,24 +98,6 @@ namespace UnityEngine
             return Placeholders.Prefab(name);
         }
 
-        /// <summary>
-        /// Back to a fresh engine (for tests in one process): every object is destroyed, scenes, time, caches
-        /// and PlayerPrefs (reloaded from the current persistentDataPath on next use) start again.
-        /// </summary>
-        public static void Reset()
-        {
-            SceneManager.Reset();
-            Coroutine.running.Clear();
-            Lifecycle.behaviours.Clear();
-            Lifecycle.pendingStart.Clear();
-            invokes.Clear();
-            destroys.Clear();
-            Placeholders.Reset();
-            Resources.Reset();
-            PlayerPrefs.Reset();
-            Time.Reset();
-        }
-
         internal static void QueueInvoke(MonoBehaviour target, string method, float delay)
         {
             invokes.Add(new PendingInvoke { target = target, method = method, time = Time.time + delay });

@@ -117,6 +117,14 @@ namespace UnityEngine
         private static object ReadValue(JsonElement element, Type type, object current, int depth, out bool ok)
         {
             ok = false;
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && element.ValueKind == JsonValueKind.Object && depth <= MaxDepth)
+            {
+                // A sub-asset written inline in an asset's JSON (as a template's warrior templates).
+                ScriptableObject asset = current as ScriptableObject ?? ScriptableObject.CreateInstance(type);
+                ReadFields(element, asset, depth);
+                ok = true;
+                return asset;
+            }
             if (typeof(Object).IsAssignableFrom(type) || depth > MaxDepth)
             {
                 return null;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Loader;
 
 namespace UnityEngine
 {
@@ -19,11 +20,6 @@ namespace UnityEngine
         internal static bool IsGameType(Type type)
         {
             return type.Assembly.GetName().Name == GameAssemblyName;
-        }
-
-        internal static void Reset()
-        {
-            prefabs.Clear();
         }
 
         /// <summary>
@@ -135,12 +131,21 @@ namespace UnityEngine
         {
             if (gameTypes == null)
             {
-                Assembly game = Array.Find(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == GameAssemblyName);
+                // The game loaded beside this engine (a process may hold several copies of both).
+                AssemblyLoadContext context = AssemblyLoadContext.GetLoadContext(typeof(Object).Assembly);
+                Assembly game = null;
+                foreach (Assembly a in context.Assemblies)
+                {
+                    if (a.GetName().Name == GameAssemblyName)
+                    {
+                        game = a;
+                    }
+                }
                 if (game == null)
                 {
                     try
                     {
-                        game = Assembly.Load(GameAssemblyName);
+                        game = context.LoadFromAssemblyName(new AssemblyName(GameAssemblyName));
                     }
                     catch (Exception)
                     {

@@ -136,12 +136,5 @@ namespace UnityEngine
             Store data = Data;
             File.WriteAllText(storePath, JsonSerializer.Serialize(data, options));
         }
-
-        /// <summary>Forgets what was read; the next use reads the file again (tests change persistentDataPath).</summary>
-        internal static void Reset()
-        {
-            store = null;
-            storePath = null;
-        }
     }
 }

@@ -127,10 +127,5 @@ namespace UnityEngine
             }
             return null;
         }
-
-        internal static void Reset()
-        {
-            cache.Clear();
-        }
     }
 }

@@ -46,13 +46,5 @@ namespace UnityEngine
             time += deltaTime;
             unscaledTime += unscaledDeltaTime;
         }
-
-        internal static void Reset()
-        {
-            frameCount = 0;
-            time = 0f;
-            unscaledTime = 0f;
-            scale = 1f;
-        }
     }
 }
