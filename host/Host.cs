@@ -71,8 +71,8 @@ public static class Host
     }
 
     /// <summary>
-    /// Runs "Type.Method arg..." on the active component of that type; when the scene holds none,
-    /// one is added on a new GameObject, as the scene would have held it.
+    /// Runs "Type.Method arg..." on the active component of that type (a static method needs none);
+    /// when the scene holds none, one is added on a new GameObject, as the scene would have held it.
     /// </summary>
     public static void Command(string line)
     {
@@ -94,7 +94,7 @@ public static class Host
         }
 
         string[] args = words.Skip(1).ToArray();
-        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
             .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length >= args.Length
                 && m.GetParameters().Skip(args.Length).All(p => p.IsOptional));
         if (method == null)
@@ -103,7 +103,7 @@ public static class Host
             return;
         }
 
-        MonoBehaviour component = FindComponent(type) ?? (MonoBehaviour)new GameObject(typeName).AddComponent(type);
+        MonoBehaviour component = method.IsStatic ? null : FindComponent(type) ?? (MonoBehaviour)new GameObject(typeName).AddComponent(type);
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = new object[parameters.Length];
         for (int i = 0; i < parameters.Length; i++)
@@ -114,7 +114,7 @@ public static class Host
         try
         {
             object result = method.Invoke(component, values);
-            if (result is IEnumerator routine)
+            if (result is IEnumerator routine && component != null)
             {
                 component.StartCoroutine(routine);
             }

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 /// <summary>
@@ -34,6 +36,15 @@ public class StartTests
         Assert.True(File.Exists(Application.persistentDataPath + "/playerData.json"));
         Assert.True(Game.SceneLoaded("intro"));
         Assert.True(Social.localUser.authenticated);
+
+        // Once signed in, unlocks and increments reach the platform, increments as a share of the
+        // achievement's amount.
+        AchievementManager.UnlockAchievement("brawler");
+        AchievementManager.IncrementAchievement("vanquisher");
+        IAchievement[] reported = null;
+        Social.LoadAchievements(list => reported = list);
+        Assert.Equal(100.0, Array.Find(reported, a => a.id == "brawler").percentCompleted);
+        Assert.Equal(10.0, Array.Find(reported, a => a.id == "vanquisher").percentCompleted);
         Game.AssertNoException();
     }
 
@@ -64,7 +75,7 @@ public class StartTests
 
         Game.Run("StartPanel.Continue");
 
-        DialogBox dialog = Object.FindObjectOfType<DialogBox>();
+        DialogBox dialog = UnityEngine.Object.FindObjectOfType<DialogBox>();
         Assert.Equal("Slot 2 is corrupted\n The data has been deleted", dialog.message.text);
         Assert.False(Game.SceneLoaded("menu") || Game.SceneLoaded("intro"));
 
