@@ -13,11 +13,6 @@ public class Reporter : MonoBehaviour
         show = true;
     }
 
-    public void doHide()
-    {
-        show = false;
-    }
-
     public void OnGUIDraw()
     {
     }

@@ -78,9 +78,5 @@ namespace UnityEngine
             Engine.QueueInvoke(this, methodName, time);
         }
 
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 }

@@ -32,11 +32,6 @@ namespace UnityEngine
             objectName = value ?? "";
         }
 
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         /// <summary>True when the reference is null or the object was destroyed.</summary>
         internal static bool IsNull(Object o)
         {

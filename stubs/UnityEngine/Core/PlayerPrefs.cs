@@ -109,26 +109,12 @@ namespace UnityEngine
             Data.strings[key] = value ?? "";
         }
 
-        public static bool HasKey(string key)
-        {
-            Store data = Data;
-            return data.ints.ContainsKey(key) || data.floats.ContainsKey(key) || data.strings.ContainsKey(key);
-        }
-
         public static void DeleteKey(string key)
         {
             Store data = Data;
             data.ints.Remove(key);
             data.floats.Remove(key);
             data.strings.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Store data = Data;
-            data.ints.Clear();
-            data.floats.Clear();
-            data.strings.Clear();
         }
 
         public static void Save()

@@ -142,12 +142,6 @@ namespace UnityEngine
             get { return ReferenceEquals(parentRef, null) ? (object)go : this; }
         }
 
-        public int GetSiblingIndex()
-        {
-            IList list = SiblingList;
-            return list == null ? 0 : list.IndexOf(SiblingItem);
-        }
-
         public void SetSiblingIndex(int index)
         {
             IList list = SiblingList;
@@ -162,11 +156,6 @@ namespace UnityEngine
         public void SetAsLastSibling()
         {
             SetSiblingIndex(int.MaxValue);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
         }
 
         /// <summary>The child of that name ("a/b" walks down).</summary>
@@ -333,12 +322,6 @@ namespace UnityEngine
         public void Rotate(Vector3 axis, float angle)
         {
             localRot = localRot * Quaternion.AngleAxis(angle, axis);
-        }
-
-        /// <summary>Moves by translation, in local space.</summary>
-        public void Translate(Vector3 translation)
-        {
-            position = position + TransformDirection(translation);
         }
 
         private static float Div(float a, float b)

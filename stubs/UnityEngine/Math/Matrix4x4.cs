@@ -94,11 +94,6 @@ namespace UnityEngine
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         }
 
-        public Vector4 GetRow(int index)
-        {
-            return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
         /// <summary>
         /// Translation, then rotation, then scale: M * p = pos + q * (s * p).
         /// </summary>
@@ -194,38 +189,6 @@ namespace UnityEngine
                 m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
                 m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
                 m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-        }
-
-        /// <summary>
-        /// Transforms a point, with the projective divide.
-        /// </summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector4 v = this * new Vector4(p.x, p.y, p.z, 1f);
-            float w = v.w == 0f ? 1f : 1f / v.w;
-            return new Vector3(v.x * w, v.y * w, v.z * w);
-        }
-
-        /// <summary>
-        /// Transforms a point by an affine matrix (the bottom row is ignored).
-        /// </summary>
-        public Vector3 MultiplyPoint3x4(Vector3 p)
-        {
-            return new Vector3(
-                m00 * p.x + m01 * p.y + m02 * p.z + m03,
-                m10 * p.x + m11 * p.y + m12 * p.z + m13,
-                m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        /// <summary>
-        /// Transforms a direction (no translation).
-        /// </summary>
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b)

@@ -46,11 +46,6 @@ namespace UnityEngine.SceneManagement
             return record != null;
         }
 
-        public GameObject[] GetRootGameObjects()
-        {
-            return record == null ? new GameObject[0] : record.roots.ToArray();
-        }
-
         public static bool operator ==(Scene a, Scene b)
         {
             return ReferenceEquals(a.record, b.record);

@@ -43,16 +43,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(active);
         }
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded || !loaded.Contains(scene.record))
-            {
-                return false;
-            }
-            active = scene.record;
-            return true;
-        }
-
         public static Scene GetSceneAt(int index)
         {
             return new Scene(loaded[index]);
