@@ -337,11 +337,14 @@ namespace UnityEngine
             SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         }
 
-        /// <summary>Calls the method of that name (public or private, no argument or one) on every MonoBehaviour here.</summary>
+        /// <summary>
+        /// Calls the method of that name (public or private, no argument or one) on every MonoBehaviour here;
+        /// an inactive object receives no messages.
+        /// </summary>
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
-            foreach (Component c in components.ToArray())
+            foreach (Component c in activeInHierarchy ? components.ToArray() : new Component[0])
             {
                 if (c.destroyed || !(c is MonoBehaviour))
                 {
