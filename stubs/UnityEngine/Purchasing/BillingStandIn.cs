@@ -13,7 +13,6 @@ namespace UnityEngine.Purchasing
     public sealed class BillingStandIn : IStoreController, IExtensionProvider, IAppleExtensions
     {
         static bool s_PayNext;
-        static readonly List<Product> s_Confirmed = new List<Product>();
 
         readonly IStoreListener m_Listener;
         readonly ProductCollection m_Products;
@@ -36,14 +35,6 @@ namespace UnityEngine.Purchasing
         public static void PayNextPurchase()
         {
             s_PayNext = true;
-        }
-
-        /// <summary>
-        /// The purchases the code has confirmed, oldest first.
-        /// </summary>
-        public static IList<Product> ConfirmedPurchases
-        {
-            get { return s_Confirmed.AsReadOnly(); }
         }
 
         public ProductCollection products
@@ -70,12 +61,11 @@ namespace UnityEngine.Purchasing
             m_Listener.ProcessPurchase(new PurchaseEventArgs(product));
         }
 
+        /// <summary>
+        /// Nothing is pending on this store once a purchase has gone to ProcessPurchase.
+        /// </summary>
         public void ConfirmPendingPurchase(Product product)
         {
-            if (product != null)
-            {
-                s_Confirmed.Add(product);
-            }
         }
 
         /// <summary>
