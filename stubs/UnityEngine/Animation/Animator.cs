@@ -5,13 +5,16 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// Holds the parameters, layer weights and state set on it; plays nothing. Parameter names
+    /// Holds the parameters, layer weights and state set on it, and stands in for the end event of
+    /// each clip it is asked to play; it animates nothing. Parameter names
     /// hash with FNV-1a, so StringToHash is the same in every run. Layer names get indices in
     /// order of first use (0 is "Base Layer"), as the controller asset is not here.
     /// </summary>
     public class Animator : Behaviour
     {
+        const float ClipLength = 0.5f;
         float m_Speed = 1f;
+        float m_ClipEnd = -1f;
         string m_State;
         readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
         readonly Dictionary<int, int> m_Integers = new Dictionary<int, int>();
@@ -69,6 +72,7 @@ namespace UnityEngine
         public void Play(string stateName)
         {
             m_State = stateName;
+            StartClip();
         }
 
         public void SetFloat(int id, float value)
@@ -84,11 +88,30 @@ namespace UnityEngine
         public void SetTrigger(int id)
         {
             m_Triggers.Add(id);
+            StartClip();
         }
 
         public void SetTrigger(string name)
         {
             SetTrigger(StringToHash(name));
+        }
+
+        /// <summary>
+        /// Clips are asset content: each played state or trigger stands for a clip of ClipLength
+        /// seconds whose end event calls "Finished" on this object, as the clips' events do.
+        /// </summary>
+        void StartClip()
+        {
+            m_ClipEnd = Time.time + ClipLength;
+        }
+
+        void Update()
+        {
+            if (m_ClipEnd >= 0f && Time.time >= m_ClipEnd)
+            {
+                m_ClipEnd = -1f;
+                gameObject.SendMessage("Finished", SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition)
