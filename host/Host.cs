@@ -62,9 +62,7 @@ public static class Host
         Engine.Step();
 
         new GameObject("Init").AddComponent<Init>();
-        TutorialManager tutorial = new GameObject("TutorialManager").AddComponent<TutorialManager>();
-        // Inspector data: the sections in the order of ContinueTutorial's switch.
-        tutorial.sections = new List<string> { "intro", "faction", "camp1", "battle", "hire", "camp2", "warband", "cryer" };
+        new GameObject("TutorialManager").AddComponent<TutorialManager>();
         new GameObject("deltaDNA").AddComponent<deltaDNA>();
         new GameObject("FacebookIntegration").AddComponent<FacebookIntegration>();
         new GameObject("RateRequest").AddComponent<RateRequest>();

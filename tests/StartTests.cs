@@ -82,5 +82,6 @@ public class StartTests
         dialog.Close();
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.True(Game.SceneLoaded("menu"));
+        Assert.Null(UnityEngine.Object.FindObjectOfType<DialogBox>());
     }
 }

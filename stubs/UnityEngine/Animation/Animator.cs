@@ -13,6 +13,8 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         const float ClipLength = 0.5f;
+        /// <summary>Animators whose clip has not ended yet (the frame loop is not idle while one plays).</summary>
+        internal static readonly List<Animator> playing = new List<Animator>();
         float m_Speed = 1f;
         float m_ClipEnd = -1f;
         string m_State;
@@ -98,11 +100,16 @@ namespace UnityEngine
 
         /// <summary>
         /// Clips are asset content: each played state or trigger stands for a clip of ClipLength
-        /// seconds whose end event calls "Finished" on this object, as the clips' events do.
+        /// seconds whose end event calls "Finished" on this object, as the clips' events do; a closing
+        /// clip (inspector.json) then deactivates the object, as its last key does.
         /// </summary>
         void StartClip()
         {
             m_ClipEnd = Time.time + ClipLength;
+            if (!playing.Contains(this))
+            {
+                playing.Add(this);
+            }
         }
 
         void Update()
@@ -110,8 +117,20 @@ namespace UnityEngine
             if (m_ClipEnd >= 0f && Time.time >= m_ClipEnd)
             {
                 m_ClipEnd = -1f;
+                playing.Remove(this);
                 gameObject.SendMessage("Finished", SendMessageOptions.DontRequireReceiver);
+                if (Inspector.ClosingClip(m_State))
+                {
+                    gameObject.SetActive(false);
+                }
             }
+        }
+
+        /// <summary>Whether a clip plays that an active, living animator will end.</summary>
+        internal static bool AnyPlaying()
+        {
+            playing.RemoveAll(a => IsNull(a) || !a.isActiveAndEnabled || a.m_ClipEnd < 0f);
+            return playing.Count > 0;
         }
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition)

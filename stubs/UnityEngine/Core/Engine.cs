@@ -35,14 +35,14 @@ namespace UnityEngine
             get { return Time.frameCount; }
         }
 
-        /// <summary>No coroutine running or waiting, no pending Invoke, Start, Destroy, scene load or web request.</summary>
+        /// <summary>No coroutine running or waiting, no pending Invoke, Start, Destroy, scene load, web request or animation clip.</summary>
         public static bool IsIdle
         {
             get
             {
                 Coroutine.running.RemoveAll(c => c.finished);
                 return Coroutine.running.Count == 0 && invokes.Count == 0 && destroys.Count == 0
-                    && Lifecycle.pendingStart.Count == 0 && !SceneManager.HasPending && Networking.WebExchange.PendingCount == 0;
+                    && Lifecycle.pendingStart.Count == 0 && !SceneManager.HasPending && Networking.WebExchange.PendingCount == 0 && !Animator.AnyPlaying();
             }
         }
 

@@ -30,49 +30,54 @@ namespace UnityEngine
         {
             HashSet<Type> inner = chain == null ? new HashSet<Type>() : new HashSet<Type>(chain);
             inner.Add(component.GetType());
+            Inspector.Apply(component, inner);
             foreach (FieldInfo field in Fields(component.GetType()))
             {
                 if (!Object.IsNull(field.GetValue(component) as Object))
                 {
                     continue;
                 }
-                Type type = field.FieldType;
-                Object value = null;
-                try
-                {
-                    if (type == typeof(GameObject))
-                    {
-                        value = NewChild(component, field.Name);
-                    }
-                    else if (typeof(Component).IsAssignableFrom(type))
-                    {
-                        if (!type.IsAbstract && !inner.Contains(type))
-                        {
-                            GameObject child = NewChild(component, field.Name);
-                            value = type == typeof(Transform) ? child.transformRef : child.AddComponentInternal(type, inner);
-                        }
-                    }
-                    else if (typeof(ScriptableObject).IsAssignableFrom(type))
-                    {
-                        if (!type.IsAbstract && !inner.Contains(type))
-                        {
-                            value = NewAsset(type, field.Name);
-                        }
-                    }
-                    else if (!type.IsAbstract && type != typeof(Object))
-                    {
-                        value = NewAsset(type, field.Name);
-                    }
-                }
-                catch (Exception)
-                {
-                    value = null;
-                }
+                Object value = NewValue(component, field.FieldType, field.Name, inner);
                 if (!Object.IsNull(value))
                 {
                     field.SetValue(component, value);
                 }
             }
+        }
+
+        /// <summary>A placeholder of that type for a field of the component: a child, a ScriptableObject or a blank asset.</summary>
+        internal static Object NewValue(Component component, Type type, string name, HashSet<Type> inner)
+        {
+            try
+            {
+                if (type == typeof(GameObject))
+                {
+                    return NewChild(component, name);
+                }
+                if (typeof(Component).IsAssignableFrom(type))
+                {
+                    if (!type.IsAbstract && (inner == null || !inner.Contains(type)))
+                    {
+                        GameObject child = NewChild(component, name);
+                        return type == typeof(Transform) ? child.transformRef : child.AddComponentInternal(type, inner);
+                    }
+                }
+                else if (typeof(ScriptableObject).IsAssignableFrom(type))
+                {
+                    if (!type.IsAbstract && (inner == null || !inner.Contains(type)))
+                    {
+                        return NewAsset(type, name);
+                    }
+                }
+                else if (!type.IsAbstract && type != typeof(Object))
+                {
+                    return NewAsset(type, name);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return null;
         }
 
         /// <summary>Public and [SerializeField] instance fields of engine object types, declared in project classes.</summary>
@@ -180,10 +185,17 @@ namespace UnityEngine
             string name = path.Substring(path.LastIndexOf('/') + 1);
             prefab = new GameObject(name, null, true);
             prefab.placeholder = true;
-            Type type = GameType(name, typeof(Component));
+            string child = Inspector.PrefabChild(path);
+            Type type = GameType(child ?? name, typeof(Component));
             if (type != null)
             {
-                prefab.AddComponentInternal(type, null);
+                GameObject holder = prefab;
+                if (child != null)
+                {
+                    holder = new GameObject(child, prefab.transform, true);
+                    holder.placeholder = true;
+                }
+                holder.AddComponentInternal(type, null);
             }
             prefabs[path] = prefab;
             return prefab;
