@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rules after a battle: injury, recovery and death of warriors taken out of action, the next
+/// leader, and experience levels.
+/// </summary>
+public class InjuryRulesTests
+{
+    /// <summary>The local player of a battle with these warriors, each with its out-of-action result.</summary>
+    static LocalPlayer Player(WarbandData warband, List<(string template, BaseResult result)> warriors)
+    {
+        // The map's move grid, which players look up.
+        GameObject grid = new GameObject("MoveGrid");
+        grid.tag = "MoveGrid";
+        grid.AddComponent<MoveGrid>();
+        GameObject go = new GameObject("LocalPlayer");
+        go.SetActive(false);
+        LocalPlayer player = go.AddComponent<LocalPlayer>();
+        player.warbandData = warband;
+        foreach (var (template, result) in warriors)
+        {
+            CharacterData data = warband.AddCharacter(warband.GetTemplate().GenerateCharacter(template));
+            Character character = ((GameObject)Object.Instantiate(Resources.Load("Character"))).GetComponent<Character>();
+            character.player = player;
+            character.Load(warband.GetTemplate(), data);
+            character.injuryResult = result;
+            player.characters.Add(character);
+        }
+        return player;
+    }
+
+    [Fact]
+    public void OutOfActionWarriorsRecoverAreInjuredOrDie() => Sandbox.Run(typeof(InjuryRulesTests), nameof(ApplyBody));
+
+    public static void ApplyBody()
+    {
+        Game.Boot();
+        WarbandData warband = WarbandTemplate.Instance.GenerateStartingWarband("reikland");
+        var warriors = new List<(string, BaseResult)>();
+        foreach (BaseResult result in new[] { BaseResult.Recovered, BaseResult.Injured, BaseResult.Dead })
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                warriors.Add(("captain", result));
+                warriors.Add(("warrior", result));
+            }
+        }
+        LocalPlayer player = Player(warband, warriors);
+        Dictionary<Character, string> items = player.characters.ToDictionary(c => c, c => JsonUtility.ToJson(c.data.items));
+        Dictionary<Character, int> xp = player.characters.ToDictionary(c => c, c => c.data.xp);
+
+        ResultsPanel.ClearMessages();
+        InjuryResolver resolver = new GameObject("BattleController").AddComponent<InjuryResolver>();
+        resolver.Init();
+        resolver.GetRNG().Seed = 1;
+        resolver.Apply(player);
+
+        int robbed = 0;
+        int bonus = 0;
+        HashSet<string> injuries = new HashSet<string>();
+        foreach (Character character in player.characters)
+        {
+            CharacterData data = character.data;
+            BattleResult result = ResultsPanel.GetBattleResult(warband.characters.IndexOf(data));
+            Assert.Equal(character.injuryResult == BaseResult.Dead, data.dead && result.dead);
+            Assert.Equal(data.injury, result.missBattles);
+            Assert.Equal(data.xp - xp[character], result.xp);
+            if (character.injuryResult == BaseResult.Recovered)
+            {
+                // One recovery each; only leaders can be robbed of their equipment; survivors learn 1 xp.
+                Assert.Single(result.recovery);
+                Assert.Empty(result.injuries);
+                bool lostItems = JsonUtility.ToJson(data.items) != items[character];
+                Assert.False(lostItems && data.type != WarriorType.Leader);
+                robbed += lostItems ? 1 : 0;
+                bonus += result.xp;
+                Assert.Equal(result.xp == 1, result.xpAwards.SequenceEqual(new[] { "+1 xp (Recovery Bonus)" }));
+                Assert.Equal(0, data.injury);
+            }
+            else if (character.injuryResult == BaseResult.Injured)
+            {
+                // Each injury is told, costs at most three battles and its stat losses carry its tag.
+                Assert.Empty(result.recovery);
+                Assert.Contains(data.GetName(), result.injuries[0]);
+                injuries.Add(result.injuries[0].Replace(data.GetName(), ""));
+                Assert.InRange(data.injury, 0, 3);
+                foreach (StatHistoryData history in data.stats.history)
+                {
+                    Assert.Equal(StatHistoryType.Injury, history.type);
+                    Assert.InRange(history.amount, -15, -1);
+                    Assert.Contains(history.data, new[] { "1i", "3i", "4i", "5i", "6i" });
+                }
+            }
+        }
+        Assert.InRange(robbed, 1, 39);
+        Assert.InRange(bonus, 1, 79);
+        Assert.InRange(injuries.Count, 10, 14);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void TheLivingLeaderWithMostLeadershipIsPromoted() => Sandbox.Run(typeof(InjuryRulesTests), nameof(LeaderBody));
+
+    public static void LeaderBody()
+    {
+        Game.Boot();
+        WarbandData warband = WarbandTemplate.Instance.GenerateStartingWarband("reikland");
+        CharacterData captain = warband.characters[0];
+        CharacterData warrior = warband.AddCharacter(warband.GetTemplate().GenerateCharacter("warrior"));
+        CharacterData steady = warband.AddCharacter(warband.GetTemplate().GenerateCharacter("captain"));
+        CharacterData bold = warband.AddCharacter(warband.GetTemplate().GenerateCharacter("captain"));
+        CharacterData boldest = warband.AddCharacter(warband.GetTemplate().GenerateCharacter("captain"));
+        captain.stats.Set(Characteristic.Leadership, 90);
+        warrior.stats.Set(Characteristic.Leadership, 80);
+        steady.stats.Set(Characteristic.Leadership, 40);
+        bold.stats.Set(Characteristic.Leadership, 60);
+        boldest.stats.Set(Characteristic.Leadership, 70);
+        captain.dead = true;
+        boldest.dead = true;
+
+        // Only a living warrior of the leader type may follow, the one with most leadership.
+        Assert.Same(bold, InjuryResolver.GetNextLeader(warband));
+        InjuryResolver.PromoteCharacter(bold);
+        Assert.True(bold.leader);
+        Assert.Equal("captain", bold.template);
+
+        bold.dead = true;
+        steady.dead = true;
+        Assert.Null(InjuryResolver.GetNextLeader(warband));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void EachLevelTakesOneMoreXpThanTheLast()
+    {
+        // Levels at 1, 3, 6, 10... xp: one short of a level stays a level below.
+        Assert.Equal(new[] { 0, 1, 3, 6, 10 }, Enumerable.Range(0, 5).Select(Skills.GetXpForLevel));
+        for (int level = 1; level < 20; level++)
+        {
+            Assert.Equal(level, Skills.CalculateLevel(Skills.GetXpForLevel(level)));
+            Assert.Equal(level - 1, Skills.CalculateLevel(Skills.GetXpForLevel(level) - 1));
+        }
+    }
+}
