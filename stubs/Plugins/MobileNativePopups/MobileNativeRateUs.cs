@@ -1,8 +1,8 @@
-// Stand-in for MobileNativeRateUs (native "rate this app" pop-up plugin; the real plugin is not available here). Shows no dialog.
+// Stand-in for MobileNativeRateUs (native "rate this app" pop-up plugin; the real plugin is not available here). Shows the dialog in the log.
 using System;
 
 /// <summary>
-/// The rate dialog's texts and store links; Start shows nothing and OnComplete is never raised.
+/// The rate dialog's texts and store links; Start shows them in the log, and OnComplete is never raised.
 /// </summary>
 public class MobileNativeRateUs
 {
@@ -37,5 +37,6 @@ public class MobileNativeRateUs
 
     public void Start()
     {
+        UnityEngine.Debug.Log("rate dialog: " + title + " " + message + " [" + yes + "] [" + later + "] [" + no + "]");
     }
 }

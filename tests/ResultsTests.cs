@@ -1,0 +1,181 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// After the battle: the results screen, healing with fate, the rate request, match history and
+/// replay, the tutorial battle and simulation.
+/// </summary>
+public class ResultsTests
+{
+    /// <summary>
+    /// A saved warband whose last battle ended as BattleController.GameOver leaves it: the captain
+    /// dead, a warrior injured, another warrior with xp, gold and an item.
+    /// </summary>
+    static WarbandData AfterBattle()
+    {
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        WarbandData warband = GameController.GetActiveWarband();
+        WarbandTemplateData template = warband.GetTemplate();
+        CharacterData heir = warband.AddCharacter(template.GenerateCharacter("captain"));
+        CharacterData hurt = warband.AddCharacter(template.GenerateCharacter("warrior"));
+        CharacterData lucky = warband.AddCharacter(template.GenerateCharacter("warrior"));
+        GameController.Instance.Save(true);
+
+        ResultsPanel.ClearMessages();
+        for (int i = 0; i < warband.characters.Count; i++)
+        {
+            ResultsPanel.CreateBattleResult(i).startingXP = warband.characters[i].xp;
+        }
+        warband.characters[0].dead = true;
+        ResultsPanel.GetBattleResult(0).dead = true;
+        hurt.injury = 2;
+        BattleResult injured = ResultsPanel.GetBattleResult(2);
+        injured.injuries.Add("Hurt has a light leg wound.");
+        injured.missBattles = 2;
+        BattleResult found = ResultsPanel.GetBattleResult(3);
+        found.xp = 3;
+        found.xpAwards.Add("+1 xp (Survived bonus)");
+        found.gold = 12;
+        found.items.Add("human_sword_1");
+        lucky.xp += 3;
+        return warband;
+    }
+
+    /// <summary>The results screen, as BattleController.ReturnToMenu opens it.</summary>
+    static ResultsPanel OpenResults()
+    {
+        MenuSystem.LoadMenuScreen("results", true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("results"));
+        // The diorama's camera, as the results scene's diorama holds it.
+        GameObject camera = new GameObject("DioramaCamera");
+        camera.tag = "DioramaCamera";
+        camera.AddComponent<DioramaCamera>();
+        Game.Run("ResultsPanel.Init");
+        return Object.FindObjectOfType<ResultsPanel>();
+    }
+
+    [Fact]
+    public void ResultsShowEachWarriorThenSaveTheWarbandWithoutTheDead() => Sandbox.Run(typeof(ResultsTests), nameof(ResultsBody));
+
+    public static void ResultsBody()
+    {
+        Game.Boot();
+        WarbandData warband = AfterBattle();
+        CharacterData heir = warband.characters[1];
+
+        // The dead come first; the captain's death makes the other leader captain.
+        ResultsPanel panel = OpenResults();
+        Assert.Equal(warband.characters[0].GetName(), panel.nameLabel.text);
+        Assert.True(panel.healButton.gameObject.activeSelf);
+        Game.Run("ResultsPanel.Skip");
+        Assert.True(heir.leader);
+        Assert.Equal(heir.GetName(), panel.nameLabel.text);
+        Assert.Contains(Localisation.GetString("t.results.msg.promotion"), Shown(panel));
+        Assert.False(panel.healButton.gameObject.activeSelf);
+        Game.Run("ResultsPanel.Skip");
+        Assert.Contains("Hurt has a light leg wound.", Shown(panel));
+        Game.Run("ResultsPanel.Skip");
+        string shown = Shown(panel);
+        Assert.Contains("+1 xp (Survived bonus)", shown);
+        Assert.Contains("12", shown);
+        Assert.Contains(Localisation.GetString("t.item.name.human_sword_1"), shown);
+        Assert.Equal((warband.characters[3].xp).ToString(), panel.xpAmount.text);
+
+        // At the end the dead are gone, hires are made anew, the warband is saved and shown.
+        Game.Run("ResultsPanel.Skip");
+        Assert.True(Game.SceneLoaded("warband"));
+        WarbandData saved = SaveData.LoadWarbandData(GameController.GetPlayerData().activeSlot);
+        Assert.Equal(3, saved.characters.Count);
+        Assert.True(saved.characters[0].leader);
+        Assert.Equal(2, saved.characters[1].injury);
+        Assert.NotEmpty(saved.hires);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void HealingWithoutTheServerShowsAnErrorAndLeavesTheWarriorDead() => Sandbox.Run(typeof(ResultsTests), nameof(HealOfflineBody));
+
+    public static void HealOfflineBody()
+    {
+        Game.Boot();
+        WarbandData warband = AfterBattle();
+        OpenResults();
+
+        Game.Run("HealButton.TryHeal");
+        DialogBox dialog = Object.FindObjectOfType<DialogBox>();
+        Assert.Contains(Localisation.GetString("t.fate.dialog.servererror"), dialog.GetComponentsInChildren<Text>().Select(t => t.text));
+        Assert.True(warband.characters[0].dead);
+        Assert.DoesNotContain(Localisation.GetString("t.results.msg.healed"), Shown(Object.FindObjectOfType<ResultsPanel>()));
+    }
+
+    [Fact]
+    public void TheRateRequestShowsAfterTheSetNumberOfWins() => Sandbox.Run(typeof(ResultsTests), nameof(RateBody));
+
+    public static void RateBody()
+    {
+        Game.Boot();
+        System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (condition, stackTrace, type) => log.Add(condition);
+
+        // Each win counts; the boot scene's RateRequest asks on the next start once there are enough.
+        for (int i = 0; i < 4; i++)
+        {
+            RateRequest.IncreaseWinCount();
+        }
+        new GameObject("RateRequest").AddComponent<RateRequest>();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.DoesNotContain(log, line => line.StartsWith("rate dialog"));
+
+        RateRequest.IncreaseWinCount();
+        new GameObject("RateRequest").AddComponent<RateRequest>();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Contains("rate dialog: " + Localisation.GetString("t.rate.dialog.title"), log.Single(line => line.StartsWith("rate dialog")));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void MatchHistoryListsTheRecordedMatchesAndDeletesOne() => Sandbox.Run(typeof(ResultsTests), nameof(HistoryBody));
+
+    public static void HistoryBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        for (int i = 0; i < 2; i++)
+        {
+            // As BattleController records a battle's start.
+            MatchRecorder.CreateNewRecord();
+            MatchRecorder.SetSeed(1000 + i);
+            MatchRecorder.AddPlayerData(GameController.GetActiveWarband());
+            MatchRecorder.SetMissionData("map6", new MissionData());
+            MatchRecorder.SaveRecord();
+            System.Threading.Thread.Sleep(1);
+        }
+
+        // As OptionsPanel.ViewMatchHistory opens it.
+        MenuSystem.LoadMenuScreen("history", true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("history"));
+        Game.Run("HistoryPanel.Init");
+        HistoryItem[] items = Object.FindObjectsOfType<HistoryItem>();
+        Assert.Equal(2, items.Length);
+
+        string deleted = items[0].idLabel.text;
+        items[0].Click();
+        Game.Run("HistoryPanel.DeleteMatchHistory");
+        HistoryItem item = Object.FindObjectsOfType<HistoryItem>().Single();
+        Assert.NotEqual(deleted, item.idLabel.text);
+        Assert.Equal(new[] { item.idLabel.text + ".json" }, System.IO.Directory.GetFiles(Application.persistentDataPath + "/match").Select(System.IO.Path.GetFileName));
+        Game.AssertNoException();
+    }
+
+    /// <summary>The messages the results panel shows.</summary>
+    static string Shown(ResultsPanel panel)
+    {
+        return string.Join("\n", panel.group.GetComponentsInChildren<Text>().Select(t => t.text));
+    }
+}
