@@ -61,21 +61,24 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Steps until the game is idle or maxSeconds of simulated time have passed (at least one frame);
+        /// Steps until the game is idle before and after a frame (so what an Update starts once the rest is
+        /// done also runs) or maxSeconds of simulated time have passed (at least one frame);
         /// returns IsIdle. While a coroutine waits on a web request, frames also give real time to it.
         /// </summary>
         public static bool RunUntilIdle(float maxSeconds = 60f)
         {
             float start = Time.unscaledTime;
+            bool wasIdle = false;
             do
             {
+                wasIdle = IsIdle;
                 Step();
                 if (Networking.WebExchange.PendingCount > 0 || Coroutine.running.Exists(c => !c.finished && c.WaitsOnOperation))
                 {
                     Thread.Sleep(2);
                 }
             }
-            while (!IsIdle && Time.unscaledTime - start < maxSeconds);
+            while (!(IsIdle && wasIdle) && Time.unscaledTime - start < maxSeconds);
             return IsIdle;
         }
 

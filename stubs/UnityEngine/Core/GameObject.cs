@@ -174,6 +174,10 @@ namespace UnityEngine
             {
                 Placeholders.Fill(c, chain);
             }
+            else if (chain != null)
+            {
+                Inspector.Apply(c, chain);
+            }
             if (Running)
             {
                 Lifecycle.Awake(c);

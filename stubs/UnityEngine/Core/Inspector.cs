@@ -13,7 +13,7 @@ namespace UnityEngine
     /// field. A number given for an array or list of engine objects is a count of blank placeholders; any other
     /// value is read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component
     /// that its placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
-    /// "$closingClips" lists the animation clips whose last key deactivates the animated object.
+    /// "$tags" maps a Resources path to the tag of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object.
     /// </summary>
     internal static class Inspector
     {
@@ -54,6 +54,18 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The tag of the root of a placeholder prefab at that path, or null (untagged).</summary>
+        internal static string PrefabTag(string path)
+        {
+            JsonElement tags;
+            JsonElement tag;
+            if (Entries.TryGetValue("$tags", out tags) && tags.TryGetProperty(path, out tag))
+            {
+                return tag.GetString();
+            }
+            return null;
+        }
+
         /// <summary>Whether the clip of that state ends by deactivating its object.</summary>
         internal static bool ClosingClip(string state)
         {
@@ -71,10 +83,13 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>Sets the fields that inspector.json gives for the component's type (and its base types).</summary>
+        /// <summary>
+        /// Sets the fields that inspector.json gives for the component's type (and its project base types); an
+        /// engine component gets its entry where it is a placeholder in prefab content.
+        /// </summary>
         internal static void Apply(Component component, HashSet<Type> chain)
         {
-            for (Type t = component.GetType(); t != null && Placeholders.IsGameType(t); t = t.BaseType)
+            for (Type t = component.GetType(); t != null && (Placeholders.IsGameType(t) || t == component.GetType()); t = t.BaseType)
             {
                 JsonElement entry;
                 if (!Entries.TryGetValue(t.Name, out entry))
@@ -85,6 +100,12 @@ namespace UnityEngine
                 foreach (JsonProperty property in entry.EnumerateObject())
                 {
                     FieldInfo field = t.GetField(property.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    PropertyInfo asset = t.GetProperty(property.Name);
+                    if (field == null && asset != null && asset.CanWrite && property.Value.ValueKind == JsonValueKind.String)
+                    {
+                        // An engine component's art (a camera's target texture): a blank asset of that name.
+                        asset.SetValue(component, Placeholders.NewAsset(asset.PropertyType, property.Value.GetString()));
+                    }
                     if (field == null)
                     {
                         continue;

@@ -125,6 +125,12 @@ namespace UnityEngine
                 ok = true;
                 return asset;
             }
+            if (typeof(Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && element.ValueKind == JsonValueKind.String)
+            {
+                // A reference to a model or art, written as its name: its placeholder prefab or a blank asset.
+                ok = true;
+                return type == typeof(GameObject) ? Engine.CreatePlaceholder(element.GetString()) : Placeholders.NewAsset(type, element.GetString());
+            }
             if (typeof(Object).IsAssignableFrom(type) || depth > MaxDepth)
             {
                 return null;
