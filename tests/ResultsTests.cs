@@ -110,6 +110,35 @@ public class ResultsTests
         Assert.Contains(Localisation.GetString("t.fate.dialog.servererror"), dialog.GetComponentsInChildren<Text>().Select(t => t.text));
         Assert.True(warband.characters[0].dead);
         Assert.DoesNotContain(Localisation.GetString("t.results.msg.healed"), Shown(Object.FindObjectOfType<ResultsPanel>()));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void TheTutorialGoesThroughItsSectionsInOrder() => Sandbox.Run(typeof(ResultsTests), nameof(TutorialSectionsBody));
+
+    public static void TutorialSectionsBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        TutorialManager.Instance.StartTutorial(true);
+        string[] screens = { "intro", "faction", "warband", "barfight", "hire", "warband", "roster", "campaign" };
+        for (int i = 0; i < screens.Length; i++)
+        {
+            string section = TutorialManager.Instance.sections[i];
+            if (section == "battle")
+            {
+                // The tutorial battle has a test of its own.
+                TutorialManager.CompleteSection(section);
+                continue;
+            }
+            Assert.True(TutorialManager.Continue());
+            Engine.RunUntilIdle(Host.IdleSeconds);
+            Assert.True(Game.SceneLoaded(screens[i]), section);
+            TutorialManager.CompleteSection(section);
+        }
+        Assert.False(TutorialManager.Continue());
+        Game.AssertNoException();
     }
 
     [Fact]
