@@ -206,6 +206,12 @@ public class MordheimApi : Api {
             // An unknown channel name throws KeyNotFoundException here, so every channel must have
             // an entry in channelURL.
             instance.baseUrl = channelURL[channel];
+            // The setting GAME_API_URL points the game at another server, such as the stand-in on
+            // this machine.
+            string url = Environment.GetEnvironmentVariable("GAME_API_URL");
+            if (!String.IsNullOrEmpty(url)) {
+                instance.baseUrl = url;
+            }
             instance.version = "v1.2";
         }
         return instance;
