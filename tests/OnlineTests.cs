@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using DeltaDNA;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The online jobs against the game server stand-in, started on a free port, and the offline path.
+/// </summary>
+public class OnlineTests
+{
+    /// <summary>
+    /// Runs the body with a server on a free port that GAME_API_URL points the game at.
+    /// </summary>
+    static void WithServer(Action<GameServer> body)
+    {
+        GameServer server = GameServer.Start();
+        Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+        try
+        {
+            body(server);
+        }
+        finally
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable("GAME_API_URL", null);
+        }
+    }
+
+    /// <summary>
+    /// Boots with a saved two-warrior Reikland warband and signs in from the start screen.
+    /// </summary>
+    static void BootAndSignIn()
+    {
+        Game.Boot();
+        SaveData.SavePlayerData(PlayerData.Create());
+        WarbandData warband = WarbandTemplate.Instance.GenerateStartingWarband("reikland");
+        CharacterData warrior = warband.GetTemplate().GenerateCharacter("warrior");
+        warband.AddCharacter(warrior);
+        warband.AddToWarband(warrior);
+        SaveData.SaveWarbandData(0, warband);
+        Game.Run("StartPanel.Continue");
+    }
+
+    [Fact]
+    public void SignInLogsInSendsPendingMatchesAndShowsTheNews() => Sandbox.Run(typeof(OnlineTests), nameof(SignInBody));
+
+    public static void SignInBody() => WithServer(server =>
+    {
+        int news = server.AddNews("Patch notes", "A new season starts today");
+        Game.Boot();
+        // A report of a match whose result could not be sent, and one whose start was not sent.
+        Account account = server.GetAccount(DDNA.Instance.UserID);
+        Record match = server.Add(server.Matches, "matches", account, new System.Text.Json.Nodes.JsonObject());
+        File.WriteAllText(Application.persistentDataPath + "/match.json", "{\"requests\":[" +
+            "{\"id\":" + match.Id + ",\"timestamp\":1,\"player_warband_id\":4,\"opponent_warband_id\":5,\"data\":{\"result\":1}}," +
+            "{\"id\":0,\"timestamp\":2,\"player_warband_id\":4,\"opponent_warband_id\":6,\"data\":{\"result\":0}}]}");
+
+        Game.Run("StartPanel.Continue");
+
+        Assert.Equal(new[] { "GET /accounts/me", "POST /accounts/login", "GET /accounts/me", "PUT /accounts/devices" }, server.Requests.Take(4));
+        Assert.Equal(account.Token, PlayerPrefs.GetString("token"));
+        Assert.Equal(Application.version, (string)account.Device["versions"]["version"]);
+        Assert.Equal(1, (int)match.Body["data"]["result"]);
+        Assert.Contains(server.Matches.Values, m => (int)m.Body["opponent_warband_id"] == 6);
+        Assert.Contains("A new season starts today", Host.Screen());
+
+        Game.Run("NewsDialog.Close");
+        Assert.Contains(news, account.ClearedNews);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<NewsDialog>());
+        Game.AssertNoException();
+    });
+
+    [Fact]
+    public void SavedWarbandsAreUploadedFetchedAsOpponentsRankedAndDeleted() => Sandbox.Run(typeof(OnlineTests), nameof(WarbandSyncBody));
+
+    public static void WarbandSyncBody() => WithServer(server =>
+    {
+        BootAndSignIn();
+        GameController.Instance.Save();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
+        WarbandData warband = GameController.GetActiveWarband();
+        Record own = server.Warbands.Values.Single();
+        Assert.Equal(own.Uri, warband.uri);
+        Assert.Equal(own.Uri, SaveData.LoadWarbandData(0).uri);
+        Assert.Equal(2, own.Body["data"]["characters"].AsArray().Count);
+
+        // Another account's warband, near in rating and with more shards.
+        System.Text.Json.Nodes.JsonObject body = own.Body.DeepClone().AsObject();
+        body["data"]["name"] = "The Rivals";
+        body["data"]["shards"] = 9;
+        Record rival = server.Add(server.Warbands, "warbands", server.GetAccount("rival"), body);
+
+        warband.name = "Renamed";
+        Game.Run("GameController.Save");
+        Assert.Equal("Renamed", (string)own.Body["data"]["name"]);
+        Assert.Equal(2, server.Warbands.Count);
+
+        Game.Run("WarbandInfoPanel.Init");
+        Assert.Equal("The Rivals", warband.pool.Single().name);
+        Assert.Equal(rival.Id, warband.pool.Single().id);
+
+        Game.Run("LeaderboardPanel.Init");
+        string screen = Host.Screen();
+        Assert.Contains("#1", screen);
+        Assert.Contains("The Rivals", screen);
+        Assert.Contains("#2", screen);
+
+        Game.Run("GameController.DeleteWarband 0");
+        Assert.Equal(new[] { rival.Id }, server.Warbands.Keys);
+        Game.AssertNoException();
+    });
+}
