@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using DeltaDNA;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -110,6 +111,54 @@ public class OnlineTests
 
         Game.Run("GameController.DeleteWarband 0");
         Assert.Equal(new[] { rival.Id }, server.Warbands.Keys);
+        Game.AssertNoException();
+    });
+
+    /// <summary>
+    /// Opens the campaign, where its missions tab fetches the shared missions, and starts the mission
+    /// at that place.
+    /// </summary>
+    static void TakeMission(string place)
+    {
+        MenuSystem.LoadMenuScreen("campaign");
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        new GameObject("DioramaCamera") { tag = "DioramaCamera" }.AddComponent<DioramaCamera>();
+        Game.Run("CampaignPanel.Init");
+        Button button = UnityEngine.Object.FindObjectsOfType<Button>().Single(b => b.GetComponentInChildren<Text>()?.text == place);
+        button.onClick.Invoke();
+        Game.Run("CampaignPanel.LoadMission");
+    }
+
+    [Fact]
+    public void CampaignFetchesSharedMissionsDeletesATakenOneAndPostsItsOwn() => Sandbox.Run(typeof(OnlineTests), nameof(MissionsBody));
+
+    public static void MissionsBody() => WithServer(server =>
+    {
+        BootAndSignIn();
+        WarbandData warband = GameController.GetActiveWarband();
+        warband.missions.Add(new MissionData { locationId = 1 });
+        warband.missions.Add(new MissionData { locationId = 2 });
+        GameController.Instance.Save();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
+        // Other accounts' missions: one at a place the warband has a mission at, one elsewhere.
+        Account rival = server.GetAccount("rival");
+        foreach (int location in new[] { 1, 3 })
+        {
+            System.Text.Json.Nodes.JsonObject body = server.Warbands.Values.Single().Body.DeepClone().AsObject();
+            body["data"] = new System.Text.Json.Nodes.JsonObject { ["locationId"] = location, ["defender"] = 1, ["opponent"] = body["data"].DeepClone() };
+            server.Add(server.Missions, "missions", rival, body);
+        }
+
+        // Taking the shared mission deletes it; starting one of the warband's own posts it.
+        TakeMission("Temple Ruins");
+        Assert.DoesNotContain(server.Requests, r => r.StartsWith("POST /missions"));
+        Assert.Equal(new[] { 1 }, server.Missions.Values.Select(m => (int)m.Body["data"]["locationId"]));
+        TakeMission("Old Market");
+        Record posted = server.Missions.Values.Single(m => m.AccountId != rival.Id);
+        Assert.Equal(1, (int)posted.Body["data"]["locationId"]);
+        Assert.Equal(warband.name, (string)posted.Body["data"]["opponent"]["name"]);
+        Assert.True(Game.SceneLoaded("map6"));
         Game.AssertNoException();
     });
 }
