@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using DeltaDNA;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,7 +54,7 @@ public class OnlineTests
         Game.Boot();
         // A report of a match whose result could not be sent, and one whose start was not sent.
         Account account = server.GetAccount(DDNA.Instance.UserID);
-        Record match = server.Add(server.Matches, "matches", account, new System.Text.Json.Nodes.JsonObject());
+        Record match = server.Add(server.Matches, "matches", account, new JsonObject());
         File.WriteAllText(Application.persistentDataPath + "/match.json", "{\"requests\":[" +
             "{\"id\":" + match.Id + ",\"timestamp\":1,\"player_warband_id\":4,\"opponent_warband_id\":5,\"data\":{\"result\":1}}," +
             "{\"id\":0,\"timestamp\":2,\"player_warband_id\":4,\"opponent_warband_id\":6,\"data\":{\"result\":0}}]}");
@@ -70,6 +71,19 @@ public class OnlineTests
         Game.Run("NewsDialog.Close");
         Assert.Contains(news, account.ClearedNews);
         Assert.Null(UnityEngine.Object.FindObjectOfType<NewsDialog>());
+
+        // The username dialog sets the player's id and saves it.
+        bool closed = false;
+        LoginDialog dialog = LoginDialog.Show();
+        dialog.OpenDialog(() => closed = true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        dialog.textInput.text = " Gunther ";
+        dialog.Confirm();
+        dialog.Close();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(closed);
+        Assert.Equal("Gunther", SaveData.LoadPlayerData().id);
+        Assert.Equal(0f, dialog.GetComponent<CanvasGroup>().alpha);
         Game.AssertNoException();
     });
 
@@ -89,7 +103,7 @@ public class OnlineTests
         Assert.Equal(2, own.Body["data"]["characters"].AsArray().Count);
 
         // Another account's warband, near in rating and with more shards.
-        System.Text.Json.Nodes.JsonObject body = own.Body.DeepClone().AsObject();
+        JsonObject body = own.Body.DeepClone().AsObject();
         body["data"]["name"] = "The Rivals";
         body["data"]["shards"] = 9;
         Record rival = server.Add(server.Warbands, "warbands", server.GetAccount("rival"), body);
@@ -145,8 +159,8 @@ public class OnlineTests
         Account rival = server.GetAccount("rival");
         foreach (int location in new[] { 1, 3 })
         {
-            System.Text.Json.Nodes.JsonObject body = server.Warbands.Values.Single().Body.DeepClone().AsObject();
-            body["data"] = new System.Text.Json.Nodes.JsonObject { ["locationId"] = location, ["defender"] = 1, ["opponent"] = body["data"].DeepClone() };
+            JsonObject body = server.Warbands.Values.Single().Body.DeepClone().AsObject();
+            body["data"] = new JsonObject { ["locationId"] = location, ["defender"] = 1, ["opponent"] = body["data"].DeepClone() };
             server.Add(server.Missions, "missions", rival, body);
         }
 
@@ -161,4 +175,103 @@ public class OnlineTests
         Assert.True(Game.SceneLoaded("map6"));
         Game.AssertNoException();
     });
+
+    [Fact]
+    public void HealingSpendsTheAccountsFateOrOpensTheStore() => Sandbox.Run(typeof(OnlineTests), nameof(FateBody));
+
+    public static void FateBody() => WithServer(server =>
+    {
+        BootAndSignIn();
+        CharacterData character = GameController.GetActiveWarband().characters[1];
+        character.dead = true;
+        HealButton button = new GameObject("HealButton").AddComponent<HealButton>();
+        button.Init(HealType.RESURRECT, character, null);
+
+        // A new account has no fate: the server answers 400 and the store opens.
+        Game.Run("HealButton.TryHeal");
+        Assert.True(character.dead);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<IAPPanel>());
+
+        server.GiveFate(DDNA.Instance.UserID, 4);
+        Game.Run("HealButton.TryHeal");
+        Assert.False(character.dead);
+        Assert.Equal(1, server.GetAccount(DDNA.Instance.UserID).Fate);
+        Assert.Equal(1, PlayerPrefs.GetInt("fate"));
+        Game.AssertNoException();
+    });
+
+    [Fact]
+    public void ABattlesMatchReportIsPostedThenUpdatedWithItsResult() => Sandbox.Run(typeof(OnlineTests), nameof(MatchBody));
+
+    public static void MatchBody() => WithServer(server =>
+    {
+        BootAndSignIn();
+        GameController.Instance.Save();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Record rival = server.Add(server.Warbands, "warbands", server.GetAccount("rival"), server.Warbands.Values.Single().Body);
+
+        // As the battle does: the opponent is reported at the start and the answer's uri gives the
+        // match id; the result is sent at the end.
+        MordheimApi api = MordheimApi.Create();
+        int index = api.ReportOpponent(GameController.GetActiveWarband().GetId(), rival.Id,
+            (err, text, args) => ((MatchRequest)args[0]).id = Api.GetIDFromURI(JsonUtility.FromJson<MatchResponse>(text).uri));
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Record match = server.Matches.Values.Single();
+        Assert.Equal(-1, (int)match.Body["data"]["result"]);
+        api.UpdateMatch(index, new MatchData { result = 1 });
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
+        Assert.Equal(rival.Id, (int)match.Body["opponent_warband_id"]);
+        Assert.Equal(1, (int)match.Body["data"]["result"]);
+        // Sent reports are no longer pending when the game pauses.
+        Engine.Pause(true);
+        Assert.Equal("{\"requests\":[]}", File.ReadAllText(Application.persistentDataPath + "/match.json"));
+        Game.AssertNoException();
+    });
+
+    [Fact]
+    public void WithTheServerDownTheGameGoesOnOfflineAndKeepsItsMatchReports() => Sandbox.Run(typeof(OnlineTests), nameof(OfflineBody));
+
+    public static void OfflineBody()
+    {
+        // A port nothing listens on.
+        GameServer server = GameServer.Start();
+        server.Stop();
+        Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+        try
+        {
+            BootAndSignIn();
+            Assert.True(Game.SceneLoaded("menu"));
+            Assert.Equal("", PlayerPrefs.GetString("token"));
+
+            WarbandData warband = GameController.GetActiveWarband();
+            warband.uri = "/warbands/3";
+            Game.Run("GameController.Save");
+            Assert.Equal("/warbands/3", SaveData.LoadWarbandData(0).uri);
+
+            // A match report that cannot be sent stays pending and is saved when the game pauses.
+            MordheimApi api = MordheimApi.Create();
+            int index = api.ReportOpponent(3, 8, (err, text, args) => Assert.NotNull(err));
+            api.UpdateMatch(index, new MatchData { result = 0 });
+            Engine.RunUntilIdle(Host.IdleSeconds);
+            Engine.Pause(true);
+            MatchHistory pending = JsonUtility.FromJson<MatchHistory>(File.ReadAllText(Application.persistentDataPath + "/match.json"));
+            Assert.Equal(8, pending.requests.Single().opponent_warband_id);
+            Assert.Equal(0, pending.requests.Single().data.result);
+
+            // Fate cannot be spent: an error dialog, and the warrior stays dead.
+            CharacterData character = warband.characters[1];
+            character.dead = true;
+            HealButton button = new GameObject("HealButton").AddComponent<HealButton>();
+            button.Init(HealType.RESURRECT, character, null);
+            Game.Run("HealButton.TryHeal");
+            Assert.True(character.dead);
+            Assert.Equal(Localisation.GetString("t.fate.dialog.servererror"), UnityEngine.Object.FindObjectOfType<DialogBox>().message.text);
+            Game.AssertNoException();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_API_URL", null);
+        }
+    }
 }
