@@ -97,20 +97,41 @@ public class ResultsTests
     }
 
     [Fact]
-    public void HealingWithoutTheServerShowsAnErrorAndLeavesTheWarriorDead() => Sandbox.Run(typeof(ResultsTests), nameof(HealOfflineBody));
+    public void FateResurrectsTheDeadCaptainWhoStaysInTheWarband() => Sandbox.Run(typeof(ResultsTests), nameof(HealBody));
 
-    public static void HealOfflineBody()
+    public static void HealBody()
     {
-        Game.Boot();
-        WarbandData warband = AfterBattle();
-        OpenResults();
+        GameServer server = GameServer.Start();
+        System.Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+        try
+        {
+            Game.Boot();
+            Game.Run("StartPanel.Continue");
+            WarbandData warband = AfterBattle();
+            server.GiveFate(DeltaDNA.DDNA.Instance.UserID, 3);
+            ResultsPanel panel = OpenResults();
 
-        Game.Run("HealButton.TryHeal");
-        DialogBox dialog = Object.FindObjectOfType<DialogBox>();
-        Assert.Contains(Localisation.GetString("t.fate.dialog.servererror"), dialog.GetComponentsInChildren<Text>().Select(t => t.text));
-        Assert.True(warband.characters[0].dead);
-        Assert.DoesNotContain(Localisation.GetString("t.results.msg.healed"), Shown(Object.FindObjectOfType<ResultsPanel>()));
-        Game.AssertNoException();
+            // Resurrection costs 3 fate; the captain is shown healed and is no longer dead.
+            Game.Run("HealButton.TryHeal");
+            Assert.Equal(0, server.GetAccount(DeltaDNA.DDNA.Instance.UserID).Fate);
+            Assert.Contains(Localisation.GetString("t.results.msg.healed"), Shown(panel));
+            Assert.Equal(warband.characters[0].GetName(), panel.nameLabel.text);
+            for (int i = 0; i < 4; i++)
+            {
+                Game.Run("ResultsPanel.Skip");
+            }
+            WarbandData saved = SaveData.LoadWarbandData(GameController.GetPlayerData().activeSlot);
+            Assert.Equal(4, saved.characters.Count);
+            Assert.True(saved.characters[0].leader);
+            Assert.False(saved.characters[0].dead);
+            Assert.False(saved.characters[1].leader);
+            Game.AssertNoException();
+        }
+        finally
+        {
+            server.Stop();
+            System.Environment.SetEnvironmentVariable("GAME_API_URL", null);
+        }
     }
 
     [Fact]
