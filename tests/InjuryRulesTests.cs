@@ -134,6 +134,72 @@ public class InjuryRulesTests
     }
 
     [Fact]
+    public void TheWinnerEarnsShardsXpAndTheLootItsWarriorsCollected() => Sandbox.Run(typeof(InjuryRulesTests), nameof(RewardBody));
+
+    public static void RewardBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        WarbandData warband = GameController.GetActiveWarband();
+        CharacterData recruit = warband.AddCharacter(warband.GetTemplate().GenerateCharacter("warrior"));
+        warband.AddToWarband(recruit);
+
+        // A battle at the start of the campaign, as a mission starts it.
+        Scenario.Init(null);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Start });
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
+        GameController.Instance.LoadGame();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        BattleController battle = Object.FindObjectOfType<BattleController>();
+        Player local = battle.GetPlayer(0);
+        Player enemy = battle.GetPlayer(1);
+        new GameObject("MessageDisplay").AddComponent<MessageDisplay>();
+
+        // The captain takes two enemies down and a chest; the recruit falls; the enemy is wiped out.
+        Character captain = local.characters[0];
+        Character fallen = local.characters[1];
+        captain.kills = 2;
+        Pickup chest = Pickup.Spawn("chest", Vector3.zero, Quaternion.identity);
+        chest.type = "container";
+        chest.gold = 15;
+        chest.AddToContents("human_sword_1");
+        chest.OnTriggerEnter(captain.GetComponent<Collider>());
+        fallen.hp = -100;
+        fallen.injuryResult = BaseResult.Dead;
+        enemy.characters.ForEach(c => c.hp = -100);
+        int shards = warband.shards;
+        int gold = warband.gold;
+        int xp = captain.data.xp;
+        int level = captain.data.level;
+        int points = captain.data.points;
+
+        // As Ruleset.EndTurn ends the battle.
+        Assert.True(Scenario.Instance.CheckWinCondition(new List<Player> { local, enemy }));
+        battle.GameOver();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
+        // Two dice (the win and the captain standing) give one or two shards.
+        Assert.InRange(warband.shards - shards, 1, 2);
+        BattleResult result = ResultsPanel.GetBattleResult(0);
+        Assert.Contains("+1 xp (Winning bonus)", result.xpAwards);
+        Assert.Contains("+2 xp (2 kills)", result.xpAwards);
+        Assert.Equal(xp + result.xp, captain.data.xp);
+        Assert.Equal(Skills.CalculateLevel(captain.data.xp), System.Math.Max(level, captain.data.level));
+        Assert.Equal(points + captain.data.level - level, captain.data.points);
+        Assert.Equal(15, result.gold);
+        Assert.Equal(new[] { "human_sword_1" }, result.items);
+        Assert.Equal(gold + 15, warband.gold);
+        Assert.NotNull(warband.GetStashItem("human_sword_1"));
+
+        BattleResult dead = ResultsPanel.GetBattleResult(1);
+        Assert.True(dead.dead && recruit.dead);
+        Assert.Equal(0, dead.xp);
+        Game.AssertNoException();
+    }
+
+    [Fact]
     public void EachLevelTakesOneMoreXpThanTheLast()
     {
         // Levels at 1, 3, 6, 10... xp: one short of a level stays a level below.
