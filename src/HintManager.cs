@@ -65,7 +65,7 @@ public class HintManager:MonoBehaviour {
         TutorialHint hint = hintList.GetHint(id);
         PlayerData player = GameController.GetPlayerData();
 
-        if(hint != null && player != null && player.HintSeen(id) == false)
+        if(hint != null && player != null && player.showHints && player.HintSeen(id) == false)
         {
             // Only one hint shows at a time. A hint blocked here is not marked seen, so it can
             // appear later.

@@ -1,12 +1,13 @@
 // Stand-in for DeltaDNA.DDNA (DeltaDNA analytics SDK; the real SDK is not available here). Nothing is sent.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace DeltaDNA
 {
     /// <summary>
-    /// The analytics entry point: keeps the user id and whether the SDK was started; recorded
-    /// events are only logged in debug mode.
+    /// The analytics entry point: keeps the user id, whether the SDK was started and the events
+    /// recorded (each as its name and parameters); they are logged in debug mode.
     /// </summary>
     public class DDNA : Singleton<DDNA>
     {
@@ -26,9 +27,12 @@ namespace DeltaDNA
 
         public string EngageURL { get; private set; }
 
+        public List<Dictionary<string, object>> Events { get; private set; }
+
         public DDNA()
         {
             Settings = new Settings();
+            Events = new List<Dictionary<string, object>>();
         }
 
         /// <summary>
@@ -62,6 +66,7 @@ namespace DeltaDNA
 
         public void RecordEvent<T>(T gameEvent) where T : GameEvent<T>
         {
+            Events.Add(gameEvent.AsDictionary());
             if (Settings.DebugMode)
             {
                 Debug.Log("[DDNA] " + gameEvent.Name + " " + DeltaDNA.MiniJSON.Json.Serialize(gameEvent.AsDictionary()));

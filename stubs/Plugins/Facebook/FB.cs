@@ -9,6 +9,8 @@ namespace Facebook.Unity
     {
         public static bool IsInitialized { get; private set; }
 
+        public static int Activations { get; private set; }
+
         /// <summary>
         /// Initialises at once and calls onInitComplete.
         /// </summary>
@@ -22,10 +24,11 @@ namespace Facebook.Unity
         }
 
         /// <summary>
-        /// App launch tracking: nothing to do here.
+        /// App launch tracking: counts the activations.
         /// </summary>
         public static void ActivateApp()
         {
+            Activations++;
         }
     }
 }

@@ -10,9 +10,10 @@ namespace UnityEngine
 {
     /// <summary>
     /// Reads Application.dataPath/inspector.json: an object keyed by component type name, each an object keyed by
-    /// field. A number given for an array or list of engine objects is a count of blank placeholders; any other
-    /// value is read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component
-    /// that its placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
+    /// field. A number given for an array or list of engine objects is a count of blank placeholders; an object
+    /// given for a component field sets those properties of that component (its placeholder); any other value is
+    /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
+    /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
     /// "$closingClips" lists the animation clips whose last key deactivates the animated object.
     /// </summary>
     internal static class Inspector
@@ -98,6 +99,20 @@ namespace UnityEngine
                             items.Add(Placeholders.NewValue(component, element, field.Name + i, chain));
                         }
                         field.SetValue(component, SerializationRules.MakeCollection(field.FieldType, element, items));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && property.Value.ValueKind == JsonValueKind.Object)
+                    {
+                        Object target = field.GetValue(component) as Object;
+                        if (Object.IsNull(target))
+                        {
+                            target = Placeholders.NewValue(component, field.FieldType, field.Name, chain);
+                            field.SetValue(component, target);
+                        }
+                        foreach (JsonProperty setting in property.Value.EnumerateObject())
+                        {
+                            PropertyInfo member = target.GetType().GetProperty(setting.Name);
+                            member.SetValue(target, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType));
+                        }
                     }
                     else
                     {
