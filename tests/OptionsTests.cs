@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using DeltaDNA;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
