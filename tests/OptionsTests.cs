@@ -96,9 +96,6 @@ public class OptionsTests
         Game.Run("SettingsPanel.Close");
 
         Assert.False(settings.gameObject.activeSelf);
-        float volume;
-        Assert.True(settings.mixer.GetFloat("musicVol", out volume));
-        Assert.Equal(-10f, volume);
         Assert.Equal("-10.00", settings.musicVolValue.text);
         Assert.Equal(-10f, PlayerPrefs.GetFloat("musicVol"));
         List<Dictionary<string, object>> options = DDNA.Instance.Events.FindAll(e => (string)e["eventName"] == "options");

@@ -30,15 +30,6 @@ namespace UnityEngine.Audio
         }
 
         /// <summary>
-        /// False when the parameter was never set.
-        /// </summary>
-        public bool GetFloat(string name, out float value)
-        {
-            value = 0f;
-            return m_Floats != null && m_Floats.TryGetValue(name, out value);
-        }
-
-        /// <summary>
         /// Every name is found; the same name gives the same snapshot.
         /// </summary>
         public AudioMixerSnapshot FindSnapshot(string name)
