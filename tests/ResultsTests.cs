@@ -206,9 +206,9 @@ public class ResultsTests
             System.Threading.Thread.Sleep(1);
         }
 
-        // As OptionsPanel.ViewMatchHistory opens it.
-        MenuSystem.LoadMenuScreen("history", true);
-        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("MenuSystem.LoadMenuScreen options");
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        Game.Run("OptionsPanel.ViewMatchHistory");
         Assert.True(Game.SceneLoaded("history"));
         Game.Run("HistoryPanel.Init");
         HistoryItem[] items = Object.FindObjectsOfType<HistoryItem>();
