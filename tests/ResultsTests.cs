@@ -223,6 +223,63 @@ public class ResultsTests
         Game.AssertNoException();
     }
 
+    /// <summary>
+    /// The bar fight map: a battle map whose spawns are the player's and the enemy's, with the tutorial's
+    /// narrative and dialogs.
+    /// </summary>
+    static void PlaceBarfight(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+    {
+        if (scene.name != "barfight")
+        {
+            return;
+        }
+        BattleTests.PlaceMap(scene, mode);
+        foreach (Spawn spawn in Object.FindObjectsOfType<Spawn>())
+        {
+            spawn.name = spawn.defender ? "PlayerSpawn" : "EnemySpawn";
+        }
+        new GameObject("MessageDisplay").AddComponent<MessageDisplay>();
+        GameObject narrative = Object.Instantiate(Engine.CreatePlaceholder("Narrative"));
+        narrative.tag = "Narrative";
+        narrative.GetComponent<TutorialText>();
+        foreach (string name in new[] { "TutorialNPCDialog", "TutorialPlayerDialog", "Blocker", "MoveHint" })
+        {
+            Object.Instantiate(Engine.CreatePlaceholder(name)).name = name;
+        }
+    }
+
+    [Fact]
+    public void TheTutorialBattleIsFoughtAndTheTutorialGoesOn() => Sandbox.Run(typeof(ResultsTests), nameof(TutorialBattleBody));
+
+    public static void TutorialBattleBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        TutorialManager.Instance.StartTutorial(true);
+        foreach (string section in new[] { "intro", "faction", "camp1" })
+        {
+            TutorialManager.CompleteSection(section);
+        }
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += PlaceBarfight;
+        Assert.True(TutorialManager.Continue());
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("barfight"));
+        GameObject.FindGameObjectWithTag("Narrative").GetComponent<TutorialText>().OnClick();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        CharacterDialog npc = GameObject.Find("TutorialNPCDialog").GetComponent<CharacterDialog>();
+        CharacterDialog player = GameObject.Find("TutorialPlayerDialog").GetComponent<CharacterDialog>();
+        foreach (CharacterDialog dialog in new[] { npc, player, npc, player, npc })
+        {
+            System.Console.WriteLine("DBG " + Host.Screen());
+            dialog.OnClick();
+            Engine.RunUntilIdle(Host.IdleSeconds);
+        }
+        BattleController battle = Object.FindObjectOfType<BattleController>();
+        System.Console.WriteLine("DBG " + battle.GetState() + " " + battle.GetRuleset().ActivePlayer + Host.Screen());
+        Game.AssertNoException();
+    }
+
     /// <summary>The messages the results panel shows.</summary>
     static string Shown(ResultsPanel panel)
     {
