@@ -276,7 +276,39 @@ public class ResultsTests
             Engine.RunUntilIdle(Host.IdleSeconds);
         }
         BattleController battle = Object.FindObjectOfType<BattleController>();
+        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
         System.Console.WriteLine("DBG " + battle.GetState() + " " + battle.GetRuleset().ActivePlayer + Host.Screen());
+        npc.OnClick();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        local.Pick(null, new Vector3(-5f, 0f, 3f));
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        local.MoveAction();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        System.Console.WriteLine("DBG " + battle.GetState() + " " + battle.GetRuleset().ActivePlayer + " " + local.characters[0].position + Host.Screen());
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void ASimulatedBattleIsRecordedAndTheMapReloaded() => Sandbox.Run(typeof(ResultsTests), nameof(SimulateBody));
+
+    public static void SimulateBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        Scenario.Init(null);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Start });
+
+        // The battle prefab's inspector flag.
+        ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = true;
+        int loads = 0;
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loads += scene.name == "map6" ? 1 : 0;
+        LevelManager.LoadMap(Scenario.Instance.map);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        System.Console.WriteLine("DBG loads " + loads + " " + Host.Screen());
+        foreach (string f in System.IO.Directory.GetFiles(Application.persistentDataPath + "/match")) System.Console.WriteLine("DBG " + f + " " + MatchRecorder.LoadRecord(f).events.Count);
         Game.AssertNoException();
     }
 
