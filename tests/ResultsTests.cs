@@ -288,10 +288,11 @@ public class ResultsTests
         Game.AssertNoException();
     }
 
-    [Fact]
-    public void ASimulatedBattleIsRecordedAndTheMapReloaded() => Sandbox.Run(typeof(ResultsTests), nameof(SimulateBody));
-
-    public static void SimulateBody()
+    /// <summary>
+    /// An AI-against-AI battle on the first campaign map, as the battle prefab's inspector flag starts it;
+    /// runs until it is over and gives its outcome.
+    /// </summary>
+    static string Simulate()
     {
         Game.Boot();
         GameController.Instance.LoadSave();
@@ -299,16 +300,61 @@ public class ResultsTests
         Scenario.Init(null);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Start });
-
-        // The battle prefab's inspector flag.
         ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = true;
-        int loads = 0;
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loads += scene.name == "map6" ? 1 : 0;
         LevelManager.LoadMap(Scenario.Instance.map);
+        return Outcome();
+    }
+
+    /// <summary>Runs the battle until it is over: who won, and which warriors are out of action where.</summary>
+    static string Outcome()
+    {
+        BattleController battle = null;
+        for (int frame = 0; frame < 100000 && !(battle != null && battle.IsGameOver()); frame++)
+        {
+            Engine.Step();
+            battle = battle ?? Object.FindObjectOfType<BattleController>();
+        }
+        Assert.True(battle.IsGameOver());
+        return string.Join("\n", Enumerable.Range(0, 2).Select(battle.GetPlayer).Select(p => p.isWinner + ": "
+            + string.Join(", ", p.characters.Select(c => c.name + (c.isOutOfAction() ? " out" : " in") + " at " + c.position))));
+    }
+
+    [Fact]
+    public void ASimulatedBattleIsRecordedAndTheMapReloaded() => Sandbox.Run(typeof(ResultsTests), nameof(SimulateBody));
+
+    public static void SimulateBody()
+    {
+        int loads = 0;
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loads += scene.name == "map6" ? 1 : 0;
+        Simulate();
+        MatchRecord record = MatchRecorder.GetRecords().Single();
+        Assert.Equal(2, record.warbands.Count);
+        Assert.NotEmpty(record.events);
+
+        // Once over, the map is loaded again for the next simulated battle.
+        Engine.RunUntilIdle(5f);
+        Assert.Equal(2, loads);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void ARecordedBattleReplaysFromTheHistoryToTheSameEnd() => Sandbox.Run(typeof(ResultsTests), nameof(ReplayBody));
+
+    public static void ReplayBody()
+    {
+        string fought = Simulate();
+        ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = false;
+        MenuSystem.LoadMenuScreen("history", true);
         Engine.RunUntilIdle(Host.IdleSeconds);
-        System.Console.WriteLine("DBG loads " + loads + " " + Host.Screen());
-        foreach (string f in System.IO.Directory.GetFiles(Application.persistentDataPath + "/match")) System.Console.WriteLine("DBG " + f + " " + MatchRecorder.LoadRecord(f).events.Count);
+        Game.Run("HistoryPanel.Init");
+        Object.FindObjectOfType<HistoryItem>().Click();
+        Object.FindObjectOfType<HistoryPanel>().PlayMatchHistory();
+        Assert.Equal(fought, Outcome());
+
+        // After the replay the warband screen shows.
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("warband"));
         Game.AssertNoException();
     }
 
