@@ -193,6 +193,9 @@ public class InjuryRulesTests
         Assert.Equal(gold + 15, warband.gold);
         Assert.NotNull(warband.GetStashItem("human_sword_1"));
 
+        // The win counts towards the rate request.
+        Assert.Equal(1, PlayerPrefs.GetInt("winCount"));
+
         BattleResult dead = ResultsPanel.GetBattleResult(1);
         Assert.True(dead.dead && recruit.dead);
         Assert.Equal(0, dead.xp);

@@ -233,23 +233,25 @@ public class ResultsTests
         {
             return;
         }
-        BattleTests.PlaceMap(scene, mode);
-        foreach (Spawn spawn in Object.FindObjectsOfType<Spawn>())
-        {
-            spawn.name = spawn.defender ? "PlayerSpawn" : "EnemySpawn";
-        }
         new GameObject("MessageDisplay").AddComponent<MessageDisplay>();
         GameObject narrative = Object.Instantiate(Engine.CreatePlaceholder("Narrative"));
         narrative.tag = "Narrative";
         narrative.GetComponent<TutorialText>();
-        foreach (string name in new[] { "TutorialNPCDialog", "TutorialPlayerDialog", "Blocker", "MoveHint" })
+        foreach (string name in new[] { "TutorialNPCDialog", "TutorialPlayerDialog", "Blocker", "MoveHint", "HitDisplay", "InfoDisplay" })
         {
             Object.Instantiate(Engine.CreatePlaceholder(name)).name = name;
+        }
+        BattleTests.PlaceMap(scene, mode);
+        foreach (Spawn spawn in Object.FindObjectsOfType<Spawn>())
+        {
+            // A bar room: both sides start a few steps apart.
+            spawn.name = spawn.defender ? "PlayerSpawn" : "EnemySpawn";
+            spawn.transform.position = new Vector3(0f, 0f, spawn.defender ? 0f : 4f);
         }
     }
 
     [Fact]
-    public void TheTutorialBattleIsFoughtAndTheTutorialGoesOn() => Sandbox.Run(typeof(ResultsTests), nameof(TutorialBattleBody));
+    public void TheTutorialBattleOpensWithItsIntroAndScriptedFirstMoves() => Sandbox.Run(typeof(ResultsTests), nameof(TutorialBattleBody));
 
     public static void TutorialBattleBody()
     {
@@ -265,26 +267,34 @@ public class ResultsTests
         Assert.True(TutorialManager.Continue());
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.True(Game.SceneLoaded("barfight"));
+        BattleController battle = Object.FindObjectOfType<BattleController>();
+        Assert.IsType<TutorialPlayer>(battle.GetPlayer(1));
+        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
+
+        // The intro: the narrative, then the guide, the player and the enemy speak in turn.
         GameObject.FindGameObjectWithTag("Narrative").GetComponent<TutorialText>().OnClick();
         Engine.RunUntilIdle(Host.IdleSeconds);
         CharacterDialog npc = GameObject.Find("TutorialNPCDialog").GetComponent<CharacterDialog>();
         CharacterDialog player = GameObject.Find("TutorialPlayerDialog").GetComponent<CharacterDialog>();
         foreach (CharacterDialog dialog in new[] { npc, player, npc, player, npc })
         {
-            System.Console.WriteLine("DBG " + Host.Screen());
+            Assert.Equal(GameState.Intro, battle.GetState());
             dialog.OnClick();
             Engine.RunUntilIdle(Host.IdleSeconds);
         }
-        BattleController battle = Object.FindObjectOfType<BattleController>();
-        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
-        System.Console.WriteLine("DBG " + battle.GetState() + " " + battle.GetRuleset().ActivePlayer + Host.Screen());
+
+        // The enemy's scripted move and shot, then the guide shows the player where to walk.
+        Assert.Equal(GameState.Playing, battle.GetState());
+        Assert.Equal(new Vector3(-1f, 0f, -1f), battle.GetPlayer(1).characters[0].position);
+        Assert.Same(local, battle.GetRuleset().ActivePlayer);
         npc.OnClick();
         Engine.RunUntilIdle(Host.IdleSeconds);
         local.Pick(null, new Vector3(-5f, 0f, 3f));
         Engine.RunUntilIdle(Host.IdleSeconds);
         local.MoveAction();
         Engine.RunUntilIdle(Host.IdleSeconds);
-        System.Console.WriteLine("DBG " + battle.GetState() + " " + battle.GetRuleset().ActivePlayer + " " + local.characters[0].position + Host.Screen());
+        Assert.Equal(new Vector3(-5f, 0f, 3f), local.characters[0].position);
+        Assert.Contains("Miss", Host.Screen());
         Game.AssertNoException();
     }
 
