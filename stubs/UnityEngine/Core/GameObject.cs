@@ -235,7 +235,14 @@ namespace UnityEngine
         {
             List<Component> found = new List<Component>();
             CollectInChildren(type, includeInactive, found, true);
-            return found.Count > 0 ? found[0] : AddIfPlaceholder(type);
+            if (found.Count > 0 || !includeInactive || !placeholder)
+            {
+                return found.Count > 0 ? found[0] : AddIfPlaceholder(type);
+            }
+            // One looked for among inactive children too is held by a child, as it may switch itself off.
+            GameObject child = new GameObject(type.Name, transformRef, true);
+            child.placeholder = true;
+            return child.AddIfPlaceholder(type);
         }
 
         public Component GetComponentInChildren(Type type)
