@@ -166,6 +166,11 @@ public class StoreTests
         Assert.Equal("warband_middenheim", panel.purchasePanel.title.text);
         Assert.Equal("100", panel.purchasePanel.fateButton.GetComponentInChildren<Text>().text);
 
+        // Unpaid for money, then bought with the fate the test gave.
+        Game.Run("WarbandPurchasePanel.Purchase");
+        Assert.Equal(Localisation.GetString("t.iap.dialog.declined"), DialogMessage());
+        Assert.Equal(WarbandType.Reikland, PlayerData.GetWarbands());
+        Game.Run("DialogBox.Close");
         Game.Run("WarbandPurchasePanel.PurchaseWithFate");
         Assert.Equal(0, account.Fate);
         Assert.Equal(WarbandType.Reikland | WarbandType.Middenheim, PlayerData.GetWarbands());
