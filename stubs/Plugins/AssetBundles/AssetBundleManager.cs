@@ -12,7 +12,7 @@ namespace AssetBundles
     /// Bundles are folders under StreamingAssets/AssetBundles: asset A of bundle B is the file
     /// B/A.json or B/A.txt. A TextAsset request gives the file's text; a ScriptableObject request
     /// fills a new instance with JsonUtility (a top-level "$type" names a subclass of the asked
-    /// type); a GameObject request gives a placeholder prefab and needs no file. The manifest in
+    /// type; its empty model fields get placeholder prefabs); a GameObject request gives a placeholder prefab and needs no file. The manifest in
     /// the platform bundle lists the bundle folders. Loaded assets are kept, so loading the same
     /// asset again gives the same object.
     /// </summary>
@@ -259,6 +259,14 @@ namespace AssetBundles
                 ScriptableObject scriptable = ScriptableObject.CreateInstance(assetType);
                 JsonUtility.FromJsonOverwrite(text, scriptable);
                 scriptable.name = asset;
+                // Models are not stored either: each model field the file leaves empty gets a placeholder prefab.
+                foreach (System.Reflection.FieldInfo field in assetType.GetFields())
+                {
+                    if (field.FieldType == typeof(GameObject) && field.GetValue(scriptable) == null)
+                    {
+                        field.SetValue(scriptable, Engine.CreatePlaceholder(bundle + "/" + asset + "/" + field.Name));
+                    }
+                }
                 return scriptable;
             }
 

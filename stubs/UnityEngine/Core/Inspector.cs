@@ -1,5 +1,6 @@
 // Part of the stand-in engine: the inspector values that scenes and prefabs would hold (not in the repository).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -13,7 +14,8 @@ namespace UnityEngine
     /// field. A number given for an array or list of engine objects is a count of blank placeholders; any other
     /// value is read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component
     /// that its placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
-    /// "$closingClips" lists the animation clips whose last key deactivates the animated object.
+    /// "$closingClips" lists the animation clips whose last key deactivates the animated object; "$scenes" lists
+    /// per scene name the objects the scene holds.
     /// </summary>
     internal static class Inspector
     {
@@ -71,6 +73,38 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>
+        /// Creates the objects that "$scenes" lists for a scene being loaded: each has a name, a tag and its
+        /// project components keyed by type name with their field values, which are set before Awake.
+        /// </summary>
+        internal static void FillScene(string scene)
+        {
+            JsonElement scenes;
+            JsonElement objects;
+            if (!Entries.TryGetValue("$scenes", out scenes) || !scenes.TryGetProperty(scene, out objects))
+            {
+                return;
+            }
+            foreach (JsonElement entry in objects.EnumerateArray())
+            {
+                GameObject go = new GameObject(entry.GetProperty("name").GetString());
+                go.SetActive(false);
+                foreach (JsonProperty property in entry.EnumerateObject())
+                {
+                    if (property.Name == "tag")
+                    {
+                        go.tag = property.Value.GetString();
+                    }
+                    else if (property.Name != "name")
+                    {
+                        Component c = go.AddComponent(Placeholders.GameType(property.Name, typeof(Component)));
+                        JsonUtility.FromJsonOverwrite(property.Value.GetRawText(), c);
+                    }
+                }
+                go.SetActive(true);
+            }
+        }
+
         /// <summary>Sets the fields that inspector.json gives for the component's type (and its base types).</summary>
         internal static void Apply(Component component, HashSet<Type> chain)
         {
@@ -107,6 +141,42 @@ namespace UnityEngine
                 if (values.Length > 0)
                 {
                     JsonUtility.FromJsonOverwrite(values.Append('}').ToString(), component);
+                    FillNested(component, component, JsonDocument.Parse(values.ToString()).RootElement, component.GetType().Name, chain);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Inside a value read from JSON (a list of [Serializable] items, say), a string given for a field of an
+        /// engine-object type names the project component that a placeholder child for it holds.
+        /// </summary>
+        private static void FillNested(Component component, object value, JsonElement json, string name, HashSet<Type> chain)
+        {
+            if (json.ValueKind == JsonValueKind.Array && value is IList list)
+            {
+                for (int i = 0; i < list.Count && i < json.GetArrayLength(); i++)
+                {
+                    FillNested(component, list[i], json[i], name + i, chain);
+                }
+            }
+            else if (json.ValueKind == JsonValueKind.Object && value != null)
+            {
+                foreach (FieldInfo field in SerializationRules.SerializedFields(value.GetType()))
+                {
+                    JsonElement given;
+                    if (!json.TryGetProperty(field.Name, out given))
+                    {
+                        continue;
+                    }
+                    if (typeof(Object).IsAssignableFrom(field.FieldType) && given.ValueKind == JsonValueKind.String)
+                    {
+                        Type type = Placeholders.GameType(given.GetString(), field.FieldType) ?? field.FieldType;
+                        field.SetValue(value, Placeholders.NewValue(component, type, name + "." + field.Name, chain));
+                    }
+                    else if (!typeof(Object).IsAssignableFrom(field.FieldType))
+                    {
+                        FillNested(component, field.GetValue(value), given, name + "." + field.Name, chain);
+                    }
                 }
             }
         }

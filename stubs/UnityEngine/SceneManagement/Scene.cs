@@ -16,7 +16,7 @@ namespace UnityEngine.SceneManagement
         }
     }
 
-    /// <summary>A handle on a scene record; scene files are not written, a scene holds what code creates in it.</summary>
+    /// <summary>A handle on a scene record; scene files are not written, a scene holds what code creates in it and the objects inspector.json lists for it.</summary>
     public struct Scene
     {
         internal readonly SceneRecord record;

@@ -7,7 +7,8 @@ namespace UnityEngine.SceneManagement
     /// <summary>
     /// Scenes as records. The engine starts with one empty active scene, "boot". Loads and unloads happen at
     /// the start of the next frame (LoadScene too, as in Unity); a single load destroys every root object
-    /// not kept by DontDestroyOnLoad and unloads the other scenes; an additive load adds a scene.
+    /// not kept by DontDestroyOnLoad and unloads the other scenes; an additive load adds a scene. A loaded scene holds
+    /// the objects that inspector.json lists for it.
     /// </summary>
     public static class SceneManager
     {
@@ -159,6 +160,10 @@ namespace UnityEngine.SceneManagement
                     Unload(record);
                 }
             }
+            SceneRecord current = active;
+            active = scene;
+            Inspector.FillScene(name);
+            active = current;
             UnityAction<Scene, LoadSceneMode> handler = sceneLoaded;
             if (handler != null)
             {
