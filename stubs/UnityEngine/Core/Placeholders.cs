@@ -24,7 +24,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Gives each null public or [SerializeField] field of a project component whose type is a GameObject,
-        /// a Component, a ScriptableObject or an asset a placeholder. Types already being filled up the chain stay null.
+        /// a Component, a ScriptableObject or an asset a placeholder. A component type already being filled up the chain
+        /// gets that component; other types already being filled stay null.
         /// </summary>
         internal static void Fill(Component component, HashSet<Type> chain)
         {
@@ -60,6 +61,15 @@ namespace UnityEngine
                     {
                         GameObject child = NewChild(component, name);
                         return type == typeof(Transform) ? child.transformRef : child.AddComponentInternal(type, inner);
+                    }
+                    // A reference back up the chain points at the component being filled there, as the scene's would.
+                    for (Transform t = component.transform; inner != null && t != null; t = t.parent)
+                    {
+                        Component up = t.gameObject.FindComponent(type);
+                        if (up != null)
+                        {
+                            return up;
+                        }
                     }
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))

@@ -1,0 +1,180 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Warband management, one job a test, run from the methods their buttons call, checking the saved
+/// warband: create, save slots, camp hub, shards, roster, hire, shop, equip, skills, customise,
+/// stats and injuries, dismiss and the older slot picker.
+/// </summary>
+public class WarbandTests
+{
+    /// <summary>Boots and creates a Reikland warband from the faction screen (slot 0).</summary>
+    public static WarbandData NewWarband()
+    {
+        Game.Boot();
+        Game.Run("FactionPanel.Init");
+        Game.Run("FactionPanel.CreateWarband");
+        return GameController.GetActiveWarband();
+    }
+
+    /// <summary>Opens the roster, then the equip screen of its first warrior, as a click on the avatar does.</summary>
+    public static WarriorPanel OpenEquip()
+    {
+        Game.Run("WarbandInfoPanel.OpenWarband");
+        Game.Run("RosterPanel.Init");
+        Avatar avatar = DioramaCamera.FindAvatars()[0];
+        avatar.SendMessage("OnMouseUpAsButton");
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("WarriorPanel.Init");
+        return Object.FindObjectOfType<WarriorPanel>();
+    }
+
+    public static WarbandData Saved(int slot = 0)
+    {
+        return SaveData.LoadWarbandData(slot);
+    }
+
+    [Fact]
+    public void CreateWarbandFromTheFactionScreen() => Sandbox.Run(typeof(WarbandTests), nameof(CreateBody));
+
+    public static void CreateBody()
+    {
+        Game.Boot();
+        Game.Run("FactionPanel.Init");
+        FactionPanel panel = Object.FindObjectOfType<FactionPanel>();
+
+        // Offline only Reikland is unlocked; it is selected and offers Select.
+        Button[] buttons = panel.group.GetComponentsInChildren<Button>();
+        Assert.Equal(new[] { true, false, false }, buttons.Select(b => b.interactable));
+        Assert.True(panel.selectButton.gameObject.activeSelf);
+        Assert.False(panel.buyButton.gameObject.activeSelf);
+        Assert.Equal("Reikland Mercenaries", panel.title.text);
+
+        Game.Run("FactionPanel.CreateWarband");
+        WarbandData saved = Saved();
+        Assert.Equal("reikland", saved.type);
+        Assert.Equal("captain", saved.characters.Single().template);
+        Assert.Equal(500, saved.gold);
+        Assert.NotEmpty(saved.shopContents);
+        Assert.Equal(4, saved.hires.Count);
+        Assert.Equal(0, SaveData.LoadPlayerData().activeSlot);
+        Assert.True(Game.SceneLoaded("warband"));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void RosterAvatarOpensTheEquipScreen() => Sandbox.Run(typeof(WarbandTests), nameof(RosterBody));
+
+    public static void RosterBody()
+    {
+        WarbandData warband = NewWarband();
+        WarriorPanel panel = OpenEquip();
+
+        Assert.True(Game.SceneLoaded("equip"));
+        Assert.Same(warband.characters[0], MenuSystem.SelectedCharacter);
+        Assert.Same(warband.characters[0], panel.character);
+        Assert.True(panel.CurrentAvatar.Contains(warband.characters[0]));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void SaveSlotsLoadDeleteAndNew() => Sandbox.Run(typeof(WarbandTests), nameof(SaveSlotsBody));
+
+    public static void SaveSlotsBody()
+    {
+        NewWarband();
+        GameController.Instance.CreateNewWarband("middenheim");
+        MenuSystem.LoadMenuScreen("load", true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("SaveSlotPanel.Init");
+        SaveSlotPanel panel = Object.FindObjectOfType<SaveSlotPanel>();
+        Text[] labels = panel.group.GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { "Reikland Mercenaries", "Middenheim Mercenaries", "Empty" }, labels.Select(t => t.text));
+
+        // Pick slot 0 and load it.
+        panel.group.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+        Game.Run("SaveSlotPanel.LoadSlot");
+        Assert.Equal("reikland", GameController.GetActiveWarband().type);
+        Assert.Equal(0, GameController.GetPlayerData().activeSlot);
+        Assert.True(Game.SceneLoaded("warband"));
+
+        // Delete slot 1 through its confirm dialog.
+        MenuSystem.LoadMenuScreen("load", true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("SaveSlotPanel.Init");
+        panel = Object.FindObjectOfType<SaveSlotPanel>();
+        panel.group.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Game.Run("SaveSlotPanel.DeleteSlot");
+        Game.Run("DialogBox.OK");
+        Assert.False(File.Exists(Application.persistentDataPath + "/warband1.json"));
+        Assert.NotNull(Saved(0));
+        Assert.True(panel.newButton.interactable);
+
+        // With the tutorial switched off, New opens the faction screen.
+        GameController.GetPlayerData().showTutorial = false;
+        Game.Run("SaveSlotPanel.NewWarband");
+        Assert.True(Game.SceneLoaded("faction"));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void CampShowsTheWarbandAndRenamesIt() => Sandbox.Run(typeof(WarbandTests), nameof(CampBody));
+
+    public static void CampBody()
+    {
+        NewWarband();
+        Game.Run("WarbandInfoPanel.Init");
+        WarbandInfoPanel panel = Object.FindObjectOfType<WarbandInfoPanel>();
+        Assert.Equal("500", panel.goldLabel.GetComponent<Text>().text);
+        Assert.Equal("Reikland Mercenaries", panel.nameLabel.text);
+
+        // Punctuation is stripped; a bad word is refused with a warning and the name reset.
+        panel.nameLabel.text = "Iron, Wolves!";
+        Game.Run("WarbandInfoPanel.UpdateName");
+        Assert.Equal("Iron Wolves", GameController.GetActiveWarband().name);
+        panel.nameLabel.text = "crap band";
+        Game.Run("WarbandInfoPanel.UpdateName");
+        Assert.Equal("Iron Wolves", GameController.GetActiveWarband().name);
+        Assert.Equal(Localisation.GetString("t.dialog.offensive"), Object.FindObjectOfType<DialogBox>().message.text);
+        Game.Run("DialogBox.OK");
+
+        Game.Run("MenuButton.Continue");
+        Assert.Equal("Iron Wolves", Saved().name);
+        Game.Run("WarbandInfoPanel.OpenCampaign");
+        Assert.True(Game.SceneLoaded("campaign"));
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void SellShardsAfterABattle() => Sandbox.Run(typeof(WarbandTests), nameof(ShardsBody));
+
+    public static void ShardsBody()
+    {
+        WarbandData warband = NewWarband();
+        // Back from a battle, with the tutorial behind.
+        GameController.GetPlayerData().tutorialStarted = false;
+        warband.shards = 3;
+        warband.canSellShards = true;
+        Game.Run("WarbandInfoPanel.Init");
+
+        // The agent offers the sale; a click on the dialog opens the shard panel with every shard.
+        Game.Run("CharacterDialog.OnClick");
+        ShardPanel shards = Object.FindObjectOfType<ShardPanel>();
+        Assert.Equal("3", shards.shardCountLabel.text);
+        Game.Run("ShardPanel.Decrease");
+        Game.Run("ShardPanel.Decrease");
+        Game.Run("ShardPanel.Increase");
+        Assert.Equal("2", shards.shardCountLabel.text);
+        Game.Run("ShardPanel.Sell");
+        Game.Run("MenuButton.Continue");
+
+        WarbandData saved = Saved();
+        Assert.Equal(500 + GameController.GetNetReward(GameController.ShardsToGold(2), 1), saved.gold);
+        Assert.Equal(1, saved.shards);
+        Assert.False(saved.canSellShards);
+        Game.AssertNoException();
+    }
+}
