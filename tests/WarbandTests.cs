@@ -177,4 +177,101 @@ public class WarbandTests
         Assert.False(saved.canSellShards);
         Game.AssertNoException();
     }
+
+    /// <summary>Clicks a button of the loadout: a slot (by slot) or an item of the list (by name).</summary>
+    public static void Click(LoadoutPanel loadout, ItemSlot slot)
+    {
+        loadout.loadoutGroup.GetComponentsInChildren<SlotItemButton>().First(b => b.GetSlot() == slot).Click();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+    }
+
+    public static void Click(LoadoutPanel loadout, string item)
+    {
+        loadout.inventoryGroup.GetComponentsInChildren<InventoryItemButton>().First(b => b.Item == item).Click();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+    }
+
+    [Fact]
+    public void HireAWarriorForGold() => Sandbox.Run(typeof(WarbandTests), nameof(HireBody));
+
+    public static void HireBody()
+    {
+        WarbandData warband = NewWarband();
+        MenuSystem.LoadMenuScreen("hire", true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("HirePanel.Init");
+        HirePanel panel = Object.FindObjectOfType<HirePanel>();
+        Game.Run("HirePanel.NextCharacter");
+        Game.Run("HirePanel.PreviousCharacter");
+        CharacterData offer = warband.hires[0];
+        int cost = WarbandTemplate.Instance.GetWarbandTemplate(WarbandType.Reikland).GetWarriorTemplate(offer.template).cost;
+        Assert.Equal(Localisation.GetString("t.hire.label.hire", new System.Collections.Generic.Dictionary<string, object> { { "cost", cost } }),
+            panel.hireButton.GetComponentInChildren<Text>().text);
+
+        Game.Run("HirePanel.AddNewCharacter");
+        Game.Run("DialogBox.OK");
+        Game.Run("MenuButton.Continue");
+        WarbandData saved = Saved();
+        Assert.Equal(500 - cost, saved.gold);
+        Assert.Equal(offer.name, saved.characters[1].name);
+        Assert.Equal(3, saved.hires.Count);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void ShopBuysAndSells() => Sandbox.Run(typeof(WarbandTests), nameof(ShopBody));
+
+    public static void ShopBody()
+    {
+        NewWarband();
+        MenuSystem.LoadMenuScreen("shop", true);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("ShopPanel.Init");
+        Game.Run("ShopPanel.SelectItem human_shield_1");
+        Game.Run("ShopPanel.Buy");
+        Game.Run("ShopPanel.SelectItem human_axe_1");
+        Game.Run("ShopPanel.Buy");
+        Game.Run("ShopPanel.Sell");
+        Game.Run("MenuButton.Continue");
+
+        // Bought at the shop's price, sold at half the list price; bought items leave the stock.
+        WarbandData saved = Saved();
+        Assert.Equal(500 - 10 - 15 + 8, saved.gold);
+        Assert.Equal(new[] { "human_shield_1" }, saved.stash.Select(i => i.name));
+        Assert.DoesNotContain(saved.shopContents, i => i.name == "human_shield_1" || i.name == "human_axe_1");
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void EquipBuysFromTheLoadoutAndRemoves() => Sandbox.Run(typeof(WarbandTests), nameof(EquipBody));
+
+    public static void EquipBody()
+    {
+        NewWarband();
+        OpenEquip();
+        Game.Run("WarriorPanel.OpenLoadout");
+        LoadoutPanel loadout = Object.FindObjectOfType<LoadoutPanel>();
+
+        // Buy an axe for the right hand; the sword goes to the stash.
+        Click(loadout, ItemSlot.RightHand);
+        Click(loadout, "human_axe_1");
+        Assert.True(loadout.buyButton.gameObject.activeSelf);
+        Game.Run("LoadoutPanel.Action");
+        Game.Run("DialogBox.OK");
+
+        // Take the buckler off.
+        Click(loadout, ItemSlot.LeftHand);
+        Click(loadout, "human_buckler_1");
+        Assert.True(loadout.removeButton.gameObject.activeSelf);
+        Game.Run("LoadoutPanel.ActionRemoveItem");
+        Game.Run("MenuButton.Continue");
+
+        WarbandData saved = Saved();
+        Assert.Equal(485, saved.gold);
+        Assert.Equal("human_axe_1", saved.characters[0].items.GetSlotItem(ItemSlot.RightHand));
+        Assert.Equal("", saved.characters[0].items.GetSlotItem(ItemSlot.LeftHand));
+        Assert.Equal(new[] { "human_sword_1", "human_buckler_1" }, saved.stash.Select(i => i.name));
+        Game.AssertNoException();
+    }
 }
+

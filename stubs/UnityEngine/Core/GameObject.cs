@@ -198,11 +198,21 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>On a placeholder, a missing addable component is added (the prefab would have held it).</summary>
+        /// <summary>
+        /// On a placeholder, a missing addable component is added (the prefab would have held it), unless the
+        /// object holds another kind of the same project base class: the prefab is that kind.
+        /// </summary>
         private Component AddIfPlaceholder(Type type)
         {
             if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
             {
+                for (Type b = type.BaseType; b != null && Placeholders.IsGameType(b); b = b.BaseType)
+                {
+                    if (FindComponent(b) != null)
+                    {
+                        return null;
+                    }
+                }
                 return AddComponentInternal(type, null);
             }
             return null;
