@@ -11,11 +11,12 @@ using Xunit;
 /// </summary>
 public class WarbandTests
 {
-    /// <summary>Boots and creates a Reikland warband from the faction screen (slot 0).</summary>
+    /// <summary>Boots and creates a Reikland warband from the faction screen (slot 0), tutorial switched off.</summary>
     public static WarbandData NewWarband()
     {
         Game.Boot();
         Game.Run("FactionPanel.Init");
+        GameController.GetPlayerData().showTutorial = false;
         Game.Run("FactionPanel.CreateWarband");
         return GameController.GetActiveWarband();
     }
@@ -114,7 +115,6 @@ public class WarbandTests
         Assert.True(panel.newButton.interactable);
 
         // With the tutorial switched off, New opens the faction screen.
-        GameController.GetPlayerData().showTutorial = false;
         Game.Run("SaveSlotPanel.NewWarband");
         Assert.True(Game.SceneLoaded("faction"));
         Game.AssertNoException();
@@ -154,8 +154,7 @@ public class WarbandTests
     public static void ShardsBody()
     {
         WarbandData warband = NewWarband();
-        // Back from a battle, with the tutorial behind.
-        GameController.GetPlayerData().tutorialStarted = false;
+        // Back from a battle.
         warband.shards = 3;
         warband.canSellShards = true;
         Game.Run("WarbandInfoPanel.Init");
@@ -273,5 +272,110 @@ public class WarbandTests
         Assert.Equal(new[] { "human_sword_1", "human_buckler_1" }, saved.stash.Select(i => i.name));
         Game.AssertNoException();
     }
-}
 
+    /// <summary>Clicks the skill button of that id in the open tree.</summary>
+    public static void ClickSkill(SkillsPanel skills, string id)
+    {
+        skills.skillGroup.GetComponentsInChildren<Button>().First(b => b.name == id).onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+    }
+
+    [Fact]
+    public void LearnASkill() => Sandbox.Run(typeof(WarbandTests), nameof(SkillsBody));
+
+    public static void SkillsBody()
+    {
+        WarbandData warband = NewWarband();
+        // A level-up has given the captain two points.
+        warband.characters[0].points = 2;
+        OpenEquip();
+        Game.Run("WarriorPanel.OpenSkills");
+        SkillsPanel skills = Object.FindObjectOfType<SkillsPanel>();
+        Assert.Equal(Localisation.GetString("t.skills.title.combat"), skills.title.text);
+
+        ClickSkill(skills, "combat1");
+        Assert.True(skills.unlockButton.interactable);
+        Game.Run("SkillsPanel.UnlockSkill");
+        Game.Run("MenuButton.Continue");
+
+        CharacterData saved = Saved().characters[0];
+        Assert.Contains("combat1", saved.skills);
+        Assert.Equal(1, saved.points);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void CustomiseNickAndColour() => Sandbox.Run(typeof(WarbandTests), nameof(CustomiseBody));
+
+    public static void CustomiseBody()
+    {
+        NewWarband();
+        OpenEquip();
+        Game.Run("WarriorPanel.OpenCustomise");
+        CustomisePanel panel = Object.FindObjectOfType<CustomisePanel>();
+        panel.nameInput.text = "Red-Hand!";
+        Game.Run("CustomisePanel.UpdateName");
+        panel.UpdateColor(Color.red);
+        Game.Run("MenuButton.Continue");
+
+        CharacterData saved = Saved().characters[0];
+        Assert.Equal("RedHand", saved.nick);
+        Assert.Equal(Color.red, saved.customColors[0].ToColor());
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void StatsRankAndInjuriesShowTheirBreakdown() => Sandbox.Run(typeof(WarbandTests), nameof(StatsBody));
+
+    public static void StatsBody()
+    {
+        WarbandData warband = NewWarband();
+        warband.characters[0].injury = 2;
+        WarriorPanel panel = OpenEquip();
+        WarriorStatsPanel stats = panel.statsPanel;
+
+        // A stat's button opens its breakdown; the rank item opens the rank panel.
+        stats.statItems[(int)Characteristic.Strength].item.GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(stats.statInfoPanel.gameObject.activeSelf);
+        Assert.Equal(Localisation.GetString("t.stat.label.strength"), stats.statInfoPanel.labelText.text);
+        Game.Run("WarriorStatsPanel.RankItemPressed");
+        Assert.True(stats.rankInfoPanel.gameObject.activeSelf);
+
+        Game.Run("WarriorPanel.OpenInjury");
+        Text[] lines = panel.injuryPanel.injuryGroup.GetComponentsInChildren<Text>();
+        Assert.Equal(Localisation.GetString("t.injury.outmulti", new System.Collections.Generic.Dictionary<string, object> { { "count", 2 } }), lines.Single().text);
+        Assert.True(panel.injuryPanel.healButton.gameObject.activeSelf);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void DismissTheLeaderPromotesTheNext() => Sandbox.Run(typeof(WarbandTests), nameof(DismissBody));
+
+    public static void DismissBody()
+    {
+        // A warband of the captain, a hired warrior and a second warrior of the Leader type.
+        WarbandData warband = NewWarband();
+        CharacterData recruit = warband.AddCharacter(warband.hires[0]);
+        warband.AddToWarband(recruit);
+        CharacterData heir = warband.AddCharacter(WarbandTemplate.Instance.GenerateCharacter("reikland", "captain"));
+        warband.AddToWarband(heir);
+        OpenEquip();
+        Game.Run("WarriorPanel.NextCharacter");
+        Assert.Same(recruit, Object.FindObjectOfType<WarriorPanel>().character);
+        Game.Run("WarriorPanel.PreviousCharacter");
+
+        Game.Run("WarriorPanel.FireWarrior");
+        Game.Run("DialogBox.OK");
+        Assert.Equal(Localisation.GetString("t.results.msg.promotion", new System.Collections.Generic.Dictionary<string, object> { { "name", heir.GetName() } }),
+            Object.FindObjectOfType<DialogBox>().message.text);
+        Game.Run("DialogBox.OK");
+        Assert.True(Game.SceneLoaded("roster"));
+        Game.Run("MenuButton.Continue");
+
+        WarbandData saved = Saved();
+        Assert.Equal(new[] { recruit.name, heir.name }, saved.characters.Select(c => c.name));
+        Assert.Equal(new[] { false, true }, saved.characters.Select(c => c.leader));
+        Game.AssertNoException();
+    }
+}
