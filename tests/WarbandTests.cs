@@ -1,7 +1,9 @@
+using Environment = System.Environment;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using DeltaDNA;
 using Xunit;
 
 /// <summary>
@@ -377,5 +379,72 @@ public class WarbandTests
         Assert.Equal(new[] { recruit.name, heir.name }, saved.characters.Select(c => c.name));
         Assert.Equal(new[] { false, true }, saved.characters.Select(c => c.leader));
         Game.AssertNoException();
+    }
+
+    [Fact]
+    public void FateHiresSwordsAndHealsOnline() => Sandbox.Run(typeof(WarbandTests), nameof(FateBody));
+
+    public static void FateBody()
+    {
+        GameServer server = GameServer.Start();
+        Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+        try
+        {
+            // Signed in, a new account owns Reikland only: Middenheim can be picked and shows Buy.
+            Game.Boot();
+            Game.Run("StartPanel.Continue");
+            Game.Run("FactionPanel.Init");
+            FactionPanel faction = Object.FindObjectOfType<FactionPanel>();
+            Button[] buttons = faction.group.GetComponentsInChildren<Button>();
+            Assert.All(buttons, b => Assert.True(b.interactable));
+            buttons[1].onClick.Invoke();
+            Engine.RunUntilIdle(Host.IdleSeconds);
+            Assert.True(faction.buyButton.gameObject.activeSelf);
+            Assert.False(faction.selectButton.gameObject.activeSelf);
+            buttons[0].onClick.Invoke();
+            GameController.GetPlayerData().showTutorial = false;
+            Game.Run("FactionPanel.CreateWarband");
+
+            // With more than three warriors a hired sword is offered, for fate.
+            WarbandData warband = GameController.GetActiveWarband();
+            for (int i = 0; i < 3; i++)
+            {
+                warband.AddToWarband(warband.AddCharacter(warband.hires[i]));
+            }
+            HirePanel.GenerateCharacters(warband);
+            CharacterData sword = warband.hires[0];
+            MenuSystem.LoadMenuScreen("hire", true);
+            Engine.RunUntilIdle(Host.IdleSeconds);
+            Game.Run("HirePanel.Init");
+            Game.Run("HirePanel.AddNewCharacter");
+            Game.Run("DialogBox.OK");
+            Assert.NotNull(Object.FindObjectOfType<IAPPanel>());
+            Assert.DoesNotContain(sword, warband.characters);
+
+            Account account = server.GetAccount(DDNA.Instance.UserID);
+            server.GiveFate(DDNA.Instance.UserID, 20);
+            Game.Run("HirePanel.AddNewCharacter");
+            Game.Run("DialogBox.OK");
+            int fateCost = warband.GetTemplate().GetWarriorTemplate(sword.template).fateCost;
+            Assert.Equal(20 - fateCost, account.Fate);
+
+            // Heal the captain's injury from the injury panel.
+            warband.characters[0].injury = 1;
+            OpenEquip();
+            Game.Run("WarriorPanel.OpenInjury");
+            Game.Run("HealButton.TryHeal");
+            Assert.Equal(19 - fateCost, account.Fate);
+            Game.Run("MenuButton.Continue");
+
+            WarbandData saved = Saved();
+            Assert.Equal(WarriorType.HiredSword, saved.characters[4].type);
+            Assert.Equal(0, saved.characters[0].injury);
+            Game.AssertNoException();
+        }
+        finally
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable("GAME_API_URL", null);
+        }
     }
 }
