@@ -447,4 +447,49 @@ public class WarbandTests
             Environment.SetEnvironmentVariable("GAME_API_URL", null);
         }
     }
+
+    [Fact]
+    public void OlderSlotPickerAssignsEditsAndSwaps() => Sandbox.Run(typeof(WarbandTests), nameof(SlotPickerBody));
+
+    public static void SlotPickerBody()
+    {
+        WarbandData warband = NewWarband();
+        CharacterData recruit = warband.AddCharacter(warband.hires[0]);
+        Game.Run("WarbandSelectPanel.Init");
+        WarbandSelectPanel panel = Object.FindObjectOfType<WarbandSelectPanel>();
+        WarriorButton[] slots = panel.warbandGroup.GetComponentsInChildren<WarriorButton>();
+        Assert.Equal(8, slots.Length);
+
+        // An empty slot opens the warrior list; picking the recruit puts it in that slot.
+        slots[2].Select();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        CharacterButton pick = panel.selectPanel.group.GetComponentsInChildren<CharacterButton>().First(b => b.data == recruit);
+        pick.Click();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Equal(recruit.GetName(), slots[2].nameLabel.text);
+        Assert.False(panel.selectPanel.gameObject.activeSelf);
+
+        // Dragging one roster button onto another slot swaps their warriors (slots and buttons as a scene holds them).
+        RosterButton[] buttons = new RosterButton[2];
+        RosterSlot[] rosterSlots = new RosterSlot[2];
+        for (int i = 0; i < 2; i++)
+        {
+            rosterSlots[i] = ((GameObject)Object.Instantiate(Resources.Load("RosterSlot"))).GetComponent<RosterSlot>();
+            buttons[i] = ((GameObject)Object.Instantiate(Resources.Load("RosterButton"))).GetComponent<RosterButton>();
+            buttons[i].transform.SetParent(rosterSlots[i].transform, false);
+            buttons[i].Init(RosterButtonType.Warband, i);
+            buttons[i].SetupCharacter(warband.characters[i]);
+        }
+        buttons[0].OnBeginDrag(null);
+        rosterSlots[1].OnDrop(null);
+        buttons[0].OnEndDrag(null);
+        Assert.Same(recruit, buttons[0].Data);
+        Assert.Equal(0, recruit.slot);
+
+        buttons[0].Edit();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Same(recruit, MenuSystem.SelectedCharacter);
+        Assert.True(Game.SceneLoaded("equip"));
+        Game.AssertNoException();
+    }
 }
