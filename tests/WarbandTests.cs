@@ -233,6 +233,7 @@ public class WarbandTests
         Game.Run("ShopPanel.SelectItem human_axe_1");
         Game.Run("ShopPanel.Buy");
         Game.Run("ShopPanel.Sell");
+        Assert.Contains("text: 483", Host.Screen());
         Game.Run("MenuButton.Continue");
 
         // Bought at the shop's price, sold at half the list price; bought items leave the stock.

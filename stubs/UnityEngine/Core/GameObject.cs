@@ -245,7 +245,14 @@ namespace UnityEngine
         {
             List<Component> found = new List<Component>();
             CollectInChildren(type, includeInactive, found, true);
-            return found.Count > 0 ? found[0] : AddIfPlaceholder(type);
+            if (found.Count > 0 || !placeholder || !includeInactive)
+            {
+                return found.Count > 0 ? found[0] : AddIfPlaceholder(type);
+            }
+            // Looked for among inactive children too: the prefab holds it on a child of its own.
+            GameObject child = new GameObject(type.Name, transformRef, true);
+            child.placeholder = true;
+            return child.AddIfPlaceholder(type);
         }
 
         public Component GetComponentInChildren(Type type)
