@@ -17,7 +17,7 @@ public class WarbandRulesTests
     }
 
     [Fact]
-    public void SlotAndWarbandLimits() => Sandbox.Run(typeof(WarbandRulesTests), nameof(LimitsBody));
+    public void SlotAndWarbandLimits() => WarbandTests.Offline(typeof(WarbandRulesTests), nameof(LimitsBody));
 
     public static void LimitsBody()
     {
@@ -52,7 +52,7 @@ public class WarbandRulesTests
     }
 
     [Fact]
-    public void GoldChecksRefuseWhatTheWarbandCannotPay() => Sandbox.Run(typeof(WarbandRulesTests), nameof(GoldBody));
+    public void GoldChecksRefuseWhatTheWarbandCannotPay() => WarbandTests.Offline(typeof(WarbandRulesTests), nameof(GoldBody));
 
     public static void GoldBody()
     {
@@ -95,7 +95,7 @@ public class WarbandRulesTests
     }
 
     [Fact]
-    public void ItemSlotRulesTwoHandedPouchAndHiredSwords() => Sandbox.Run(typeof(WarbandRulesTests), nameof(ItemSlotBody));
+    public void ItemSlotRulesTwoHandedPouchAndHiredSwords() => WarbandTests.Offline(typeof(WarbandRulesTests), nameof(ItemSlotBody));
 
     public static void ItemSlotBody()
     {
@@ -142,7 +142,7 @@ public class WarbandRulesTests
     }
 
     [Fact]
-    public void SkillsNeedTheirDependencyAndThePoints() => Sandbox.Run(typeof(WarbandRulesTests), nameof(SkillBody));
+    public void SkillsNeedTheirDependencyAndThePoints() => WarbandTests.Offline(typeof(WarbandRulesTests), nameof(SkillBody));
 
     public static void SkillBody()
     {
@@ -170,7 +170,7 @@ public class WarbandRulesTests
     }
 
     [Fact]
-    public void ASlotWhoseChecksumFailsIsReportedAndNotLoaded() => Sandbox.Run(typeof(WarbandRulesTests), nameof(ChecksumBody));
+    public void ASlotWhoseChecksumFailsIsReportedAndNotLoaded() => WarbandTests.Offline(typeof(WarbandRulesTests), nameof(ChecksumBody));
 
     public static void ChecksumBody()
     {

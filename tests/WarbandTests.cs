@@ -1,10 +1,11 @@
-using Environment = System.Environment;
+using System;
 using System.IO;
 using System.Linq;
+using DeltaDNA;
 using UnityEngine;
 using UnityEngine.UI;
-using DeltaDNA;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// Warband management, one job a test, run from the methods their buttons call, checking the saved
@@ -13,6 +14,25 @@ using Xunit;
 /// </summary>
 public class WarbandTests
 {
+    /// <summary>
+    /// Runs the body with the game pointed at a port nothing listens on, so it plays offline and
+    /// calls no outside server.
+    /// </summary>
+    public static void Offline(Type type, string body)
+    {
+        GameServer server = GameServer.Start();
+        server.Stop();
+        Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+        try
+        {
+            Sandbox.Run(type, body);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_API_URL", null);
+        }
+    }
+
     /// <summary>Boots and creates a Reikland warband from the faction screen (slot 0), tutorial switched off.</summary>
     public static WarbandData NewWarband()
     {
@@ -41,7 +61,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void CreateWarbandFromTheFactionScreen() => Sandbox.Run(typeof(WarbandTests), nameof(CreateBody));
+    public void CreateWarbandFromTheFactionScreen() => Offline(typeof(WarbandTests), nameof(CreateBody));
 
     public static void CreateBody()
     {
@@ -69,7 +89,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void RosterAvatarOpensTheEquipScreen() => Sandbox.Run(typeof(WarbandTests), nameof(RosterBody));
+    public void RosterAvatarOpensTheEquipScreen() => Offline(typeof(WarbandTests), nameof(RosterBody));
 
     public static void RosterBody()
     {
@@ -84,7 +104,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void SaveSlotsLoadDeleteAndNew() => Sandbox.Run(typeof(WarbandTests), nameof(SaveSlotsBody));
+    public void SaveSlotsLoadDeleteAndNew() => Offline(typeof(WarbandTests), nameof(SaveSlotsBody));
 
     public static void SaveSlotsBody()
     {
@@ -123,7 +143,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void CampShowsTheWarbandAndRenamesIt() => Sandbox.Run(typeof(WarbandTests), nameof(CampBody));
+    public void CampShowsTheWarbandAndRenamesIt() => Offline(typeof(WarbandTests), nameof(CampBody));
 
     public static void CampBody()
     {
@@ -151,7 +171,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void SellShardsAfterABattle() => Sandbox.Run(typeof(WarbandTests), nameof(ShardsBody));
+    public void SellShardsAfterABattle() => Offline(typeof(WarbandTests), nameof(ShardsBody));
 
     public static void ShardsBody()
     {
@@ -193,7 +213,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void HireAWarriorForGold() => Sandbox.Run(typeof(WarbandTests), nameof(HireBody));
+    public void HireAWarriorForGold() => Offline(typeof(WarbandTests), nameof(HireBody));
 
     public static void HireBody()
     {
@@ -220,7 +240,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void ShopBuysAndSells() => Sandbox.Run(typeof(WarbandTests), nameof(ShopBody));
+    public void ShopBuysAndSells() => Offline(typeof(WarbandTests), nameof(ShopBody));
 
     public static void ShopBody()
     {
@@ -245,7 +265,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void EquipBuysFromTheLoadoutAndRemoves() => Sandbox.Run(typeof(WarbandTests), nameof(EquipBody));
+    public void EquipBuysFromTheLoadoutAndRemoves() => Offline(typeof(WarbandTests), nameof(EquipBody));
 
     public static void EquipBody()
     {
@@ -284,7 +304,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void LearnASkill() => Sandbox.Run(typeof(WarbandTests), nameof(SkillsBody));
+    public void LearnASkill() => Offline(typeof(WarbandTests), nameof(SkillsBody));
 
     public static void SkillsBody()
     {
@@ -308,7 +328,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void CustomiseNickAndColour() => Sandbox.Run(typeof(WarbandTests), nameof(CustomiseBody));
+    public void CustomiseNickAndColour() => Offline(typeof(WarbandTests), nameof(CustomiseBody));
 
     public static void CustomiseBody()
     {
@@ -328,7 +348,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void StatsRankAndInjuriesShowTheirBreakdown() => Sandbox.Run(typeof(WarbandTests), nameof(StatsBody));
+    public void StatsRankAndInjuriesShowTheirBreakdown() => Offline(typeof(WarbandTests), nameof(StatsBody));
 
     public static void StatsBody()
     {
@@ -353,7 +373,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void DismissTheLeaderPromotesTheNext() => Sandbox.Run(typeof(WarbandTests), nameof(DismissBody));
+    public void DismissTheLeaderPromotesTheNext() => Offline(typeof(WarbandTests), nameof(DismissBody));
 
     public static void DismissBody()
     {
@@ -450,7 +470,7 @@ public class WarbandTests
     }
 
     [Fact]
-    public void OlderSlotPickerAssignsEditsAndSwaps() => Sandbox.Run(typeof(WarbandTests), nameof(SlotPickerBody));
+    public void OlderSlotPickerAssignsEditsAndSwaps() => Offline(typeof(WarbandTests), nameof(SlotPickerBody));
 
     public static void SlotPickerBody()
     {
