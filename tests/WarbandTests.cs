@@ -182,6 +182,13 @@ public class WarbandTests
         Game.Run("WarbandInfoPanel.Init");
 
         // The agent offers the sale; a click on the dialog opens the shard panel with every shard.
+        // Cancelling sells nothing and uses up the offer until the next battle.
+        Game.Run("CharacterDialog.OnClick");
+        Game.Run("ShardPanel.Cancel");
+        Assert.Equal(500, warband.gold);
+        Assert.False(warband.canSellShards);
+        warband.canSellShards = true;
+        Game.Run("WarbandInfoPanel.Init");
         Game.Run("CharacterDialog.OnClick");
         ShardPanel shards = Object.FindObjectOfType<ShardPanel>();
         Assert.Equal("3", shards.shardCountLabel.text);

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,8 +13,9 @@ namespace AssetBundles
     /// Bundles are folders under StreamingAssets/AssetBundles: asset A of bundle B is the file
     /// B/A.json or B/A.txt. A TextAsset request gives the file's text; a ScriptableObject request
     /// fills a new instance with JsonUtility (a top-level "$type" names a subclass of the asked
-    /// type; its empty model fields get placeholder prefabs); a GameObject request gives a placeholder prefab and needs no file. The manifest in
-    /// the platform bundle lists the bundle folders. Loaded assets are kept, so loading the same
+    /// type; each GameObject field it leaves empty gets the placeholder prefab "bundle/asset/field");
+    /// a GameObject request gives a placeholder prefab and needs no file. The manifest in the
+    /// platform bundle lists the bundle folders. Loaded assets are kept, so loading the same
     /// asset again gives the same object.
     /// </summary>
     public class AssetBundleManager
@@ -260,7 +262,7 @@ namespace AssetBundles
                 JsonUtility.FromJsonOverwrite(text, scriptable);
                 scriptable.name = asset;
                 // Models are not stored either: each model field the file leaves empty gets a placeholder prefab.
-                foreach (System.Reflection.FieldInfo field in assetType.GetFields())
+                foreach (FieldInfo field in assetType.GetFields())
                 {
                     if (field.FieldType == typeof(GameObject) && field.GetValue(scriptable) == null)
                     {

@@ -156,7 +156,10 @@ namespace UnityEngine
                 if (values.Length > 0)
                 {
                     JsonUtility.FromJsonOverwrite(values.Append('}').ToString(), component);
-                    FillNested(component, component, JsonDocument.Parse(values.ToString()).RootElement, component.GetType().Name, chain);
+                    using (JsonDocument given = JsonDocument.Parse(values.ToString()))
+                    {
+                        FillNested(component, component, given.RootElement, component.GetType().Name, chain);
+                    }
                 }
             }
         }
