@@ -94,7 +94,17 @@ public class WarbandTests
     public static void RosterBody()
     {
         WarbandData warband = NewWarband();
-        WarriorPanel panel = OpenEquip();
+        warband.characters[0].points = 1;
+        Game.Run("WarbandInfoPanel.OpenWarband");
+        Game.Run("RosterPanel.Init");
+        // One warrior, one summary: his skill points.
+        SummaryDisplay summary = Object.FindObjectsOfType<SummaryDisplay>().Single();
+        Assert.Equal("1", summary.skillText.text);
+
+        DioramaCamera.FindAvatars()[0].SendMessage("OnMouseUpAsButton");
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("WarriorPanel.Init");
+        WarriorPanel panel = Object.FindObjectOfType<WarriorPanel>();
 
         Assert.True(Game.SceneLoaded("equip"));
         Assert.Same(warband.characters[0], MenuSystem.SelectedCharacter);

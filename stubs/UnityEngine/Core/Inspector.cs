@@ -11,7 +11,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Reads Application.dataPath/inspector.json: an object keyed by component type name, each an object keyed by
-    /// field. A number given for an array or list of engine objects is a count of blank placeholders; an object
+    /// field. A number given for an array or list of engine objects is a count of blank placeholders (an array of
+    /// objects for one of components gives a placeholder for each, with those field values); an object
     /// given for a component field sets those properties of that component (its placeholder); any other value is
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
@@ -125,12 +126,17 @@ namespace UnityEngine
                         continue;
                     }
                     Type element = SerializationRules.CollectionElement(field.FieldType);
-                    if (element != null && typeof(Object).IsAssignableFrom(element) && property.Value.ValueKind == JsonValueKind.Number)
+                    bool listed = property.Value.ValueKind == JsonValueKind.Array && typeof(Component).IsAssignableFrom(element ?? typeof(object));
+                    if (element != null && typeof(Object).IsAssignableFrom(element) && (property.Value.ValueKind == JsonValueKind.Number || listed))
                     {
                         List<object> items = new List<object>();
-                        for (int i = 0; i < property.Value.GetInt32(); i++)
+                        for (int i = 0; i < (listed ? property.Value.GetArrayLength() : property.Value.GetInt32()); i++)
                         {
                             items.Add(Placeholders.NewValue(component, element, field.Name + i, chain));
+                            if (listed && items[i] is Component item)
+                            {
+                                JsonUtility.FromJsonOverwrite(property.Value[i].GetRawText(), item);
+                            }
                         }
                         field.SetValue(component, SerializationRules.MakeCollection(field.FieldType, element, items));
                     }
