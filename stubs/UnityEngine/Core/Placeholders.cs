@@ -62,8 +62,9 @@ namespace UnityEngine
                         GameObject child = NewChild(component, name);
                         return type == typeof(Transform) ? child.transformRef : child.AddComponentInternal(type, inner);
                     }
-                    // A reference back up the chain points at the component being filled there, as the scene's would.
-                    for (Transform t = component.transform; inner != null && t != null; t = t.parent)
+                    // A reference back up the chain (not to itself) points at the component being filled there,
+                    // as the scene's would.
+                    for (Transform t = component.transform.parent; inner != null && t != null; t = t.parent)
                     {
                         Component up = t.gameObject.FindComponent(type);
                         if (up != null)
