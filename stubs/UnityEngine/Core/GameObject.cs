@@ -198,11 +198,21 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>On a placeholder, a missing addable component is added (the prefab would have held it).</summary>
+        /// <summary>
+        /// On a placeholder, a missing addable component is added (the prefab would have held it), unless the
+        /// object holds another kind of the same project base class: the prefab is that kind.
+        /// </summary>
         private Component AddIfPlaceholder(Type type)
         {
             if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
             {
+                for (Type b = type.BaseType; b != null && Placeholders.IsGameType(b); b = b.BaseType)
+                {
+                    if (FindComponent(b) != null)
+                    {
+                        return null;
+                    }
+                }
                 return AddComponentInternal(type, null);
             }
             return null;
@@ -235,11 +245,11 @@ namespace UnityEngine
         {
             List<Component> found = new List<Component>();
             CollectInChildren(type, includeInactive, found, true);
-            if (found.Count > 0 || !includeInactive || !placeholder)
+            if (found.Count > 0 || !placeholder || !includeInactive)
             {
                 return found.Count > 0 ? found[0] : AddIfPlaceholder(type);
             }
-            // One looked for among inactive children too is held by a child, as it may switch itself off.
+            // Looked for among inactive children too: the prefab holds it on a child of its own.
             GameObject child = new GameObject(type.Name, transformRef, true);
             child.placeholder = true;
             return child.AddIfPlaceholder(type);

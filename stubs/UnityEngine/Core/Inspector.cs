@@ -1,5 +1,6 @@
 // Part of the stand-in engine: the inspector values that scenes and prefabs would hold (not in the repository).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -10,11 +11,13 @@ namespace UnityEngine
 {
     /// <summary>
     /// Reads Application.dataPath/inspector.json: an object keyed by component type name, each an object keyed by
-    /// field. A number given for an array or list of engine objects is a count of blank placeholders; an object
+    /// field. A number given for an array or list of engine objects is a count of blank placeholders (an array of
+    /// objects for one of components gives a placeholder for each, with those field values); an object
     /// given for a component field sets those properties of that component (its placeholder); any other value is
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
-    /// "$closingClips" lists the animation clips whose last key deactivates the animated object.
+    /// "$closingClips" lists the animation clips whose last key deactivates the animated object; "$scenes" lists
+    /// per scene name the objects the scene holds.
     /// </summary>
     internal static class Inspector
     {
@@ -72,6 +75,38 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>
+        /// Creates the objects that "$scenes" lists for a scene being loaded: each has a name, a tag and its
+        /// project components keyed by type name with their field values, which are set before Awake.
+        /// </summary>
+        internal static void FillScene(string scene)
+        {
+            JsonElement scenes;
+            JsonElement objects;
+            if (!Entries.TryGetValue("$scenes", out scenes) || !scenes.TryGetProperty(scene, out objects))
+            {
+                return;
+            }
+            foreach (JsonElement entry in objects.EnumerateArray())
+            {
+                GameObject go = new GameObject(entry.GetProperty("name").GetString());
+                go.SetActive(false);
+                foreach (JsonProperty property in entry.EnumerateObject())
+                {
+                    if (property.Name == "tag")
+                    {
+                        go.tag = property.Value.GetString();
+                    }
+                    else if (property.Name != "name")
+                    {
+                        Component c = go.AddComponent(Placeholders.GameType(property.Name, typeof(Component)));
+                        JsonUtility.FromJsonOverwrite(property.Value.GetRawText(), c);
+                    }
+                }
+                go.SetActive(true);
+            }
+        }
+
         /// <summary>Sets the fields that inspector.json gives for the component's type (and its base types).</summary>
         internal static void Apply(Component component, HashSet<Type> chain)
         {
@@ -91,12 +126,17 @@ namespace UnityEngine
                         continue;
                     }
                     Type element = SerializationRules.CollectionElement(field.FieldType);
-                    if (element != null && typeof(Object).IsAssignableFrom(element) && property.Value.ValueKind == JsonValueKind.Number)
+                    bool listed = property.Value.ValueKind == JsonValueKind.Array && typeof(Component).IsAssignableFrom(element ?? typeof(object));
+                    if (element != null && typeof(Object).IsAssignableFrom(element) && (property.Value.ValueKind == JsonValueKind.Number || listed))
                     {
                         List<object> items = new List<object>();
-                        for (int i = 0; i < property.Value.GetInt32(); i++)
+                        for (int i = 0; i < (listed ? property.Value.GetArrayLength() : property.Value.GetInt32()); i++)
                         {
                             items.Add(Placeholders.NewValue(component, element, field.Name + i, chain));
+                            if (listed && items[i] is Component item)
+                            {
+                                JsonUtility.FromJsonOverwrite(property.Value[i].GetRawText(), item);
+                            }
                         }
                         field.SetValue(component, SerializationRules.MakeCollection(field.FieldType, element, items));
                     }
@@ -122,6 +162,45 @@ namespace UnityEngine
                 if (values.Length > 0)
                 {
                     JsonUtility.FromJsonOverwrite(values.Append('}').ToString(), component);
+                    using (JsonDocument given = JsonDocument.Parse(values.ToString()))
+                    {
+                        FillNested(component, component, given.RootElement, component.GetType().Name, chain);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Inside a value read from JSON (a list of [Serializable] items, say), a string given for a field of an
+        /// engine-object type names the project component that a placeholder child for it holds.
+        /// </summary>
+        private static void FillNested(Component component, object value, JsonElement json, string name, HashSet<Type> chain)
+        {
+            if (json.ValueKind == JsonValueKind.Array && value is IList list)
+            {
+                for (int i = 0; i < list.Count && i < json.GetArrayLength(); i++)
+                {
+                    FillNested(component, list[i], json[i], name + i, chain);
+                }
+            }
+            else if (json.ValueKind == JsonValueKind.Object && value != null)
+            {
+                foreach (FieldInfo field in SerializationRules.SerializedFields(value.GetType()))
+                {
+                    JsonElement given;
+                    if (!json.TryGetProperty(field.Name, out given))
+                    {
+                        continue;
+                    }
+                    if (typeof(Object).IsAssignableFrom(field.FieldType) && given.ValueKind == JsonValueKind.String)
+                    {
+                        Type type = Placeholders.GameType(given.GetString(), field.FieldType) ?? field.FieldType;
+                        field.SetValue(value, Placeholders.NewValue(component, type, name + "." + field.Name, chain));
+                    }
+                    else if (!typeof(Object).IsAssignableFrom(field.FieldType))
+                    {
+                        FillNested(component, field.GetValue(value), given, name + "." + field.Name, chain);
+                    }
                 }
             }
         }
