@@ -11,12 +11,11 @@ using Object = UnityEngine.Object;
 public class StoreTests
 {
     /// <summary>
-    /// Opens the fate store: its scene with the diorama's FateModels, then the panel's Init.
+    /// Opens the fate store: its scene (with the diorama's FateModels), then the panel's Init.
     /// </summary>
     static FatePurchasePanel OpenFateStore()
     {
         Game.Run("MenuSystem.LoadMenuScreen iap_store");
-        new GameObject("FateModels").AddComponent<FateModels>();
         Game.Run("FatePurchasePanel.Init");
         return Object.FindObjectOfType<FatePurchasePanel>();
     }
