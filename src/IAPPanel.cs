@@ -190,7 +190,7 @@ public class IAPPanel : MenuPanel {
     }
 
     void MeResponse(AuthStatus status, ApiError err, UserInfoResponse response) {
-        if (status == AuthStatus.Error) {
+        if (status != AuthStatus.Token) {
             DialogBox.ShowDialog(Localisation.GetString("t.dialog.title.error"), Localisation.GetString("t.iap.dialog.servererror"), DialogType.Close);
             // On an auth error serverResponded stays false, so this stop is the only thing that
             // ends the wait loop in LoadProducts or StartRefresh.

@@ -48,7 +48,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void ADeclinedFatePackChangesNothing() => Sandbox.Run(typeof(StoreTests), nameof(DeclinedBody));
+    public void ADeclinedFatePackChangesNothing() => WarbandTests.Offline(typeof(StoreTests), nameof(DeclinedBody));
 
     public static void DeclinedBody()
     {
@@ -79,6 +79,11 @@ public class StoreTests
         Game.Run("DialogBox.Close");
         Game.Run("FatePurchasePanel.Restore");
         Assert.Equal(Localisation.GetString("t.iap.dialog.restore"), DialogMessage());
+
+        // Offline, the not-enough-fate dialog cannot learn what is owned: it says so.
+        Game.Run("DialogBox.Close");
+        Game.Run("IAPPanel.ShowDialog Fate");
+        Assert.Equal(Localisation.GetString("t.iap.dialog.servererror"), DialogMessage());
         Game.AssertNoException();
     }
 
