@@ -77,7 +77,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Creates the objects that "$scenes" lists for a scene being loaded: each has a name, a tag and its
-        /// project components keyed by type name with their field values, which are set before Awake.
+        /// components (project or engine types) keyed by type name with their field values, which are set before Awake.
         /// </summary>
         internal static void FillScene(string scene)
         {
@@ -99,7 +99,7 @@ namespace UnityEngine
                     }
                     else if (property.Name != "name")
                     {
-                        Component c = go.AddComponent(Placeholders.GameType(property.Name, typeof(Component)));
+                        Component c = go.AddComponent(Placeholders.GameType(property.Name, typeof(Component)) ?? typeof(Object).Assembly.GetType("UnityEngine." + property.Name));
                         JsonUtility.FromJsonOverwrite(property.Value.GetRawText(), c);
                     }
                 }
