@@ -212,7 +212,8 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (typeof(Object).IsAssignableFrom(field.FieldType) && given.ValueKind == JsonValueKind.String)
+                    // A model or art name that JsonUtility already read into a placeholder prefab or asset stays.
+                    if (typeof(Object).IsAssignableFrom(field.FieldType) && given.ValueKind == JsonValueKind.String && Object.IsNull(field.GetValue(value) as Object))
                     {
                         Type type = Placeholders.GameType(given.GetString(), field.FieldType) ?? field.FieldType;
                         field.SetValue(value, Placeholders.NewValue(component, type, name + "." + field.Name, chain));
