@@ -5,5 +5,6 @@ public enum AIObjectiveType
     Leader = 2,
     Pickup = 3,
     Assist = 4,
-    Head = 5
+    // The older name of Character, as WeightedAction.GetOpponent still reads it.
+    Head = Character
 }

@@ -6,7 +6,9 @@ public enum HiddenState
     None = 0,
     Invisible = 1,
     Visible = 2,
+    // The older name of Visible, as Player.CheckHidden and WillHide still set it for a warrior seen
+    // in the open within half an opponent's visual range.
+    Stealth = Visible,
     Hint = 3,
-    Stealth = 4,
     Hidden = 5
 }

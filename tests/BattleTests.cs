@@ -27,17 +27,21 @@ public class BattleTests
         defender.oppositeEdge = attacker.startingEdge;
         attacker.oppositeEdge = defender.startingEdge;
 
+        GameObject ground = Place("Ground", "Untagged");
+        ground.layer = LayerMask.NameToLayer("Ground");
+        ground.transform.position = new Vector3(0f, -0.5f, 0f);
+        ground.GetComponent<BoxCollider>().size = new Vector3(60f, 1f, 60f);
         GameObject map = Place("Map", "Map");
         Place("OverlayCanvas", "Untagged");
         Place("GameCamera", "MainCamera").GetComponent<Camera>();
         map.AddComponent<Map>();
-        foreach (string tag in new[] { "Overlay", "MoveGrid", "ScreenFade", "GameUI", "UICanvas", "MapInfo", "CharacterDisplay", "RadialMenu", "InputHandler" })
-        {
-            Place(tag, tag);
-        }
-        foreach (string name in new[] { "RoundIndicator", "EnemyTurnText", "HighlightCanvas" })
+        foreach (string name in new[] { "RoundIndicator", "EnemyTurnText", "HighlightCanvas", "HitDisplay", "MessageDisplay", "InfoDisplay", "HiddenEffect" })
         {
             Place(name, "Untagged");
+        }
+        foreach (string tag in new[] { "Overlay", "MoveGrid", "ScreenFade", "GameUI", "UICanvas", "MapInfo", "CharacterDisplay", "RadialMenu", "InputHandler", "PouchInfoPanel" })
+        {
+            Place(tag, tag);
         }
         for (int i = 0; i < 2; i++)
         {
@@ -53,6 +57,24 @@ public class BattleTests
         obj.name = name;
         obj.tag = tag;
         return obj;
+    }
+
+    static Character Nearest(Character character, Character[] others)
+    {
+        Character nearest = null;
+        foreach (Character other in others)
+        {
+            if (!other.isOutOfAction() && (nearest == null || Vector3.Distance(character.position, other.position) < Vector3.Distance(character.position, nearest.position)))
+            {
+                nearest = other;
+            }
+        }
+        return nearest;
+    }
+
+    static RadialButton Button(RadialActions action)
+    {
+        return System.Array.Find(Object.FindObjectsOfType<RadialButton>(), b => b.Action == action && b.gameObject.activeInHierarchy);
     }
 
     static Spawn PlaceSpawn(bool defender, float z)
@@ -101,6 +123,40 @@ public class BattleTests
         Assert.True(Game.SceneLoaded(Scenario.Instance.map));
         BattleController battle = Object.FindObjectOfType<BattleController>();
         Assert.Equal(GameState.Intro, battle.GetState());
+
+        Game.Run("GameUI.ActionContinue");
+        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
+        Ruleset ruleset = battle.GetRuleset();
+        for (int turn = 0; turn < 200 && battle.GetState() != GameState.GameOver; turn++)
+        {
+            Game.AssertNoException();
+            if (ruleset.ActivePlayer != local)
+            {
+                Engine.RunUntilIdle(Host.IdleSeconds);
+                continue;
+            }
+            // The player picks the nearest enemy and takes the radial menu's attack (or charge), else its move.
+            for (int action = 0; action < 3 && local.ActivePlayer; action++)
+            {
+                Character enemy = Nearest(local.ActiveCharacter, local.GetOpponents());
+                // An enemy not yet spotted cannot be picked: the player picks the ground short of it.
+                Vector3 toward = enemy.position + (local.ActiveCharacter.position - enemy.position).normalized * 1.5f;
+                bool visible = enemy.hiddenState == HiddenState.Visible;
+                local.Pick(visible ? enemy.GetComponent<CapsuleCollider>() : null, visible ? enemy.position : toward);
+                Engine.RunUntilIdle(Host.IdleSeconds);
+                RadialButton button = Button(RadialActions.Attack) ?? Button(RadialActions.Move);
+                if (button == null)
+                {
+                    break;
+                }
+                button.GetComponent<Button>().onClick.Invoke();
+                Engine.RunUntilIdle(Host.IdleSeconds);
+            }
+            if (local.ActivePlayer)
+            {
+                Game.Run("LocalPlayer.EndTurn");
+            }
+        }
         Game.AssertNoException();
     }
 }

@@ -5,8 +5,8 @@ namespace UnityEngine.AI
 {
     /// <summary>
     /// An agent on an unbounded flat mesh. A path is the straight line between two points. There
-    /// is no steering: an agent given a path while it updates its position arrives at the end at
-    /// once, so remainingDistance (the straight distance left to the path's end) is then 0.
+    /// is no steering or avoidance: each frame an enabled, unstopped agent that updates its position
+    /// moves along its path's corners at its speed, and remainingDistance is the length left.
     /// </summary>
     public class NavMeshAgent : Behaviour
     {
@@ -17,6 +17,8 @@ namespace UnityEngine.AI
         bool m_UpdatePosition = true;
         bool m_UpdateRotation = true;
         NavMeshPath m_Path;
+        int m_Corner;
+        Vector3 m_Velocity;
 
         public float speed
         {
@@ -81,22 +83,29 @@ namespace UnityEngine.AI
         }
 
         /// <summary>
-        /// The agent never moves by itself.
+        /// Its movement in the last frame, per second.
         /// </summary>
         public Vector3 velocity
         {
-            get { return Vector3.zero; }
+            get { return m_Velocity; }
         }
 
         public float remainingDistance
         {
             get
             {
-                if (m_Path == null || m_Path.m_Corners.Length == 0)
+                if (m_Path == null)
                 {
                     return 0f;
                 }
-                return Vector3.Distance(transform.position, m_Path.m_Corners[m_Path.m_Corners.Length - 1]);
+                float length = 0f;
+                Vector3 from = transform.position;
+                for (int i = m_Corner; i < m_Path.m_Corners.Length; i++)
+                {
+                    length += Vector3.Distance(from, m_Path.m_Corners[i]);
+                    from = m_Path.m_Corners[i];
+                }
+                return length;
             }
         }
 
@@ -115,7 +124,7 @@ namespace UnityEngine.AI
         }
 
         /// <summary>
-        /// Takes the path; while the agent updates its position it arrives at the end at once.
+        /// Takes the path to follow from its first corner.
         /// </summary>
         public bool SetPath(NavMeshPath path)
         {
@@ -127,11 +136,38 @@ namespace UnityEngine.AI
             m_Path = new NavMeshPath();
             m_Path.m_Corners = (Vector3[])path.m_Corners.Clone();
             m_Path.m_Status = path.m_Status;
-            if (m_UpdatePosition && enabled)
-            {
-                transform.position = m_Path.m_Corners[m_Path.m_Corners.Length - 1];
-            }
+            m_Corner = 0;
             return true;
+        }
+
+        /// <summary>
+        /// Moves speed * deltaTime along the path's corners.
+        /// </summary>
+        void Update()
+        {
+            m_Velocity = Vector3.zero;
+            if (m_Path == null || m_IsStopped || !m_UpdatePosition || Time.deltaTime <= 0f)
+            {
+                return;
+            }
+            Vector3 start = transform.position;
+            float step = m_Speed * Time.deltaTime;
+            Vector3 position = start;
+            while (m_Corner < m_Path.m_Corners.Length && step > 0f)
+            {
+                Vector3 corner = m_Path.m_Corners[m_Corner];
+                float distance = Vector3.Distance(position, corner);
+                if (distance > step)
+                {
+                    position += (corner - position) * (step / distance);
+                    break;
+                }
+                position = corner;
+                step -= distance;
+                m_Corner++;
+            }
+            transform.position = position;
+            m_Velocity = (position - start) / Time.deltaTime;
         }
 
         /// <summary>

@@ -1,11 +1,13 @@
-// Stand-in for UnityEngine.Physics and QueryTriggerInteraction (the engine is not available here; there is no physics).
+// Stand-in for UnityEngine.Physics and QueryTriggerInteraction (the engine is not available here; there is no physics engine).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// The physics queries the code makes. There is no physics scene, so every cast and overlap
-    /// hits nothing.
+    /// The physics queries the code makes, against the world bounds of the enabled colliders of active objects
+    /// on the layers of the mask: casts are rays (a sphere or box cast is a ray against bounds grown by the
+    /// radius or half extents), nearest hit first.
     /// </summary>
     public static class Physics
     {
@@ -14,39 +16,113 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = new RaycastHit();
-            return false;
+            RaycastHit[] hits = Cast(ray, Vector3.zero, maxDistance, layerMask);
+            hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
+            return hits.Length > 0;
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return Cast(ray, Vector3.zero, maxDistance, layerMask);
         }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return Cast(new Ray(origin, direction), Vector3.zero, maxDistance, layermask);
         }
 
         public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return false;
+            return Cast(ray, Vector3.one * radius, maxDistance, layerMask).Length > 0;
         }
 
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = new RaycastHit();
-            return false;
+            RaycastHit[] hits = Cast(ray, Vector3.one * radius, maxDistance, layerMask);
+            hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
+            return hits.Length > 0;
         }
 
         public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return Cast(new Ray(center, direction), halfExtents, maxDistance, layerMask);
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new Collider[0];
+            List<Collider> found = new List<Collider>();
+            foreach (Collider collider in Colliders(layerMask))
+            {
+                Bounds b = collider.bounds;
+                Vector3 nearest = Vector3.Max(b.min, Vector3.Min(b.max, position));
+                if ((nearest - position).sqrMagnitude <= radius * radius)
+                {
+                    found.Add(collider);
+                }
+            }
+            return found.ToArray();
+        }
+
+        static IEnumerable<Collider> Colliders(int layerMask)
+        {
+            foreach (Component c in GameObject.LiveComponents(typeof(Collider)))
+            {
+                Collider collider = (Collider)c;
+                if (collider.enabled && (layerMask & (1 << collider.gameObject.layer)) != 0)
+                {
+                    yield return collider;
+                }
+            }
+        }
+
+        /// <summary>Hits of the ray on each collider's bounds grown by grow, within maxDistance, nearest first.</summary>
+        static RaycastHit[] Cast(Ray ray, Vector3 grow, float maxDistance, int layerMask)
+        {
+            List<RaycastHit> hits = new List<RaycastHit>();
+            foreach (Collider collider in Colliders(layerMask))
+            {
+                Bounds b = collider.bounds;
+                b.extents += grow;
+                float enter;
+                if (Enter(b, ray, out enter) && enter <= maxDistance)
+                {
+                    hits.Add(new RaycastHit(collider, ray.origin + ray.direction * enter, enter));
+                }
+            }
+            hits.Sort((a, c) => a.distance.CompareTo(c.distance));
+            return hits.ToArray();
+        }
+
+        /// <summary>The distance along the ray where it enters the box (0 when it starts inside), by slabs.</summary>
+        static bool Enter(Bounds b, Ray ray, out float enter)
+        {
+            float near = 0f;
+            float far = float.MaxValue;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                float o = Axis(ray.origin, axis);
+                float d = Axis(ray.direction, axis);
+                if (Math.Abs(d) < 1e-6f)
+                {
+                    if (o < Axis(b.min, axis) || o > Axis(b.max, axis))
+                    {
+                        enter = 0f;
+                        return false;
+                    }
+                    continue;
+                }
+                float t1 = (Axis(b.min, axis) - o) / d;
+                float t2 = (Axis(b.max, axis) - o) / d;
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+            }
+            enter = near;
+            return near <= far;
+        }
+
+        static float Axis(Vector3 v, int axis)
+        {
+            return axis == 0 ? v.x : axis == 1 ? v.y : v.z;
         }
     }
 
