@@ -155,7 +155,6 @@ public class InjuryRulesTests
         BattleController battle = Object.FindObjectOfType<BattleController>();
         Player local = battle.GetPlayer(0);
         Player enemy = battle.GetPlayer(1);
-        new GameObject("MessageDisplay").AddComponent<MessageDisplay>();
 
         // The captain takes two enemies down and a chest; the recruit falls; the enemy is wiped out.
         Character captain = local.characters[0];

@@ -233,11 +233,10 @@ public class ResultsTests
         {
             return;
         }
-        new GameObject("MessageDisplay").AddComponent<MessageDisplay>();
         GameObject narrative = Object.Instantiate(Engine.CreatePlaceholder("Narrative"));
         narrative.tag = "Narrative";
         narrative.GetComponent<TutorialText>();
-        foreach (string name in new[] { "TutorialNPCDialog", "TutorialPlayerDialog", "Blocker", "MoveHint", "HitDisplay", "InfoDisplay" })
+        foreach (string name in new[] { "TutorialNPCDialog", "TutorialPlayerDialog", "Blocker", "MoveHint" })
         {
             Object.Instantiate(Engine.CreatePlaceholder(name)).name = name;
         }
@@ -246,7 +245,7 @@ public class ResultsTests
         {
             // A bar room: both sides start a few steps apart.
             spawn.name = spawn.defender ? "PlayerSpawn" : "EnemySpawn";
-            spawn.transform.position = new Vector3(0f, 0f, spawn.defender ? 0f : 4f);
+            spawn.transform.position = new Vector3(4f, 0f, spawn.defender ? 5f : 9f);
         }
     }
 
