@@ -50,10 +50,6 @@ public class ResultsTests
         MenuSystem.LoadMenuScreen("results", true);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.True(Game.SceneLoaded("results"));
-        // The diorama's camera, as the results scene's diorama holds it.
-        GameObject camera = new GameObject("DioramaCamera");
-        camera.tag = "DioramaCamera";
-        camera.AddComponent<DioramaCamera>();
         Game.Run("ResultsPanel.Init");
         return Object.FindObjectOfType<ResultsPanel>();
     }
