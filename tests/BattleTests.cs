@@ -34,6 +34,7 @@ public class BattleTests
         GameObject map = Place("Map", "Map");
         Place("OverlayCanvas", "Untagged");
         Place("GameCamera", "MainCamera").GetComponent<Camera>();
+        Place("OccupyObjective", "Untagged").transform.SetParent(map.transform, false);
         map.AddComponent<Map>();
         foreach (string name in new[] { "RoundIndicator", "EnemyTurnText", "HighlightCanvas", "HitDisplay", "MessageDisplay", "InfoDisplay", "HiddenEffect" })
         {
@@ -57,6 +58,31 @@ public class BattleTests
         obj.name = name;
         obj.tag = tag;
         return obj;
+    }
+
+    /// <summary>
+    /// Boots with a Reikland warband (a captain and a marksman) and starts a battle of that scenario
+    /// through GameController.LoadGame, as the campaign does, up to play; returns its controller.
+    /// </summary>
+    public static BattleController StartBattle(ScenarioType type)
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        WarbandData warband = GameController.GetActiveWarband();
+        warband.characters.Add(warband.GetTemplate().GenerateCharacter("marksman"));
+        Scenario.Init(null);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        MissionData mission = new MissionData();
+        mission.locationId = 1;
+        mission.scenarioType = type;
+        Scenario.Create(mission);
+        SceneManager.sceneLoaded += PlaceMap;
+        GameController.Instance.LoadGame();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("GameUI.ActionContinue");
+        return Object.FindObjectOfType<BattleController>();
     }
 
     static Character Nearest(Character character, Character[] others)

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     /// <summary>
-    /// Runs frames of simulated time: scene loads, Start, Update, coroutines, Invoke, LateUpdate, end-of-frame
+    /// Runs frames of simulated time: scene loads, Start, the physics step (trigger messages), Update, coroutines, Invoke, LateUpdate, end-of-frame
     /// coroutines, then the frame's Destroy calls. The host and the tests call Step or RunUntilIdle.
     /// </summary>
     public static class Engine
@@ -52,6 +52,7 @@ namespace UnityEngine
             Time.Advance();
             SceneManager.ProcessPending();
             Lifecycle.RunStarts();
+            Physics.UpdateTriggers();
             Lifecycle.RunFrameMessage("Update");
             Coroutine.PollAll(false);
             RunInvokes();

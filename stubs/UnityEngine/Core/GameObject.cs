@@ -202,12 +202,18 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>On a placeholder, a missing addable component is added (the prefab would have held it).</summary>
+        /// <summary>On a placeholder, a missing addable component is added (the prefab would have held it, with the trigger collider of a trigger script).</summary>
         private Component AddIfPlaceholder(Type type)
         {
             if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
             {
-                return AddComponentInternal(type, null);
+                Component added = AddComponentInternal(type, null);
+                // A script that handles trigger messages sits beside its trigger collider.
+                if (Messages.Find(type, "OnTriggerEnter", typeof(Collider)) != null && FindComponent(typeof(Collider)) == null)
+                {
+                    AddComponentInternal(typeof(BoxCollider), null);
+                }
+                return added;
             }
             return null;
         }

@@ -13,7 +13,7 @@ namespace UnityEngine
     /// field. A number given for an array or list of engine objects is a count of blank placeholders; any other
     /// value is read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component
     /// that its placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
-    /// "$tags" maps a Resources path to the tag of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object.
+    /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object.
     /// </summary>
     internal static class Inspector
     {
@@ -54,12 +54,12 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>The tag of the root of a placeholder prefab at that path, or null (untagged).</summary>
-        internal static string PrefabTag(string path)
+        /// <summary>The tag ("$tags") or layer ("$layers") of the root of a placeholder prefab at that path, or null.</summary>
+        internal static string PrefabTag(string path, string key)
         {
             JsonElement tags;
             JsonElement tag;
-            if (Entries.TryGetValue("$tags", out tags) && tags.TryGetProperty(path, out tag))
+            if (Entries.TryGetValue(key, out tags) && tags.TryGetProperty(path, out tag))
             {
                 return tag.GetString();
             }

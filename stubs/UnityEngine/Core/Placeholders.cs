@@ -173,7 +173,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The placeholder prefab of a path (one per path): outside every scene, so it gets no messages;
-        /// it carries the project component named like the path's last segment, and its root the tag inspector.json gives.
+        /// it carries the project component named like the path's last segment, and its root the tag and layer inspector.json gives.
         /// </summary>
         internal static GameObject Prefab(string path)
         {
@@ -197,7 +197,9 @@ namespace UnityEngine
                 }
                 holder.AddComponentInternal(type, null);
             }
-            prefab.tag = Inspector.PrefabTag(path);
+            prefab.tag = Inspector.PrefabTag(path, "$tags");
+            string layer = Inspector.PrefabTag(path, "$layers");
+            prefab.layer = layer == null ? 0 : LayerMask.NameToLayer(layer);
             prefabs[path] = prefab;
             return prefab;
         }

@@ -12,6 +12,7 @@ namespace UnityEngine
     public static class Physics
     {
         const int DefaultRaycastLayers = ~(1 << 2);
+        static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
         const int AllLayers = ~0;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -61,6 +62,41 @@ namespace UnityEngine
                 }
             }
             return found.ToArray();
+        }
+
+        /// <summary>
+        /// The physics step: a collider whose object has a script handling OnTriggerEnter is a trigger; each
+        /// other collider whose bounds begin to meet it sends that script OnTriggerEnter(other).
+        /// </summary>
+        internal static void UpdateTriggers()
+        {
+            List<Collider> all = new List<Collider>(Colliders(AllLayers));
+            HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+            foreach (Collider trigger in all)
+            {
+                foreach (Component c in trigger.gameObject.GetComponents<Behaviour>())
+                {
+                    Behaviour b = (Behaviour)c;
+                    System.Reflection.MethodInfo handler = Messages.Find(b.GetType(), "OnTriggerEnter", typeof(Collider));
+                    if (handler == null || !b.isActiveAndEnabled)
+                    {
+                        continue;
+                    }
+                    foreach (Collider other in all)
+                    {
+                        if (other.gameObject != trigger.gameObject && trigger.bounds.Intersects(other.bounds))
+                        {
+                            now.Add((trigger, other));
+                            if (!touching.Contains((trigger, other)))
+                            {
+                                Messages.Invoke(handler, b, new object[] { other });
+                            }
+                        }
+                    }
+                }
+            }
+            touching.Clear();
+            touching.UnionWith(now);
         }
 
         static IEnumerable<Collider> Colliders(int layerMask)
