@@ -203,8 +203,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// On a placeholder, a missing addable component is added (the prefab would have held it), unless the
-        /// object holds another kind of the same project base class: the prefab is that kind.
+        /// On a placeholder, a missing addable component is added (the prefab would have held it, with the trigger
+        /// collider of a trigger script), unless the object holds another kind of the same project base class: the
+        /// prefab is that kind.
         /// </summary>
         private Component AddIfPlaceholder(Type type)
         {
@@ -217,7 +218,13 @@ namespace UnityEngine
                         return null;
                     }
                 }
-                return AddComponentInternal(type, null);
+                Component added = AddComponentInternal(type, null);
+                // A script that handles trigger messages sits beside its trigger collider.
+                if (Messages.Find(type, "OnTriggerEnter", typeof(Collider)) != null && FindComponent(typeof(Collider)) == null)
+                {
+                    AddComponentInternal(typeof(BoxCollider), null);
+                }
+                return added;
             }
             return null;
         }
