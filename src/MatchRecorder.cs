@@ -102,7 +102,8 @@ public class MatchRecorder
 
     public static void AddPlayerData(WarbandData warband) {
         if (currentRecord != null) {
-            currentRecord.warbands.Add(warband);
+            // A copy, so the record keeps the warband as the match started.
+            currentRecord.warbands.Add(JsonUtility.FromJson<WarbandData>(JsonUtility.ToJson(warband)));
         }
     }
 
