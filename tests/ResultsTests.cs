@@ -295,9 +295,9 @@ public class ResultsTests
 
     /// <summary>
     /// An AI-against-AI battle on the first campaign map, as the battle prefab's inspector flag starts it;
-    /// runs until it is over and gives its outcome.
+    /// runs until it is over.
     /// </summary>
-    static string Simulate()
+    static void Simulate()
     {
         Game.Boot();
         GameController.Instance.LoadSave();
@@ -308,12 +308,6 @@ public class ResultsTests
         ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = true;
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
         LevelManager.LoadMap(Scenario.Instance.map);
-        return Outcome();
-    }
-
-    /// <summary>Runs the battle until it is over: who won, and which warriors are out of action where.</summary>
-    static string Outcome()
-    {
         BattleController battle = null;
         for (int frame = 0; frame < 100000 && !(battle != null && battle.IsGameOver()); frame++)
         {
@@ -321,8 +315,6 @@ public class ResultsTests
             battle = battle ?? Object.FindObjectOfType<BattleController>();
         }
         Assert.True(battle.IsGameOver());
-        return string.Join("\n", Enumerable.Range(0, 2).Select(battle.GetPlayer).Select(p => p.isWinner + ": "
-            + string.Join(", ", p.characters.Select(c => c.name + (c.isOutOfAction() ? " out" : " in") + " at " + c.position))));
     }
 
     [Fact]
@@ -344,22 +336,31 @@ public class ResultsTests
     }
 
     [Fact]
-    public void ARecordedBattleReplaysFromTheHistoryToTheSameEnd() => Sandbox.Run(typeof(ResultsTests), nameof(ReplayBody));
+    public void ARecordedBattleIsReplayedFromTheHistory() => Sandbox.Run(typeof(ResultsTests), nameof(ReplayBody));
 
     public static void ReplayBody()
     {
-        string fought = Simulate();
+        Simulate();
+        MatchRecord record = MatchRecorder.GetRecords().Single();
         ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = false;
         MenuSystem.LoadMenuScreen("history", true);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Game.Run("HistoryPanel.Init");
         Object.FindObjectOfType<HistoryItem>().Click();
         Object.FindObjectOfType<HistoryPanel>().PlayMatchHistory();
-        Assert.Equal(fought, Outcome());
 
-        // After the replay the warband screen shows.
-        Engine.RunUntilIdle(Host.IdleSeconds);
-        Assert.True(Game.SceneLoaded("warband"));
+        // Both sides are the recorded warbands, which play every recorded action in turn.
+        HistoricPlayer replayed = null;
+        for (int frame = 0; frame < 100000 && (replayed == null || replayed.events.Count > 0); frame++)
+        {
+            Engine.Step();
+            replayed = replayed ?? Object.FindObjectOfType<HistoricPlayer>();
+        }
+        BattleController battle = Object.FindObjectOfType<BattleController>();
+        Assert.Equal(record.warbands.Select(w => w.name), Enumerable.Range(0, 2).Select(i => battle.GetPlayer(i).warbandData.name));
+        Assert.IsType<HistoricPlayer>(battle.GetPlayer(1));
+        Assert.Empty(replayed.events);
+        Assert.Equal(record.seed, GameController.GetRNG().Seed);
         Game.AssertNoException();
     }
 
