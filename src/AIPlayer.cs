@@ -91,6 +91,12 @@ public class AIPlayer : Player
 						activeCharacter.availableActions &= ~Actions.RangeAttack;
 				}
 
+				// With no opponent left standing there is nothing to act on, so the turn ends and the
+				// ruleset can end the game.
+				if (ruleset.GetOpponents (this).Length == 0) {
+						activeCharacter.availableActions = Actions.None;
+				}
+
 				base.CheckActions ();
 
 				// When no action remains, Think is not called and the turn relies on base logic to

@@ -181,7 +181,7 @@ public class BattleRulesTests
     }
 
     [Fact]
-    public void TheAIAttacksAnEnemyInReachAndOtherwiseCloses() => Sandbox.Run(typeof(BattleRulesTests), nameof(AIBody));
+    public void TheAIAttacksAnEnemyInReachAndOtherwiseClosesAndLootIsCollected() => Sandbox.Run(typeof(BattleRulesTests), nameof(AIBody));
 
     public static void AIBody()
     {
@@ -206,6 +206,16 @@ public class BattleRulesTests
         WeightedAction near = ai.GetBehaviour().CalcActions();
         Assert.Equal(BehaviourActions.Attack, near.action);
         Assert.Same(local.characters[0], near.GetOpponent());
+
+        // Loot: a warrior who reaches a pickup collects it.
+        Character marksman = local.characters[1];
+        Pickup pickup = Pickup.Spawn("wyrdstone", marksman.position + Vector3.right * 3f, Quaternion.identity);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.DoesNotContain(pickup, marksman.GetCollectedItems());
+        marksman.position += Vector3.right * 3f;
+        Engine.Step();
+        Assert.Contains(pickup, marksman.GetCollectedItems());
+        Assert.False(pickup.gameObject.activeSelf);
         Game.AssertNoException();
     }
 

@@ -35,7 +35,7 @@ public class BattleTests
         Place("OverlayCanvas", "Untagged");
         Place("GameCamera", "MainCamera").GetComponent<Camera>();
         Place("OccupyObjective", "Untagged").transform.SetParent(map.transform, false);
-        map.AddComponent<Map>();
+        map.AddComponent<Map>().pickupSpawnRange = 8f;
         foreach (string name in new[] { "RoundIndicator", "EnemyTurnText", "HighlightCanvas", "HitDisplay", "MessageDisplay", "InfoDisplay", "HiddenEffect" })
         {
             Place(name, "Untagged");
@@ -77,6 +77,7 @@ public class BattleTests
         MissionData mission = new MissionData();
         mission.locationId = 1;
         mission.scenarioType = type;
+        mission.time = ScenarioTime.Middle;
         Scenario.Create(mission);
         SceneManager.sceneLoaded += PlaceMap;
         GameController.Instance.LoadGame();
@@ -139,6 +140,16 @@ public class BattleTests
         new GameObject("DioramaCamera").AddComponent<DioramaCamera>().gameObject.tag = "DioramaCamera";
         Game.Run("CampaignPanel.Init");
 
+        // The hub's tabs: news, leaderboards, then back to the missions.
+        CampaignPanel campaign = Object.FindObjectOfType<CampaignPanel>();
+        campaign.selectButtons[1].GetComponent<Button>().onClick.Invoke();
+        Assert.True(campaign.newsPanel.activeSelf);
+        campaign.selectButtons[2].GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(campaign.leaderboardPanel.gameObject.activeSelf);
+        campaign.selectButtons[0].GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
         MissionPanel missions = Object.FindObjectOfType<MissionPanel>();
         Assert.Equal(CampaignPanel.MISSION_COUNT, missions.GetButtons().Count);
         missions.GetButtons()[0].GetComponent<Button>().onClick.Invoke();
@@ -151,6 +162,8 @@ public class BattleTests
         Assert.Equal(GameState.Intro, battle.GetState());
 
         Game.Run("GameUI.ActionContinue");
+        Game.Run("GameUI.OpenSettings");
+        Assert.NotNull(Object.FindObjectOfType<SettingsPanel>());
         LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
         Ruleset ruleset = battle.GetRuleset();
         for (int turn = 0; turn < 200 && battle.GetState() != GameState.GameOver; turn++)

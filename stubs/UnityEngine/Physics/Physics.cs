@@ -66,7 +66,8 @@ namespace UnityEngine
 
         /// <summary>
         /// The physics step: a collider whose object has a script handling OnTriggerEnter is a trigger; each
-        /// other collider whose bounds begin to meet it sends that script OnTriggerEnter(other).
+        /// collider of a moving body (an object with a NavMeshAgent) whose bounds begin to meet it sends that
+        /// script OnTriggerEnter(other).
         /// </summary>
         internal static void UpdateTriggers()
         {
@@ -84,7 +85,7 @@ namespace UnityEngine
                     }
                     foreach (Collider other in all)
                     {
-                        if (other.gameObject != trigger.gameObject && trigger.bounds.Intersects(other.bounds))
+                        if (other.gameObject != trigger.gameObject && other.gameObject.GetComponents<AI.NavMeshAgent>().Length > 0 && trigger.bounds.Intersects(other.bounds))
                         {
                             now.Add((trigger, other));
                             if (!touching.Contains((trigger, other)))
