@@ -63,19 +63,22 @@ public class BattleRulesTests
         RangedItem bow = marksman.GetSlotRangeItem(ItemSlot.LeftHand);
         Assert.NotNull(bow);
 
-        enemy.position = marksman.position + Vector3.forward * 4f;
-        int near = ruleset.GetRangeToHit(marksman, enemy);
+        enemy.lastMoveRate = MoveRate.None;
+        marksman.lastMoveRate = MoveRate.None;
+        marksman.shotsTaken = 0;
         enemy.position = marksman.position + Vector3.forward * 12f;
         int far = ruleset.GetRangeToHit(marksman, enemy);
+        enemy.position = marksman.position + Vector3.forward * 2f;
+        int near = ruleset.GetRangeToHit(marksman, enemy);
         Assert.True(far < near);
 
         // Moving before firing, or a target that moved, costs accuracy.
         marksman.lastMoveRate = MoveRate.Move;
-        Assert.True(ruleset.GetRangeToHit(marksman, enemy) < far);
+        Assert.True(ruleset.GetRangeToHit(marksman, enemy) < near);
         marksman.lastMoveRate = MoveRate.None;
         enemy.lastMoveRate = MoveRate.Run;
         enemy.lastMoveDistance = 6;
-        Assert.True(ruleset.GetRangeToHit(marksman, enemy) < far);
+        Assert.True(ruleset.GetRangeToHit(marksman, enemy) < near);
 
         for (int seed = 0; seed < 20; seed++)
         {
