@@ -196,6 +196,15 @@ public class BattleTests
                 Game.Run("LocalPlayer.EndTurn");
             }
         }
+        Assert.Equal(GameState.GameOver, battle.GetState());
+
+        // The result overlay names the outcome; its Continue button leads to the results screen.
+        GameResultDisplay result = Object.FindObjectOfType<GameResultDisplay>();
+        Assert.Contains(result.resultText.text, Host.Screen());
+        Assert.True(result.continueButton.activeSelf);
+        Game.Run("GameResultDisplay.Continue");
+        Assert.True(Game.SceneLoaded("results"));
+        Assert.False(GameController.InMatch());
         Game.AssertNoException();
     }
 }
