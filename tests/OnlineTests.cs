@@ -84,6 +84,13 @@ public class OnlineTests
         Assert.True(closed);
         Assert.Equal("Gunther", SaveData.LoadPlayerData().id);
         Assert.Equal(0f, dialog.GetComponent<CanvasGroup>().alpha);
+
+        // Signing out drops the token and the fate, and the next start plays without signing in.
+        Game.Run("MenuSystem.LoadMenuScreen options");
+        Game.Run("OptionsPanel.Init");
+        Game.Run("OptionsPanel.SignOut");
+        Assert.Equal("", PlayerPrefs.GetString("token"));
+        Assert.Equal(1, PlayerPrefs.GetInt("noauth"));
         Game.AssertNoException();
     });
 
