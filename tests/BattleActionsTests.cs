@@ -1,0 +1,158 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The player's turn through the radial menu's buttons (shoot, reload, pouch, cancel, retreat), and
+/// the AI's turn with the zombie behaviour.
+/// </summary>
+public class BattleActionsTests
+{
+    /// <summary>
+    /// As the warband data would hold them, before the map loads its warriors: a pistol for the marksman,
+    /// a healing herb in the captain's pouch, and the zombie behaviour on the (Reikland) warrior templates.
+    /// </summary>
+    static void PrepareWarriors(Scene scene, LoadSceneMode mode)
+    {
+        if (Scenario.Instance == null || scene.name != Scenario.Instance.map)
+        {
+            return;
+        }
+        WarbandData warband = GameController.GetActiveWarband();
+        warband.characters[0].items.SetPouchItem(0, "human_healing_herb");
+        warband.characters[1].items.SetSlotItem(ItemSlot.LeftHand, "human_pistol");
+        foreach (WarriorTemplateData template in WarbandTemplate.Instance.GetWarbandTemplate("reikland").templates)
+        {
+            template.behaviour = "zombie";
+        }
+    }
+
+    /// <summary>
+    /// Ends the local player's turns until the given warrior is the active one; the enemy is held off
+    /// meanwhile, so the zombies' turns are moves toward the warband.
+    /// </summary>
+    static void TurnOf(BattleController battle, Character character)
+    {
+        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
+        Player ai = battle.GetPlayer(1);
+        for (int i = 0; i < 50 && !(local.ActivePlayer && local.ActiveCharacter == character); i++)
+        {
+            if (local.ActivePlayer)
+            {
+                HoldOff(battle);
+                Game.Run("LocalPlayer.EndTurn");
+            }
+            Engine.RunUntilIdle(Host.IdleSeconds);
+        }
+        Assert.Same(character, local.ActiveCharacter);
+    }
+
+    /// <summary>Places the enemy 24 units off the local warband, toward its own side.</summary>
+    static void HoldOff(BattleController battle)
+    {
+        Player ai = battle.GetPlayer(1);
+        Vector3 captain = battle.GetLocalPlayer().characters[0].position;
+        for (int j = 0; j < ai.characters.Count; j++)
+        {
+            ai.characters[j].position = captain + (ai.spawn.transform.position - captain).normalized * 24f + Vector3.right * j * 2f;
+        }
+    }
+
+    static Button Button(RadialActions action)
+    {
+        Transform menu = Object.FindObjectOfType<RadialMenu>().group.transform;
+        RadialButton button = System.Array.Find(Object.FindObjectsOfType<RadialButton>(), b => b.Action == action && b.transform.parent == menu);
+        return button == null ? null : button.GetComponent<Button>();
+    }
+
+    static void Click(RadialActions action)
+    {
+        Button(action).onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+    }
+
+    [Fact]
+    public void TheMarksmanShootsAndReloadsTheCaptainUsesAHerbThenRetreatsAndLosesAgainstZombies() => Sandbox.Run(typeof(BattleActionsTests), nameof(PlayerTurnBody));
+
+    public static void PlayerTurnBody()
+    {
+        SceneManager.sceneLoaded += PrepareWarriors;
+        BattleController battle = BattleTests.StartBattle(ScenarioType.Skirmish);
+        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
+        Player ai = battle.GetPlayer(1);
+        Character captain = local.characters[0];
+        Character marksman = local.characters[1];
+        Character zombie = ai.characters[0];
+        RangedItem pistol = marksman.GetSlotRangeItem(ItemSlot.LeftHand);
+
+        // The zombie closes on a distant enemy and attacks one in reach.
+        Assert.IsType<ZombieBehaviour>(zombie.GetBehaviour());
+        MoveGrid grid = Object.FindObjectOfType<MoveGrid>();
+        zombie.availableActions = Actions.Move | Actions.Attack;
+        zombie.position = captain.position + Vector3.forward * 20f;
+        RunRoutine(grid.BuildMoveList(zombie));
+        Assert.Contains(zombie.GetBehaviour().CalcActions().action, new[] { BehaviourActions.Move, BehaviourActions.Charge });
+        zombie.position = captain.position + Vector3.forward;
+        battle.GetRuleset().UpdateCombatFlags();
+        RunRoutine(grid.BuildMoveList(zombie));
+        WeightedAction near = zombie.GetBehaviour().CalcActions();
+        Assert.Equal(BehaviourActions.Attack, near.action);
+        Assert.Equal(captain, near.GetOpponent());
+        HoldOff(battle);
+
+        // The marksman aims at the nearest enemy in sight (Target) and shoots (Shoot): his one shot is
+        // spent. The warriors' capsules stand up to eye height, where line-of-sight rays run.
+        TurnOf(battle, marksman);
+        for (int i = 0; i < ai.characters.Count; i++)
+        {
+            ai.characters[i].GetComponent<CapsuleCollider>().center = Vector3.up * 2.5f;
+            ai.characters[i].position = marksman.position + new Vector3(i * 2f, 0f, 6f);
+            ai.UpdateHiddenState(ai.characters[i]);
+        }
+        battle.GetRuleset().UpdateCombatFlags();
+        local.CheckActions();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Click(RadialActions.Target);
+        int hitPoints = zombie.HitPoints;
+        Click(RadialActions.Shoot);
+        Assert.Equal(0, pistol.Ammo);
+        Assert.Equal(Actions.RangeAttack, marksman.lastAction);
+
+        // Next turn he reloads, which takes his whole turn.
+        TurnOf(battle, marksman);
+        Click(RadialActions.Reload);
+        Assert.Equal(1, pistol.Ammo);
+
+        // The captain opens his pouch, cancels back to the base menu, then uses the herb through the
+        // pouch panel: it leaves the pouch.
+        TurnOf(battle, captain);
+        Click(RadialActions.Pouch);
+        Assert.Null(Button(RadialActions.Skip));
+        Click(RadialActions.Cancel);
+        Assert.NotNull(Button(RadialActions.Skip));
+        Click(RadialActions.Pouch);
+        Click(RadialActions.Pouch);
+        Game.Run("PouchInfoPanel.UseItem");
+        Assert.Equal("", captain.data.items.GetPouchItem(0));
+        Assert.True(((ConsumableItem)captain.GetPouchSlotItem(0)).consumed);
+
+        // The captain (leader) retreats and confirms: the warband routs and the battle is lost.
+        TurnOf(battle, captain);
+        Game.Run("LocalPlayer.RetreatAction");
+        Game.Run("DialogBox.OK");
+        Assert.Equal(GameState.GameOver, battle.GetState());
+        Assert.True(local.IsRouted());
+        Assert.False(local.isWinner);
+        Game.Run("GameResultDisplay.Continue");
+        Assert.True(Game.SceneLoaded("results"));
+        Game.AssertNoException();
+    }
+
+    static void RunRoutine(System.Collections.IEnumerator routine)
+    {
+        while (routine.MoveNext())
+        {
+        }
+    }
+}
