@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -30,17 +31,21 @@ public class BattleActionsTests
 
     /// <summary>
     /// Ends the local player's turns until the given warrior is the active one; the enemy is held off
-    /// meanwhile, so the zombies' turns are moves toward the warband.
+    /// at each of them, so the zombies' turns are moves toward the warband.
     /// </summary>
     static void TurnOf(BattleController battle, Character character)
     {
         LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
         Player ai = battle.GetPlayer(1);
-        for (int i = 0; i < 50 && !(local.ActivePlayer && local.ActiveCharacter == character); i++)
+        for (int i = 0; i < 50; i++)
         {
             if (local.ActivePlayer)
             {
                 HoldOff(battle);
+                if (local.ActiveCharacter == character)
+                {
+                    break;
+                }
                 Game.Run("LocalPlayer.EndTurn");
             }
             Engine.RunUntilIdle(Host.IdleSeconds);
@@ -101,20 +106,17 @@ public class BattleActionsTests
         Assert.Equal(captain, near.GetOpponent());
         HoldOff(battle);
 
-        // The marksman aims at the nearest enemy in sight (Target) and shoots (Shoot): his one shot is
-        // spent. The warriors' capsules stand up to eye height, where line-of-sight rays run.
+        // The marksman aims at the nearest enemy in sight, at the edge of his range (Target), and shoots
+        // (Shoot): his one shot is spent. Capsules stand up to eye height, where line-of-sight rays run.
         TurnOf(battle, marksman);
-        for (int i = 0; i < ai.characters.Count; i++)
-        {
-            ai.characters[i].GetComponent<CapsuleCollider>().center = Vector3.up * 2.5f;
-            ai.characters[i].position = marksman.position + new Vector3(i * 2f, 0f, 6f);
-            ai.UpdateHiddenState(ai.characters[i]);
-        }
+        zombie.GetComponent<CapsuleCollider>().center = Vector3.up * 2.5f;
+        zombie.position = marksman.position + Vector3.forward * (pistol.GetRange() - 0.5f);
+        ai.UpdateHiddenState(zombie);
         battle.GetRuleset().UpdateCombatFlags();
         local.CheckActions();
         Engine.RunUntilIdle(Host.IdleSeconds);
         Click(RadialActions.Target);
-        int hitPoints = zombie.HitPoints;
+        Assert.Contains(battle.GetRuleset().GetRangeToHit(marksman, zombie) + "%", Host.Screen());
         Click(RadialActions.Shoot);
         Assert.Equal(0, pistol.Ammo);
         Assert.Equal(Actions.RangeAttack, marksman.lastAction);
@@ -123,6 +125,7 @@ public class BattleActionsTests
         TurnOf(battle, marksman);
         Click(RadialActions.Reload);
         Assert.Equal(1, pistol.Ammo);
+        Assert.Contains(Localisation.GetString("t.battle.msg.reload"), Host.Screen());
 
         // The captain opens his pouch, cancels back to the base menu, then uses the herb through the
         // pouch panel: it leaves the pouch.
@@ -144,6 +147,8 @@ public class BattleActionsTests
         Assert.Equal(GameState.GameOver, battle.GetState());
         Assert.True(local.IsRouted());
         Assert.False(local.isWinner);
+        string enemyName = string.IsNullOrEmpty(ai.warbandData.name) ? Localisation.GetString(ai.warbandData.GetTemplate().name) : ai.warbandData.name;
+        Assert.Contains(Localisation.GetString("t.battle.result.rout", new Dictionary<string, object> { { "warband", enemyName } }), Host.Screen());
         Game.Run("GameResultDisplay.Continue");
         Assert.True(Game.SceneLoaded("results"));
         Game.AssertNoException();
