@@ -127,16 +127,18 @@ public class BattleActionsTests
         Assert.Equal(1, pistol.Ammo);
         Assert.Contains(Localisation.GetString("t.battle.msg.reload"), Host.Screen());
 
-        // The captain opens his pouch, cancels back to the base menu, then uses the herb through the
-        // pouch panel: it leaves the pouch.
+        // The captain opens his pouch, cancels back to the base menu, then, wounded, uses the herb
+        // through the pouch panel: it heals him and leaves the pouch.
         TurnOf(battle, captain);
         Click(RadialActions.Pouch);
         Assert.Null(Button(RadialActions.Skip));
         Click(RadialActions.Cancel);
         Assert.NotNull(Button(RadialActions.Skip));
         Click(RadialActions.Pouch);
+        captain.HitPoints = 1;
         Click(RadialActions.Pouch);
         Game.Run("PouchInfoPanel.UseItem");
+        Assert.Equal(captain.GetStatLine().Wounds, captain.HitPoints);
         Assert.Equal("", captain.data.items.GetPouchItem(0));
         Assert.True(((ConsumableItem)captain.GetPouchSlotItem(0)).consumed);
 
