@@ -36,7 +36,6 @@ public class BattleActionsTests
     static void TurnOf(BattleController battle, Character character)
     {
         LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
-        Player ai = battle.GetPlayer(1);
         for (int i = 0; i < 50; i++)
         {
             if (local.ActivePlayer)
