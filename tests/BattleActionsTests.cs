@@ -106,9 +106,8 @@ public class BattleActionsTests
         HoldOff(battle);
 
         // The marksman aims at the nearest enemy in sight, at the edge of his range (Target), and shoots
-        // (Shoot): his one shot is spent. Capsules stand up to eye height, where line-of-sight rays run.
+        // (Shoot): his one shot is spent.
         TurnOf(battle, marksman);
-        zombie.GetComponent<CapsuleCollider>().center = Vector3.up * 2.5f;
         zombie.position = marksman.position + Vector3.forward * (pistol.GetRange() - 0.5f);
         ai.UpdateHiddenState(zombie);
         battle.GetRuleset().UpdateCombatFlags();

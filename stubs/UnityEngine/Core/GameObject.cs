@@ -219,6 +219,10 @@ namespace UnityEngine
                     }
                 }
                 Component added = AddComponentInternal(type, null);
+                if (added != null && !Placeholders.IsGameType(type))
+                {
+                    Inspector.Apply(added, null);
+                }
                 // A script that handles trigger messages sits beside its trigger collider.
                 if (Messages.Find(type, "OnTriggerEnter", typeof(Collider)) != null && FindComponent(typeof(Collider)) == null)
                 {

@@ -145,6 +145,12 @@ namespace UnityEngine
                     {
                         continue;
                     }
+                    if (!Placeholders.IsGameType(t))
+                    {
+                        // An engine component's own serialized state (a character's capsule), by its field name.
+                        field.SetValue(component, JsonSerializer.Deserialize(property.Value.GetRawText(), field.FieldType, new JsonSerializerOptions { IncludeFields = true }));
+                        continue;
+                    }
                     Type element = SerializationRules.CollectionElement(field.FieldType);
                     bool listed = property.Value.ValueKind == JsonValueKind.Array && typeof(Component).IsAssignableFrom(element ?? typeof(object));
                     if (element != null && typeof(Object).IsAssignableFrom(element) && (property.Value.ValueKind == JsonValueKind.Number || listed))
