@@ -215,21 +215,26 @@ public class OnlineTests
         BootAndSignIn();
         GameController.Instance.Save();
         Engine.RunUntilIdle(Host.IdleSeconds);
-        Record rival = server.Add(server.Warbands, "warbands", server.GetAccount("rival"), server.Warbands.Values.Single().Body);
+        Assert.NotNull(GameController.GetActiveWarband().uri);
 
-        // As the battle does: the opponent is reported at the start and the answer's uri gives the
-        // match id; the result is sent at the end.
-        MordheimApi api = MordheimApi.Create();
-        int index = api.ReportOpponent(GameController.GetActiveWarband().GetId(), rival.Id,
-            (err, text, args) => ((MatchRequest)args[0]).id = Api.GetIDFromURI(JsonUtility.FromJson<MatchResponse>(text).uri));
+        // A battle against the AI: the opponent is reported at its start, the result at its end.
+        Scenario.Init(null);
         Engine.RunUntilIdle(Host.IdleSeconds);
+        Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Middle });
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
+        GameController.Instance.LoadGame();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Game.Run("GameUI.ActionContinue");
+        BattleController battle = UnityEngine.Object.FindObjectOfType<BattleController>();
+        for (int turn = 0; turn < 200 && !battle.IsGameOver(); turn++)
+        {
+            Game.Run("LocalPlayer.EndTurn");
+        }
+
         Record match = server.Matches.Values.Single();
-        Assert.Equal(-1, (int)match.Body["data"]["result"]);
-        api.UpdateMatch(index, new MatchData { result = 1 });
-        Engine.RunUntilIdle(Host.IdleSeconds);
-
-        Assert.Equal(rival.Id, (int)match.Body["opponent_warband_id"]);
-        Assert.Equal(1, (int)match.Body["data"]["result"]);
+        Assert.Equal(GameController.GetActiveWarband().GetId(), (int)match.Body["player_warband_id"]);
+        Assert.Equal(-1, (int)match.Body["opponent_warband_id"]);
+        Assert.Equal(battle.GetLocalPlayer().isWinner ? 1 : 0, (int)match.Body["data"]["result"]);
         // Sent reports are no longer pending when the game pauses.
         Engine.Pause(true);
         Assert.Equal("{\"requests\":[]}", File.ReadAllText(Application.persistentDataPath + "/match.json"));
