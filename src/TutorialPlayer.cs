@@ -71,8 +71,8 @@ public class TutorialPlayer : Player
 
     public override void CheckActions()
     {
-        // While a scripted step belongs to another character, the active character gets no
-        // actions.
+        // While a scripted step belongs to another character, or none is left, the active
+        // character gets no actions.
         if(actions.Count > 0)
         {
             TutorialAction action = actions.Peek();
@@ -82,6 +82,8 @@ public class TutorialPlayer : Player
             else
                 activeCharacter.availableActions = Actions.None;
         }
+        else
+            activeCharacter.availableActions = Actions.None;
 
         if (battleController.ActionsQueued())
             battleController.ProcessActions();

@@ -290,6 +290,29 @@ public class ResultsTests
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.Equal(new Vector3(-5f, 0f, 3f), local.characters[0].position);
         Assert.Contains("Miss", Host.Screen());
+
+        // The guide's knife takes the thrower down; the enemy captain waits, the player's charge hits her.
+        Player enemy = battle.GetPlayer(1);
+        npc.OnClick();
+        local.RangeAction();
+        local.RangeAction();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(enemy.characters[1].isOutOfAction());
+        npc.OnClick();
+        local.Pick(enemy.characters[0].GetComponent<Collider>(), enemy.characters[0].position);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        local.AttackAction();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
+        // The guide's turn ends, the enemy captain routs; the guide's last line leads to the next section.
+        local.EndTurn();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(battle.IsGameOver());
+        Assert.True(Game.SceneLoaded("barfight"));
+        npc.OnClick();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("hire"));
+        Assert.Equal("battle", TutorialManager.CurrentProgress());
         Game.AssertNoException();
     }
 
