@@ -309,6 +309,7 @@ public class ResultsTests
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.True(battle.IsGameOver());
         Assert.True(Game.SceneLoaded("barfight"));
+        Assert.Contains("Well fought", Host.Screen());
         npc.OnClick();
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.True(Game.SceneLoaded("hire"));
