@@ -365,6 +365,8 @@ public class ResultsTests
     public static void ReplayBody()
     {
         Simulate();
+        BattleController simulated = Object.FindObjectOfType<BattleController>();
+        bool[] winners = { simulated.GetPlayer(0).isWinner, simulated.GetPlayer(1).isWinner };
         MatchRecord record = MatchRecorder.GetRecords().Single();
         ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = false;
         MenuSystem.LoadMenuScreen("history", true);
@@ -385,6 +387,12 @@ public class ResultsTests
         Assert.IsType<HistoricPlayer>(battle.GetPlayer(1));
         Assert.Empty(replayed.events);
         Assert.Equal(record.seed, GameController.GetRNG().Seed);
+        // With the recorded seed the replay ends as the recorded battle did.
+        for (int frame = 0; frame < 10000 && !battle.IsGameOver(); frame++)
+        {
+            Engine.Step();
+        }
+        Assert.Equal(winners, new[] { battle.GetPlayer(0).isWinner, battle.GetPlayer(1).isWinner });
         Game.AssertNoException();
     }
 
