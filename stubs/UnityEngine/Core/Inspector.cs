@@ -46,26 +46,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The component a placeholder prefab at that path holds on a child, or null.</summary>
-        internal static string PrefabChild(string path)
+        /// <summary>
+        /// What the "$prefabs" ("$tags", "$layers") entry gives for a placeholder prefab at that path: the component
+        /// it holds on a child (the tag, the layer of its root), or null.
+        /// </summary>
+        internal static string PrefabValue(string path, string key)
         {
-            JsonElement prefabs;
-            JsonElement child;
-            if (Entries.TryGetValue("$prefabs", out prefabs) && prefabs.TryGetProperty(path, out child))
+            JsonElement paths;
+            JsonElement value;
+            if (Entries.TryGetValue(key, out paths) && paths.TryGetProperty(path, out value))
             {
-                return child.GetString();
-            }
-            return null;
-        }
-
-        /// <summary>The tag ("$tags") or layer ("$layers") of the root of a placeholder prefab at that path, or null.</summary>
-        internal static string PrefabTag(string path, string key)
-        {
-            JsonElement tags;
-            JsonElement tag;
-            if (Entries.TryGetValue(key, out tags) && tags.TryGetProperty(path, out tag))
-            {
-                return tag.GetString();
+                return value.GetString();
             }
             return null;
         }

@@ -196,7 +196,7 @@ namespace UnityEngine
             string name = path.Substring(path.LastIndexOf('/') + 1);
             prefab = new GameObject(name, null, true);
             prefab.placeholder = true;
-            string child = Inspector.PrefabChild(path);
+            string child = Inspector.PrefabValue(path, "$prefabs");
             Type type = GameType(child ?? name, typeof(Component));
             if (type != null)
             {
@@ -208,8 +208,8 @@ namespace UnityEngine
                 }
                 holder.AddComponentInternal(type, null);
             }
-            prefab.tag = Inspector.PrefabTag(path, "$tags");
-            string layer = Inspector.PrefabTag(path, "$layers");
+            prefab.tag = Inspector.PrefabValue(path, "$tags");
+            string layer = Inspector.PrefabValue(path, "$layers");
             prefab.layer = layer == null ? 0 : LayerMask.NameToLayer(layer);
             prefabs[path] = prefab;
             return prefab;
