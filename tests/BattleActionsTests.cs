@@ -40,7 +40,7 @@ public class BattleActionsTests
         {
             if (local.ActivePlayer)
             {
-                HoldOff(battle);
+                BattleTests.HoldOff(battle);
                 if (local.ActiveCharacter == character)
                 {
                     break;
@@ -50,17 +50,6 @@ public class BattleActionsTests
             Engine.RunUntilIdle(Host.IdleSeconds);
         }
         Assert.Same(character, local.ActiveCharacter);
-    }
-
-    /// <summary>Places the enemy 24 units off the local warband, toward its own side.</summary>
-    static void HoldOff(BattleController battle)
-    {
-        Player ai = battle.GetPlayer(1);
-        Vector3 captain = battle.GetLocalPlayer().characters[0].position;
-        for (int j = 0; j < ai.characters.Count; j++)
-        {
-            ai.characters[j].position = captain + (ai.spawn.transform.position - captain).normalized * 24f + Vector3.right * j * 2f;
-        }
     }
 
     static Button Button(RadialActions action)
@@ -103,7 +92,7 @@ public class BattleActionsTests
         WeightedAction near = zombie.GetBehaviour().CalcActions();
         Assert.Equal(BehaviourActions.Attack, near.action);
         Assert.Equal(captain, near.GetOpponent());
-        HoldOff(battle);
+        BattleTests.HoldOff(battle);
 
         // The marksman aims at the nearest enemy in sight, at the edge of his range (Target), and shoots
         // (Shoot): his one shot is spent.

@@ -30,7 +30,7 @@ public class BattleTests
         GameObject ground = Place("Ground", "Untagged");
         ground.layer = LayerMask.NameToLayer("Ground");
         ground.transform.position = new Vector3(0f, -0.5f, 0f);
-        ground.GetComponent<BoxCollider>().size = new Vector3(60f, 1f, 60f);
+        ground.GetComponent<BoxCollider>().size = new Vector3(120f, 1f, 120f);
         GameObject map = Place("Map", "Map");
         Place("OverlayCanvas", "Untagged");
         Place("GameCamera", "MainCamera").GetComponent<Camera>();
@@ -62,7 +62,8 @@ public class BattleTests
 
     /// <summary>
     /// Boots with a Reikland warband (a captain and a marksman) and starts a battle of that scenario
-    /// through GameController.LoadGame, as the campaign does, up to play; returns its controller.
+    /// through GameController.LoadGame, as the campaign does, up to play, with the enemy held off;
+    /// returns its controller.
     /// </summary>
     public static BattleController StartBattle(ScenarioType type)
     {
@@ -82,8 +83,24 @@ public class BattleTests
         SceneManager.sceneLoaded += PlaceMap;
         GameController.Instance.LoadGame();
         Engine.RunUntilIdle(Host.IdleSeconds);
+        BattleController battle = Object.FindObjectOfType<BattleController>();
+        HoldOff(battle);
         Game.Run("GameUI.ActionContinue");
-        return Object.FindObjectOfType<BattleController>();
+        return battle;
+    }
+
+    /// <summary>
+    /// Places the enemy 40 units off the local warband, toward its own side: beyond a move and the
+    /// longest shot (30), so whoever goes first, the enemy's turns are moves toward the warband.
+    /// </summary>
+    public static void HoldOff(BattleController battle)
+    {
+        Player ai = battle.GetPlayer(1);
+        Vector3 captain = battle.GetLocalPlayer().characters[0].position;
+        for (int j = 0; j < ai.characters.Count; j++)
+        {
+            ai.characters[j].position = captain + (ai.spawn.transform.position - captain).normalized * 40f + Vector3.right * j * 2f;
+        }
     }
 
     static Character Nearest(Character character, Character[] others)

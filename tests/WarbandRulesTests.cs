@@ -57,7 +57,7 @@ public class WarbandRulesTests
     public static void GoldBody()
     {
         WarbandData warband = WarbandTests.NewWarband();
-        warband.gold = 10;
+        warband.gold = warband.GetShopContentsCost("human_shield_1");
         string noGold = Localisation.GetString("t.shop.dialog.nogold");
 
         // The shop sells at exactly the gold held, and refuses one gold short.

@@ -261,7 +261,8 @@ public class WarbandTests
 
     public static void ShopBody()
     {
-        NewWarband();
+        WarbandData warband = NewWarband();
+        int paid = warband.GetShopContentsCost("human_shield_1") + warband.GetShopContentsCost("human_axe_1");
         MenuSystem.LoadMenuScreen("shop", true);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Game.Run("ShopPanel.Init");
@@ -270,12 +271,12 @@ public class WarbandTests
         Game.Run("ShopPanel.SelectItem human_axe_1");
         Game.Run("ShopPanel.Buy");
         Game.Run("ShopPanel.Sell");
-        Assert.Contains("text: 483", Host.Screen());
+        Assert.Contains("text: " + (500 - paid + 8), Host.Screen());
         Game.Run("MenuButton.Continue");
 
         // Bought at the shop's price, sold at half the list price; bought items leave the stock.
         WarbandData saved = Saved();
-        Assert.Equal(500 - 10 - 15 + 8, saved.gold);
+        Assert.Equal(500 - paid + 8, saved.gold);
         Assert.Equal(new[] { "human_shield_1" }, saved.stash.Select(i => i.name));
         Assert.DoesNotContain(saved.shopContents, i => i.name == "human_shield_1" || i.name == "human_axe_1");
         Game.AssertNoException();
@@ -286,7 +287,7 @@ public class WarbandTests
 
     public static void EquipBody()
     {
-        NewWarband();
+        int cost = NewWarband().GetShopContentsCost("human_axe_1");
         OpenEquip();
         Game.Run("WarriorPanel.OpenLoadout");
         LoadoutPanel loadout = Object.FindObjectOfType<LoadoutPanel>();
@@ -306,7 +307,7 @@ public class WarbandTests
         Game.Run("MenuButton.Continue");
 
         WarbandData saved = Saved();
-        Assert.Equal(485, saved.gold);
+        Assert.Equal(500 - cost, saved.gold);
         Assert.Equal("human_axe_1", saved.characters[0].items.GetSlotItem(ItemSlot.RightHand));
         Assert.Equal("", saved.characters[0].items.GetSlotItem(ItemSlot.LeftHand));
         Assert.Equal(new[] { "human_sword_1", "human_buckler_1" }, saved.stash.Select(i => i.name));
