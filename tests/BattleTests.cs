@@ -73,20 +73,25 @@ public class BattleTests
         Engine.RunUntilIdle(Host.IdleSeconds);
         WarbandData warband = GameController.GetActiveWarband();
         warband.characters.Add(warband.GetTemplate().GenerateCharacter("marksman"));
-        Scenario.Init(null);
-        Engine.RunUntilIdle(Host.IdleSeconds);
-        MissionData mission = new MissionData();
-        mission.locationId = 1;
-        mission.scenarioType = type;
-        mission.time = ScenarioTime.Middle;
-        Scenario.Create(mission);
-        SceneManager.sceneLoaded += PlaceMap;
-        GameController.Instance.LoadGame();
-        Engine.RunUntilIdle(Host.IdleSeconds);
-        BattleController battle = Object.FindObjectOfType<BattleController>();
+        BattleController battle = LoadBattle(type, ScenarioTime.Middle);
         HoldOff(battle);
         Game.Run("GameUI.ActionContinue");
         return battle;
+    }
+
+    /// <summary>
+    /// Starts a battle of that scenario on the first campaign map with the active warband, through
+    /// GameController.LoadGame as the campaign does, up to its intro; returns its controller.
+    /// </summary>
+    public static BattleController LoadBattle(ScenarioType type, ScenarioTime time)
+    {
+        Scenario.Init(null);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Scenario.Create(new MissionData { locationId = 1, scenarioType = type, time = time });
+        SceneManager.sceneLoaded += PlaceMap;
+        GameController.Instance.LoadGame();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        return Object.FindObjectOfType<BattleController>();
     }
 
     /// <summary>

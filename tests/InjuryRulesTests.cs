@@ -146,13 +146,7 @@ public class InjuryRulesTests
         warband.AddToWarband(recruit);
 
         // A battle at the start of the campaign, as a mission starts it.
-        Scenario.Init(null);
-        Engine.RunUntilIdle(Host.IdleSeconds);
-        Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Start });
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
-        GameController.Instance.LoadGame();
-        Engine.RunUntilIdle(Host.IdleSeconds);
-        BattleController battle = Object.FindObjectOfType<BattleController>();
+        BattleController battle = BattleTests.LoadBattle(ScenarioType.Skirmish, ScenarioTime.Start);
         Player local = battle.GetPlayer(0);
         Player enemy = battle.GetPlayer(1);
 

@@ -218,14 +218,8 @@ public class OnlineTests
         Assert.NotNull(GameController.GetActiveWarband().uri);
 
         // A battle against the AI: the opponent is reported at its start, the result at its end.
-        Scenario.Init(null);
-        Engine.RunUntilIdle(Host.IdleSeconds);
-        Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Middle });
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
-        GameController.Instance.LoadGame();
-        Engine.RunUntilIdle(Host.IdleSeconds);
+        BattleController battle = BattleTests.LoadBattle(ScenarioType.Skirmish, ScenarioTime.Middle);
         Game.Run("GameUI.ActionContinue");
-        BattleController battle = UnityEngine.Object.FindObjectOfType<BattleController>();
         for (int turn = 0; turn < 200 && !battle.IsGameOver(); turn++)
         {
             Game.Run("LocalPlayer.EndTurn");

@@ -110,6 +110,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
         /// Sets the fields that inspector.json gives for the component's type (and its project base types); an
         /// engine component gets its entry where it is a placeholder in prefab content.
         /// </summary>

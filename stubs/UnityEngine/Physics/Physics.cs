@@ -12,8 +12,8 @@ namespace UnityEngine
     public static class Physics
     {
         const int DefaultRaycastLayers = ~(1 << 2);
-        static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
         const int AllLayers = ~0;
+        static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -72,20 +72,20 @@ namespace UnityEngine
         internal static void UpdateTriggers()
         {
             List<Collider> all = new List<Collider>(Colliders(AllLayers));
+            List<Collider> moving = all.FindAll(c => c.gameObject.GetComponents<AI.NavMeshAgent>().Length > 0);
             HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
             foreach (Collider trigger in all)
             {
-                foreach (Component c in trigger.gameObject.GetComponents<Behaviour>())
+                foreach (Behaviour b in trigger.gameObject.GetComponents<Behaviour>())
                 {
-                    Behaviour b = (Behaviour)c;
                     System.Reflection.MethodInfo handler = Messages.Find(b.GetType(), "OnTriggerEnter", typeof(Collider));
                     if (handler == null || !b.isActiveAndEnabled)
                     {
                         continue;
                     }
-                    foreach (Collider other in all)
+                    foreach (Collider other in moving)
                     {
-                        if (other.gameObject != trigger.gameObject && other.gameObject.GetComponents<AI.NavMeshAgent>().Length > 0 && trigger.bounds.Intersects(other.bounds))
+                        if (other.gameObject != trigger.gameObject && trigger.bounds.Intersects(other.bounds))
                         {
                             now.Add((trigger, other));
                             if (!touching.Contains((trigger, other)))
