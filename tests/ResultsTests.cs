@@ -366,7 +366,7 @@ public class ResultsTests
     {
         Simulate();
         BattleController simulated = Object.FindObjectOfType<BattleController>();
-        bool[] winners = { simulated.GetPlayer(0).isWinner, simulated.GetPlayer(1).isWinner };
+        int[][] hitPoints = HitPoints(simulated);
         MatchRecord record = MatchRecorder.GetRecords().Single();
         ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = false;
         MenuSystem.LoadMenuScreen("history", true);
@@ -387,13 +387,20 @@ public class ResultsTests
         Assert.IsType<HistoricPlayer>(battle.GetPlayer(1));
         Assert.Empty(replayed.events);
         Assert.Equal(record.seed, GameController.GetRNG().Seed);
-        // With the recorded seed the replay ends as the recorded battle did.
+        // With the recorded seed every roll comes out as recorded, so each warrior is left as the
+        // recorded battle left him. No end of turn is recorded, so the replay stops at the last
+        // recorded action where the recorded side ended its turn unasked.
         for (int frame = 0; frame < 10000 && !battle.IsGameOver(); frame++)
         {
             Engine.Step();
         }
-        Assert.Equal(winners, new[] { battle.GetPlayer(0).isWinner, battle.GetPlayer(1).isWinner });
+        Assert.Equal(hitPoints, HitPoints(battle));
         Game.AssertNoException();
+    }
+
+    static int[][] HitPoints(BattleController battle)
+    {
+        return Enumerable.Range(0, 2).Select(i => battle.GetPlayer(i).characters.Select(c => c.HitPoints).ToArray()).ToArray();
     }
 
     /// <summary>The messages the results panel shows.</summary>
