@@ -112,7 +112,7 @@ public class BattleActionsTests
         TurnOf(battle, marksman);
         Click(RadialActions.Reload);
         Assert.Equal(1, pistol.Ammo);
-        Assert.Contains(Localisation.GetString("t.battle.msg.reload"), Host.Screen());
+        Assert.Equal(Localisation.GetString("t.battle.msg.reload"), Object.FindObjectOfType<InfoDisplay>().resultText.text);
 
         // The captain opens his pouch, cancels back to the base menu, then, wounded, uses the herb
         // through the pouch panel: it heals him and leaves the pouch.

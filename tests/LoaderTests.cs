@@ -4,28 +4,11 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The asset-loader boot: Loader and AssetLoadPanel download the bundles and open the init scene, or
-/// offer Retry when a bundle can't be had.
+/// The asset-loader boot offers Retry when a bundle can't be had (the boot through the loader is in
+/// StartTests).
 /// </summary>
 public class LoaderTests
 {
-    [Fact]
-    public void LocalBundlesLoadAndOpenTheInitScene() => Sandbox.Run(typeof(LoaderTests), nameof(LoadBody));
-
-    public static void LoadBody()
-    {
-        Game.WatchLog();
-        new GameObject("Loader").AddComponent<Loader>();
-        AssetLoadPanel panel = new GameObject("AssetLoadPanel").AddComponent<AssetLoadPanel>();
-        Engine.RunUntilIdle(Host.IdleSeconds);
-
-        Assert.True(Game.SceneLoaded("init"));
-        Assert.Null(Loader.Instance);
-        Assert.Equal(1, Loader.GetBundleVersion());
-        Assert.True(File.Exists(Application.persistentDataPath + "/bundleData.json"));
-        Game.AssertNoException();
-    }
-
     [Fact]
     public void ABundleThatCantBeHadOffersRetry() => Sandbox.Run(typeof(LoaderTests), nameof(RetryBody));
 
@@ -46,11 +29,10 @@ public class LoaderTests
         Assert.False(Game.SceneLoaded("init"));
         Game.AssertNoException();
 
-        // Retry starts a fresh loader from the prefab, which finds every bundle. (The scene change
-        // then destroys the dialog, whose OnDisable destroys its parent: the real prefab holds the
-        // dialog on a child, the placeholder on its root, so that logs an exception here.)
+        // Retry starts a fresh loader from the prefab, which finds every bundle, and init opens the start menu.
         dialog.OK();
         Engine.RunUntilIdle(Host.IdleSeconds);
-        Assert.True(Game.SceneLoaded("init"));
+        Assert.True(Game.SceneLoaded("start"));
+        Game.AssertNoException();
     }
 }

@@ -289,7 +289,7 @@ public class ResultsTests
         local.MoveAction();
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.Equal(new Vector3(-5f, 0f, 3f), local.characters[0].position);
-        Assert.Contains("Miss", Host.Screen());
+        Assert.Equal("Miss", Object.FindObjectOfType<InfoDisplay>().resultText.text);
 
         // The guide's knife takes the thrower down; the enemy captain waits, the player's charge hits her.
         Player enemy = battle.GetPlayer(1);

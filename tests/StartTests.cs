@@ -5,7 +5,8 @@ using UnityEngine.SocialPlatforms;
 using Xunit;
 
 /// <summary>
-/// The start: the boot on shipped data to the start menu, and the start screen's Continue.
+/// The start: the boot from the first scene through the asset loader on shipped data to the start
+/// menu, and the start screen's Continue.
 /// </summary>
 public class StartTests
 {
@@ -14,7 +15,11 @@ public class StartTests
 
     public static void BootBody()
     {
+        // The first scene's logos lead through the asset loader, which takes the local bundles, to init.
         Game.Boot();
+        Assert.Equal(1, Loader.GetBundleVersion());
+        Assert.True(File.Exists(Application.persistentDataPath + "/bundleData.json"));
+        Assert.Null(Loader.Instance);
 
         Assert.Contains(Equipment.GetItemManifest().entries, entry => entry.name == "human_sword_1");
         Assert.Equal("captain", WarbandTemplate.Instance.GetWarbandTemplate(WarbandType.Middenheim).GetWarriorTemplate("captain").id);

@@ -175,6 +175,7 @@ public class WarbandTests
 
         Game.Run("MenuButton.Continue");
         Assert.Equal("Iron Wolves", Saved().name);
+        Game.Run("WarbandInfoPanel.Init");
         Game.Run("WarbandInfoPanel.OpenCampaign");
         Assert.True(Game.SceneLoaded("campaign"));
         Game.AssertNoException();

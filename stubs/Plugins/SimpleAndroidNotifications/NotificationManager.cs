@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Assets.SimpleAndroidNotifications
 {
     /// <summary>
-    /// Keeps the scheduled notifications; none is ever delivered.
+    /// Keeps the scheduled notifications and logs them; none is ever delivered.
     /// </summary>
     public static class NotificationManager
     {
@@ -43,11 +43,13 @@ namespace Assets.SimpleAndroidNotifications
                 SmallIcon = smallIcon
             };
             scheduled.Add(notification);
+            Debug.Log("[Notification] in " + delay.TotalSeconds + " s: " + title + ": " + message);
             return notification.Id;
         }
 
         public static void CancelAll()
         {
+            Debug.Log("[Notification] " + scheduled.Count + " cancelled");
             scheduled.Clear();
         }
     }

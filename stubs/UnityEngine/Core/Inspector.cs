@@ -16,8 +16,10 @@ namespace UnityEngine
     /// given for a component field sets those properties of that component (its placeholder); any other value is
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
-    /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$scenes" lists
-    /// per scene name the objects the scene holds.
+    /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$onClick" maps a
+    /// project component type (or "Type.field", a Button it holds) to its method that the Button on its object calls,
+    /// as its prefab wires it; "$scenes"
+    /// lists per scene name the objects the scene holds.
     /// </summary>
     internal static class Inspector
     {
@@ -78,6 +80,47 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>A project or engine component type by its name, or null.</summary>
+        private static Type ComponentType(string name)
+        {
+            return Placeholders.GameType(name, typeof(Component)) ?? typeof(Object).Assembly.GetType("UnityEngine." + name) ?? typeof(Object).Assembly.GetType("UnityEngine.UI." + name);
+        }
+
+        /// <summary>
+        /// A component that "$onClick" names (or whose project base type it names) gets the Button on its object (or
+        /// on the object of its field named after the dot) wired to that method, as the inspector wires it; a Button
+        /// is added where the object has none.
+        /// </summary>
+        internal static void WireClick(Behaviour behaviour)
+        {
+            JsonElement wiring;
+            JsonElement method;
+            if (!Entries.TryGetValue("$onClick", out wiring))
+            {
+                return;
+            }
+            for (Type t = behaviour.GetType(); t != null && Placeholders.IsGameType(t); t = t.BaseType)
+            {
+                foreach (JsonProperty entry in wiring.EnumerateObject())
+                {
+                    string[] names = entry.Name.Split('.');
+                    if (names[0] != t.Name)
+                    {
+                        continue;
+                    }
+                    GameObject go = behaviour.go;
+                    if (names.Length > 1)
+                    {
+                        Object held = t.GetField(names[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(behaviour) as Object;
+                        go = held as GameObject ?? (held as Component)?.go;
+                    }
+                    MethodInfo click = behaviour.GetType().GetMethod(entry.Value.GetString(), Type.EmptyTypes);
+                    UI.Button button = go.FindComponent(typeof(UI.Button)) as UI.Button ?? (UI.Button)go.AddComponentInternal(typeof(UI.Button), null);
+                    button.onClick.AddListener(() => click.Invoke(behaviour, null));
+                }
+            }
+        }
+
         /// <summary>
         /// Creates the objects that "$scenes" lists for a scene being loaded: each has a name, a tag and its
         /// components (project or engine types) keyed by type name with their field values, which are set before Awake.
@@ -102,7 +145,7 @@ namespace UnityEngine
                     }
                     else if (property.Name != "name")
                     {
-                        Component c = go.AddComponent(Placeholders.GameType(property.Name, typeof(Component)) ?? typeof(Object).Assembly.GetType("UnityEngine." + property.Name));
+                        Component c = go.AddComponent(ComponentType(property.Name));
                         JsonUtility.FromJsonOverwrite(property.Value.GetRawText(), c);
                     }
                 }
@@ -154,6 +197,21 @@ namespace UnityEngine
                             if (listed && items[i] is Component item)
                             {
                                 JsonUtility.FromJsonOverwrite(property.Value[i].GetRawText(), item);
+                                // Properties of the other components on its object (a colour button's Image), keyed by type.
+                                foreach (JsonProperty other in property.Value[i].EnumerateObject())
+                                {
+                                    Type type = other.Value.ValueKind == JsonValueKind.Object ? ComponentType(other.Name) : null;
+                                    if (type == null)
+                                    {
+                                        continue;
+                                    }
+                                    Component held = item.go.FindComponent(type) ?? item.go.AddComponentInternal(type, null);
+                                    foreach (JsonProperty setting in other.Value.EnumerateObject())
+                                    {
+                                        PropertyInfo member = type.GetProperty(setting.Name);
+                                        member.SetValue(held, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
+                                    }
+                                }
                             }
                         }
                         field.SetValue(component, SerializationRules.MakeCollection(field.FieldType, element, items));

@@ -25,6 +25,7 @@ namespace UnityEngine
             if (b != null)
             {
                 behaviours.Add(b);
+                Inspector.WireClick(b);
                 Messages.Call(b, "Awake");
             }
         }

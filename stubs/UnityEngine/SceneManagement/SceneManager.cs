@@ -54,6 +54,14 @@ namespace UnityEngine.SceneManagement
             return new Scene(loaded.Find(s => s.name == name));
         }
 
+        /// <summary>Moves a root object into that loaded scene, which it then goes with.</summary>
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            go.sceneRecord.roots.Remove(go);
+            go.sceneRecord = scene.record;
+            scene.record.roots.Add(go);
+        }
+
         public static void LoadScene(string sceneName)
         {
             LoadScene(sceneName, LoadSceneMode.Single);
