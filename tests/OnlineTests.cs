@@ -95,6 +95,24 @@ public class OnlineTests
     });
 
     [Fact]
+    public void TheShippedNewsIsShownOnce() => Sandbox.Run(typeof(OnlineTests), nameof(ShippedNewsBody));
+
+    public static void ShippedNewsBody() => WithServer(server =>
+    {
+        Game.Boot();
+        Game.Run("StartPanel.Continue");
+        string screen = Host.Screen();
+        Assert.Contains("Welcome, captain", screen);
+        Assert.Contains("Patch notes", screen);
+
+        Game.Run("NewsDialog.Close");
+        Game.Run("StartPanel.Continue");
+        Assert.Equal(2, server.Requests.Count(r => r == "GET /news"));
+        Assert.Null(UnityEngine.Object.FindObjectOfType<NewsDialog>());
+        Game.AssertNoException();
+    });
+
+    [Fact]
     public void SavedWarbandsAreUploadedFetchedAsOpponentsRankedAndDeleted() => Sandbox.Run(typeof(OnlineTests), nameof(WarbandSyncBody));
 
     public static void WarbandSyncBody() => WithServer(server =>

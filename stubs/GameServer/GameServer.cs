@@ -52,6 +52,10 @@ public class GameServer
     {
         Port = port;
         products = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "products.json")))["products"].AsArray();
+        foreach (JsonNode item in JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "news.json"))).AsArray())
+        {
+            AddNews((string)item["title"], (string)item["text"]);
+        }
     }
 
     /// <summary>Starts a server on 127.0.0.1 at that port, or at a free one for 0.</summary>
