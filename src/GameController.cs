@@ -135,11 +135,11 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// With no valid save, creates a new player and saves it at once.
+    /// With no valid saved player, creates a new player and saves it at once.
     /// </summary>
     public void LoadSave()
     {
-        if (!Load())
+        if (!Load() && !playerData.IsValid)
         {
             playerData = PlayerData.Create();
             Save();

@@ -52,6 +52,24 @@ public class OptionsTests
     }
 
     [Fact]
+    public void TheSavedPlayerIsKeptWithoutAWarband() => Sandbox.Run(typeof(OptionsTests), nameof(KeptPlayerBody));
+
+    public static void KeptPlayerBody()
+    {
+        Game.Boot();
+        Game.Run("MenuSystem.LoadMenuScreen options");
+        Game.Run("OptionsPanel.Init");
+        Game.Run("OptionsPanel.SetTutorial false");
+        Game.Run("OptionsPanel.Back");
+
+        // No warband yet: the next screen loads the save again.
+        Game.Run("MenuSystem.LoadMenuScreen options");
+        Game.Run("OptionsPanel.Init");
+        Assert.False(UnityEngine.Object.FindObjectOfType<OptionsPanel>().showTutorialToggle.isOn);
+        Game.AssertNoException();
+    }
+
+    [Fact]
     public void AnAdminsCheatsChangeTheWarband() => Sandbox.Run(typeof(OptionsTests), nameof(CheatsBody));
 
     public static void CheatsBody()
