@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
+using UnityEngine.SocialPlatforms.GameCenter;
+using UnityEngine.SocialPlatforms.Test;
 using AssetBundles;
 
 /// <summary>
@@ -154,10 +156,17 @@ public class AchievementManager : MonoBehaviour
             ForEachWithPrefix("skills", id => SetCount(id, character.skills.Count));
     }
 
+    /// <summary>
+    /// The platform forgets its progress too, so the next report starts again from zero.
+    /// </summary>
     public static void ResetAchievements()
     {
         progress.Clear();
         counts.Clear();
+        if (Client.GetSocialPlatform() == "apple")
+            GameCenterPlatform.ResetAllAchievements(success => { });
+        else if (Social.Active is TestPlatform)
+            ((TestPlatform)Social.Active).ResetAllAchievements();
     }
 
     static void SetCount(string id, int count)

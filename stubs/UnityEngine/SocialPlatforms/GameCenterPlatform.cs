@@ -9,5 +9,13 @@ namespace UnityEngine.SocialPlatforms.GameCenter
         public static void ShowDefaultAchievementCompletionBanner(bool value)
         {
         }
+
+        public static void ResetAllAchievements(System.Action<bool> callback)
+        {
+            if (callback != null)
+            {
+                callback(false);
+            }
+        }
     }
 }

@@ -55,6 +55,11 @@ namespace UnityEngine.SocialPlatforms.Test
             }
         }
 
+        public void ResetAllAchievements()
+        {
+            m_Progress.Clear();
+        }
+
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             List<long> scores;
