@@ -1,4 +1,6 @@
 // Stand-in for Facebook.Unity.FB (Facebook SDK; the real SDK is not available here). Nothing is sent.
+using UnityEngine;
+
 namespace Facebook.Unity
 {
     public delegate void InitDelegate();
@@ -12,10 +14,11 @@ namespace Facebook.Unity
         public static int Activations { get; private set; }
 
         /// <summary>
-        /// Initialises at once and calls onInitComplete.
+        /// Logs what it is given, initialises at once and calls onInitComplete.
         /// </summary>
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
+            Debug.Log("[FB] Init onInitComplete: " + (onInitComplete != null) + ", onHideUnity: " + (onHideUnity != null) + ", authResponse: " + authResponse);
             IsInitialized = true;
             if (onInitComplete != null)
             {
@@ -24,10 +27,11 @@ namespace Facebook.Unity
         }
 
         /// <summary>
-        /// App launch tracking: counts the activations.
+        /// App launch tracking: logs and counts the activations.
         /// </summary>
         public static void ActivateApp()
         {
+            Debug.Log("[FB] ActivateApp");
             Activations++;
         }
     }
