@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,56 +9,6 @@ using Xunit;
 /// </summary>
 public class BattleTests
 {
-    /// <summary>
-    /// What a map scene holds that the battle looks up (scene files are not written): the Map, a defender's
-    /// and an attacker's spawn points for every scenario, an edge behind each, and the battle's UI objects.
-    /// </summary>
-    public static void PlaceMap(Scene scene, LoadSceneMode mode)
-    {
-        if (scene.name != Scenario.Instance.map)
-        {
-            return;
-        }
-        Spawn defender = PlaceSpawn(true, -6f);
-        Spawn attacker = PlaceSpawn(false, 6f);
-        defender.oppositeSpawn = attacker;
-        attacker.oppositeSpawn = defender;
-        defender.oppositeEdge = attacker.startingEdge;
-        attacker.oppositeEdge = defender.startingEdge;
-
-        GameObject ground = Place("Ground", "Untagged");
-        ground.layer = LayerMask.NameToLayer("Ground");
-        ground.transform.position = new Vector3(0f, -0.5f, 0f);
-        ground.GetComponent<BoxCollider>().size = new Vector3(120f, 1f, 120f);
-        GameObject map = Place("Map", "Map");
-        Place("OverlayCanvas", "Untagged");
-        Place("GameCamera", "MainCamera").GetComponent<Camera>();
-        Place("OccupyObjective", "Untagged").transform.SetParent(map.transform, false);
-        map.AddComponent<Map>().pickupSpawnRange = 8f;
-        foreach (string name in new[] { "RoundIndicator", "EnemyTurnText", "HighlightCanvas", "HitDisplay", "MessageDisplay", "InfoDisplay", "HiddenEffect" })
-        {
-            Place(name, "Untagged");
-        }
-        foreach (string tag in new[] { "Overlay", "MoveGrid", "ScreenFade", "GameUI", "UICanvas", "MapInfo", "CharacterDisplay", "RadialMenu", "InputHandler", "PouchInfoPanel" })
-        {
-            Place(tag, tag);
-        }
-        for (int i = 0; i < 2; i++)
-        {
-            Place("StatusBar", "StatusBar").GetComponent<StatusBar>().order = i;
-            Place("CharacterHUD", "CharacterHUD").GetComponent<CharacterDialog>().order = i;
-        }
-    }
-
-    /// <summary>A scene object as the scene holds it: its components are those the code asks it for.</summary>
-    static GameObject Place(string name, string tag)
-    {
-        GameObject obj = Object.Instantiate(Engine.CreatePlaceholder(name));
-        obj.name = name;
-        obj.tag = tag;
-        return obj;
-    }
-
     /// <summary>
     /// Boots with a Reikland warband (a captain and a marksman) and starts a battle of that scenario
     /// through GameController.LoadGame, as the campaign does, up to play, with the enemy held off;
@@ -88,7 +37,6 @@ public class BattleTests
         Scenario.Init(null);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Scenario.Create(new MissionData { locationId = 1, scenarioType = type, time = time });
-        SceneManager.sceneLoaded += PlaceMap;
         GameController.Instance.LoadGame();
         Engine.RunUntilIdle(Host.IdleSeconds);
         return Object.FindObjectOfType<BattleController>();
@@ -126,28 +74,6 @@ public class BattleTests
         return System.Array.Find(Object.FindObjectsOfType<RadialButton>(), b => b.Action == action && b.gameObject.activeInHierarchy);
     }
 
-    static Spawn PlaceSpawn(bool defender, float z)
-    {
-        GameObject edge = new GameObject("Edge");
-        edge.tag = "Edge";
-        edge.transform.position = new Vector3(0f, 0f, z * 3f);
-        edge.AddComponent<BoxCollider>().size = new Vector3(20f, 2f, 2f);
-
-        GameObject obj = new GameObject("Spawn");
-        obj.tag = "Spawn";
-        obj.transform.position = new Vector3(0f, 0f, z);
-        Spawn spawn = obj.AddComponent<Spawn>();
-        spawn.availableScenarios = (ScenarioType)0x1ff;
-        spawn.defender = defender;
-        spawn.startingEdge = edge.AddComponent<Edge>();
-        for (int i = 0; i < 8; i++)
-        {
-            new GameObject("Point").transform.SetParent(obj.transform, false);
-            obj.transform.GetChild(i).localPosition = new Vector3(i * 2f - 7f, 0f, 0f);
-        }
-        return spawn;
-    }
-
     [Fact]
     public void AMissionIsFoughtToTheResultsScreen() => Sandbox.Run(typeof(BattleTests), nameof(WholeBattleBody));
 
@@ -177,7 +103,6 @@ public class BattleTests
         missions.GetButtons()[0].GetComponent<Button>().onClick.Invoke();
         Assert.NotNull(missions.selectedMission);
 
-        SceneManager.sceneLoaded += PlaceMap;
         Game.Run("CampaignPanel.LoadMission");
         Assert.True(Game.SceneLoaded(Scenario.Instance.map));
         BattleController battle = Object.FindObjectOfType<BattleController>();
@@ -227,6 +152,13 @@ public class BattleTests
         Game.Run("GameResultDisplay.Continue");
         Assert.True(Game.SceneLoaded("results"));
         Assert.False(GameController.InMatch());
+
+        // Back at the hub with no mission chosen the map name is empty: no bundle holds that map, so its
+        // load fails and the loading screen stays.
+        Scenario.Init(null);
+        GameController.Instance.LoadGame();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("loading"));
         Game.AssertNoException();
     }
 }

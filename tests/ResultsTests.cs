@@ -219,32 +219,6 @@ public class ResultsTests
         Game.AssertNoException();
     }
 
-    /// <summary>
-    /// The bar fight map: a battle map whose spawns are the player's and the enemy's, with the tutorial's
-    /// narrative and dialogs.
-    /// </summary>
-    static void PlaceBarfight(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
-    {
-        if (scene.name != "barfight")
-        {
-            return;
-        }
-        GameObject narrative = Object.Instantiate(Engine.CreatePlaceholder("Narrative"));
-        narrative.tag = "Narrative";
-        narrative.GetComponent<TutorialText>();
-        foreach (string name in new[] { "TutorialNPCDialog", "TutorialPlayerDialog", "Blocker", "MoveHint" })
-        {
-            Object.Instantiate(Engine.CreatePlaceholder(name)).name = name;
-        }
-        BattleTests.PlaceMap(scene, mode);
-        foreach (Spawn spawn in Object.FindObjectsOfType<Spawn>())
-        {
-            // A bar room: both sides start a few steps apart.
-            spawn.name = spawn.defender ? "PlayerSpawn" : "EnemySpawn";
-            spawn.transform.position = new Vector3(4f, 0f, spawn.defender ? 5f : 9f);
-        }
-    }
-
     [Fact]
     public void TheTutorialBattleOpensWithItsIntroAndScriptedFirstMoves() => Sandbox.Run(typeof(ResultsTests), nameof(TutorialBattleBody));
 
@@ -258,7 +232,6 @@ public class ResultsTests
         {
             TutorialManager.CompleteSection(section);
         }
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += PlaceBarfight;
         Assert.True(TutorialManager.Continue());
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.True(Game.SceneLoaded("barfight"));
@@ -330,7 +303,6 @@ public class ResultsTests
         Engine.RunUntilIdle(Host.IdleSeconds);
         Scenario.Create(new MissionData { locationId = 1, scenarioType = ScenarioType.Skirmish, time = ScenarioTime.Start });
         ((GameObject)Resources.Load("BattleController")).GetComponent<BattleController>().simulate = true;
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleTests.PlaceMap;
         LevelManager.LoadMap(Scenario.Instance.map);
         BattleController battle = null;
         for (int frame = 0; frame < 100000 && !(battle != null && battle.IsGameOver()); frame++)

@@ -14,7 +14,7 @@ namespace AssetBundles
     /// B/A.json or B/A.txt. A TextAsset request gives the file's text; a ScriptableObject request
     /// fills a new instance with JsonUtility (a top-level "$type" names a subclass of the asked
     /// type; each GameObject field it leaves empty gets the placeholder prefab "bundle/asset/field");
-    /// a GameObject request gives a placeholder prefab and needs no file. The manifest in the
+    /// a GameObject request gives a placeholder prefab and needs no file; B/scenes.txt lists the scenes B holds. The manifest in the
     /// platform bundle lists the bundle folders. Loaded assets are kept, so loading the same
     /// asset again gives the same object.
     /// </summary>
@@ -172,10 +172,17 @@ namespace AssetBundles
         }
 
         /// <summary>
-        /// Scenes are not stored in bundles here: this loads an empty scene of that name.
+        /// Scene files are not stored: a bundle's scenes.txt lists the scenes it holds, one a line, and such a scene
+        /// loads with the objects inspector.json gives it. A scene the bundle doesn't hold gives null.
         /// </summary>
         public static AssetBundleLoadOperation LoadLevelAsync(string bundle, string level, bool additive)
         {
+            string scenes = BundleFolder + bundle + "/scenes.txt";
+            if (!File.Exists(scenes) || Array.IndexOf(File.ReadAllLines(scenes), level) < 0)
+            {
+                return null;
+            }
+
             AsyncOperation request = SceneManager.LoadSceneAsync(level, additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
             return new AssetBundleLoadLevelOperation(request);
         }

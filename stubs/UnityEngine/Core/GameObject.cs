@@ -133,7 +133,8 @@ namespace UnityEngine
             return AddComponentInternal(componentType, null);
         }
 
-        internal Component AddComponentInternal(Type type, HashSet<Type> chain)
+        /// <summary>Adds the component; a project component's placeholders are filled unless fill is false (the caller fills them).</summary>
+        internal Component AddComponentInternal(Type type, HashSet<Type> chain, bool fill = true)
         {
             if (destroyed || type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
             {
@@ -172,7 +173,10 @@ namespace UnityEngine
             components.Add(c);
             if (Placeholders.IsGameType(type))
             {
-                Placeholders.Fill(c, chain);
+                if (fill)
+                {
+                    Placeholders.Fill(c, chain);
+                }
             }
             else if (chain != null)
             {

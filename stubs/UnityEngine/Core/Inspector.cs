@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -17,7 +18,7 @@ namespace UnityEngine
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
     /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$scenes" lists
-    /// per scene name the objects the scene holds.
+    /// per scene name the objects the scene holds (see FillScene).
     /// </summary>
     internal static class Inspector
     {
@@ -79,8 +80,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Creates the objects that "$scenes" lists for a scene being loaded: each has a name, a tag and its
-        /// components (project or engine types) keyed by type name with their field values, which are set before Awake.
+        /// Creates the objects that "$scenes" lists for a scene being loaded: each has a name, a tag, a layer, a position
+        /// (local to its parent), its children (entries of the same form) and its components keyed by type name (an engine
+        /// type's name under UnityEngine, as UI.Text) with their field values, which are set before Awake; a string given for a component field
+        /// names the scene object that holds it. A string in the list names another entry of "$scenes" whose objects
+        /// the scene holds too (maps that share a layout). Awake runs once all are in place, in the listed order.
         /// </summary>
         internal static void FillScene(string scene)
         {
@@ -90,23 +94,89 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (JsonElement entry in objects.EnumerateArray())
+            // As a scene file loads, every object is in place and active before the first Awake.
+            SceneRecord record = SceneManager.ActiveRecord;
+            record.loaded = false;
+            List<KeyValuePair<GameObject, JsonElement>> placed = new List<KeyValuePair<GameObject, JsonElement>>();
+            Place(scenes, objects, null, placed);
+            Dictionary<string, GameObject> named = new Dictionary<string, GameObject>();
+            List<KeyValuePair<Component, JsonElement>> added = new List<KeyValuePair<Component, JsonElement>>();
+            foreach (KeyValuePair<GameObject, JsonElement> entry in placed)
             {
-                GameObject go = new GameObject(entry.GetProperty("name").GetString());
-                go.SetActive(false);
-                foreach (JsonProperty property in entry.EnumerateObject())
+                named[entry.Key.name] = entry.Key;
+                foreach (JsonProperty property in entry.Value.EnumerateObject())
                 {
-                    if (property.Name == "tag")
+                    Type type = Placeholders.GameType(property.Name, typeof(Component)) ?? typeof(Object).Assembly.GetType("UnityEngine." + property.Name);
+                    if (type != null)
                     {
-                        go.tag = property.Value.GetString();
-                    }
-                    else if (property.Name != "name")
-                    {
-                        Component c = go.AddComponent(Placeholders.GameType(property.Name, typeof(Component)) ?? typeof(Object).Assembly.GetType("UnityEngine." + property.Name));
-                        JsonUtility.FromJsonOverwrite(property.Value.GetRawText(), c);
+                        added.Add(new KeyValuePair<Component, JsonElement>(entry.Key.AddComponentInternal(type, null, false), property.Value));
                     }
                 }
-                go.SetActive(true);
+            }
+            foreach (KeyValuePair<Component, JsonElement> entry in added)
+            {
+                Component c = entry.Key;
+                foreach (JsonProperty value in entry.Value.EnumerateObject())
+                {
+                    FieldInfo field = c.GetType().GetField(value.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (field == null)
+                    {
+                        continue;
+                    }
+                    if (value.Value.ValueKind == JsonValueKind.String && typeof(Component).IsAssignableFrom(field.FieldType))
+                    {
+                        field.SetValue(c, named[value.Value.GetString()].GetComponent(field.FieldType));
+                    }
+                    else if (!Placeholders.IsGameType(c.GetType()))
+                    {
+                        // An engine component's own serialized state (a collider's size), by its field name.
+                        field.SetValue(c, JsonSerializer.Deserialize(value.Value.GetRawText(), field.FieldType, new JsonSerializerOptions { IncludeFields = true }));
+                    }
+                }
+                if (Placeholders.IsGameType(c.GetType()))
+                {
+                    Placeholders.Fill(c, null);
+                    JsonUtility.FromJsonOverwrite(entry.Value.GetRawText(), c);
+                }
+            }
+            record.loaded = true;
+            foreach (GameObject root in record.roots.ToArray())
+            {
+                Lifecycle.Activate(root);
+            }
+        }
+
+        /// <summary>Creates the listed objects under parent, and their children.</summary>
+        private static void Place(JsonElement scenes, JsonElement objects, Transform parent, List<KeyValuePair<GameObject, JsonElement>> placed)
+        {
+            foreach (JsonElement entry in objects.EnumerateArray())
+            {
+                if (entry.ValueKind == JsonValueKind.String)
+                {
+                    Place(scenes, scenes.GetProperty(entry.GetString()), parent, placed);
+                    continue;
+                }
+                string name = entry.GetProperty("name").GetString();
+                GameObject go = parent == null ? new GameObject(name) : new GameObject(name, parent, false);
+                placed.Add(new KeyValuePair<GameObject, JsonElement>(go, entry));
+                foreach (JsonProperty property in entry.EnumerateObject())
+                {
+                    switch (property.Name)
+                    {
+                        case "tag":
+                            go.tag = property.Value.GetString();
+                            break;
+                        case "layer":
+                            go.layer = LayerMask.NameToLayer(property.Value.GetString());
+                            break;
+                        case "position":
+                            go.transform.localPosition = JsonUtility.FromJson<Vector3>(property.Value.GetRawText());
+                            break;
+                        case "children":
+                            Place(scenes, property.Value, go.transform, placed);
+                            break;
+                    }
+                }
             }
         }
 
