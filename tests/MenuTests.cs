@@ -72,6 +72,11 @@ public class MenuTests
         Game.Run("MainMenuPanel.NewGame");
         Assert.True(GameController.GetPlayerData().tutorialStarted);
         Assert.True(Game.SceneLoaded("intro"));
+
+        // The intro takes over from the tutorial's fade (its prefab is no scene object) and clears it.
+        Assert.NotNull(GameObject.FindGameObjectWithTag("FadeCanvas"));
+        Game.Run("IntroPanel.Init");
+        Assert.Null(GameObject.FindGameObjectWithTag("FadeCanvas"));
         Game.AssertNoException();
     }
 
