@@ -210,9 +210,10 @@ public class BattleRulesTests
         Assert.Equal(BehaviourActions.Attack, near.action);
         Assert.Same(local.characters[0], near.GetOpponent());
 
-        // Loot: a warrior who reaches a pickup collects it.
+        // Loot: the AI goes for a pickup; a warrior who reaches it collects it.
         Character marksman = local.characters[1];
         Pickup pickup = Pickup.Spawn("wyrdstone", marksman.position + Vector3.right * 3f, Quaternion.identity);
+        Assert.Contains(battle.GetPlayer(1).GetObjectives(ai), o => o.type == AIObjectiveType.Pickup && o.target == pickup.gameObject);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Assert.DoesNotContain(pickup, marksman.GetCollectedItems());
         marksman.position += Vector3.right * 3f;

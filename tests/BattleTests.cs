@@ -11,8 +11,8 @@ public class BattleTests
 {
     /// <summary>
     /// Boots with a Reikland warband (a captain and a marksman) and starts a battle of that scenario
-    /// through GameController.LoadGame, as the campaign does, up to play, with the enemy held off;
-    /// returns its controller.
+    /// through GameController.LoadGame, as the campaign does, up to play, with the enemy held off and
+    /// the map's loot taken away (the AI would go for it); returns its controller.
     /// </summary>
     public static BattleController StartBattle(ScenarioType type)
     {
@@ -24,6 +24,10 @@ public class BattleTests
         warband.characters.Add(warband.GetTemplate().GenerateCharacter("marksman"));
         BattleController battle = LoadBattle(type, ScenarioTime.Middle);
         HoldOff(battle);
+        foreach (GameObject loot in GameObject.FindGameObjectsWithTag("Pickup"))
+        {
+            loot.SetActive(false);
+        }
         Game.Run("GameUI.ActionContinue");
         return battle;
     }
