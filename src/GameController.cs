@@ -359,6 +359,7 @@ public class GameController : MonoBehaviour
     {
         Save();
 
+        BattleController.playbackMode = PlaybackMode.Normal;
         inMatch = true;
         if (Application.isEditor || CurrentBundleVersion.channel == "alpha" || CurrentBundleVersion.channel == "beta" )
         {

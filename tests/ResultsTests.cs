@@ -367,6 +367,10 @@ public class ResultsTests
             Engine.Step();
         }
         Assert.Equal(hitPoints, HitPoints(battle));
+
+        // The next campaign battle is played by the local player again.
+        battle = BattleTests.LoadBattle(ScenarioType.Skirmish, ScenarioTime.Start);
+        Assert.IsType<LocalPlayer>(battle.GetPlayer(0));
         Game.AssertNoException();
     }
 
