@@ -72,42 +72,50 @@ public static class Host
     {
         string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         string rest = words.Length > 1 ? words[1].Trim() : "";
-        switch (words[0])
+        try
         {
-            case "tap":
-                Tap(rest);
-                break;
-            case "type":
-                TypeText(rest);
-                break;
-            case "map":
-                TapMap(rest);
-                break;
-            case "pause":
-            case "resume":
-                Engine.Pause(words[0] == "pause");
-                break;
-            default:
-                Command(line);
-                break;
+            switch (words[0])
+            {
+                case "tap":
+                    Tap(rest);
+                    break;
+                case "type":
+                    TypeText(rest);
+                    break;
+                case "map":
+                    TapMap(rest);
+                    break;
+                case "pause":
+                case "resume":
+                    Engine.Pause(words[0] == "pause");
+                    break;
+                default:
+                    Command(line);
+                    break;
+            }
+        }
+        catch (Exception e)
+        {
+            // What the game throws from a tap or a keystroke is logged, as the engine logs it, and play goes on.
+            Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
         }
     }
 
     /// <summary>
-    /// A tap on the active, interactable Button whose object name or Text shows those words (else
-    /// contains them): its onClick runs. Where several match, "#n" after the words picks the n-th.
+    /// A tap on the active, interactable, visible Button whose object name or Text shows those words
+    /// (else contains them): its onClick runs. Where several match, "#n" after the words picks the n-th.
     /// Where no button matches, a model of that name that takes taps (OnMouseUpAsButton) gets one.
     /// </summary>
     public static void Tap(string words)
     {
-        int index = 0;
+        int index = -1;
         int mark = words.LastIndexOf(" #", StringComparison.Ordinal);
         if (mark >= 0 && int.TryParse(words.Substring(mark + 2), out index))
         {
             words = words.Substring(0, mark).Trim();
         }
         List<Button> buttons = UnityEngine.Object.FindObjectsOfType<Button>()
-            .Where(b => b.enabled && b.interactable && b.gameObject.activeInHierarchy).ToList();
+            .Where(b => b.enabled && b.interactable && b.gameObject.activeInHierarchy && !FadedOut(b.transform)).ToList();
         List<Button> found = buttons.Where(b => Labels(b).Any(l => string.Equals(l, words, StringComparison.OrdinalIgnoreCase))).ToList();
         if (found.Count == 0)
         {
@@ -124,14 +132,16 @@ public static class Host
                 return;
             }
         }
-        if (index < 0 || index >= found.Count)
+        if (found.Count > 1 && index < 0)
         {
-            Console.WriteLine("no button " + words + (index > 0 ? " #" + index : "") + " (" + found.Count + " match)");
+            Console.WriteLine(found.Count + " buttons match, add #n to pick one: " + string.Join(", ", found.Select((b, i) => "#" + i + " " + Labels(b).Last())));
             return;
         }
-        if (found.Count > 1)
+        index = Math.Max(index, 0);
+        if (index >= found.Count)
         {
-            Console.WriteLine(found.Count + " buttons match: " + string.Join(", ", found.Select((b, i) => "#" + i + " " + Labels(b).Last())) + "; tapping #" + index);
+            Console.WriteLine("no button " + words + (index > 0 ? " #" + index : ""));
+            return;
         }
         found[index].onClick.Invoke();
     }
@@ -320,7 +330,8 @@ public static class Host
 
     /// <summary>
     /// What the screen shows: the loaded scenes, the text of every active Text not faded out, and on a
-    /// map each warrior's side, name and position (standing in for the drawn battlefield).
+    /// map each warrior's side, name and position and the loot lying there (standing in for the drawn
+    /// battlefield).
     /// </summary>
     public static string Screen()
     {
@@ -343,8 +354,17 @@ public static class Host
             if (character.gameObject.activeInHierarchy && character.player != null && character.data != null)
             {
                 Vector3 p = character.position;
-                lines.Add(string.Format(CultureInfo.InvariantCulture, "warrior: {0} {1} at {2:0.#} {3:0.#}{4}",
-                    character.player is LocalPlayer ? "yours" : "enemy", character.data.GetName(), p.x, p.z, character.isOutOfAction() ? " (out of action)" : ""));
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "warrior: {0} {1} at {2:0.#} {3:0.#}{4}{5}",
+                    character.player is LocalPlayer ? "yours" : "enemy", character.data.GetName(), p.x, p.z, character.isOutOfAction() ? " (out of action)" : "",
+                    character.player.ActivePlayer && character.player.ActiveCharacter == character ? " (acting)" : ""));
+            }
+        }
+        foreach (Pickup pickup in UnityEngine.Object.FindObjectsOfType<Pickup>())
+        {
+            if (pickup.gameObject.activeInHierarchy)
+            {
+                Vector3 p = pickup.transform.position;
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "loot: {0} at {1:0.#} {2:0.#}", pickup.name.Replace("(Clone)", ""), p.x, p.z));
             }
         }
         return string.Join(Environment.NewLine, lines);
