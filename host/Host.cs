@@ -330,8 +330,8 @@ public static class Host
 
     /// <summary>
     /// What the screen shows: the loaded scenes, the text of every active Text not faded out, and on a
-    /// map each warrior's side, name and position and the loot lying there (standing in for the drawn
-    /// battlefield).
+    /// map each warrior's side, name, position and state and the loot lying there (standing in for the
+    /// drawn battlefield).
     /// </summary>
     public static string Screen()
     {
@@ -354,9 +354,9 @@ public static class Host
             if (character.gameObject.activeInHierarchy && character.player != null && character.data != null)
             {
                 Vector3 p = character.position;
-                lines.Add(string.Format(CultureInfo.InvariantCulture, "warrior: {0} {1} at {2:0.#} {3:0.#}{4}{5}",
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "warrior: {0} {1} at {2:0.#} {3:0.#}{4}{5}{6}",
                     character.player is LocalPlayer ? "yours" : "enemy", character.data.GetName(), p.x, p.z, character.isOutOfAction() ? " (out of action)" : "",
-                    character.player.ActivePlayer && character.player.ActiveCharacter == character ? " (acting)" : ""));
+                    character.hiddenState != HiddenState.Visible ? " (hidden)" : "", character.player.ActivePlayer && character.player.ActiveCharacter == character ? " (acting)" : ""));
             }
         }
         foreach (Pickup pickup in UnityEngine.Object.FindObjectsOfType<Pickup>())
