@@ -275,12 +275,7 @@ namespace UnityEngine
                                     {
                                         continue;
                                     }
-                                    Component held = item.go.FindComponent(type) ?? item.go.AddComponentInternal(type, null);
-                                    foreach (JsonProperty setting in other.Value.EnumerateObject())
-                                    {
-                                        PropertyInfo member = type.GetProperty(setting.Name);
-                                        member.SetValue(held, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
-                                    }
+                                    SetProperties(item.go.FindComponent(type) ?? item.go.AddComponentInternal(type, null), other.Value);
                                 }
                             }
                         }
@@ -294,11 +289,7 @@ namespace UnityEngine
                             target = Placeholders.NewValue(component, field.FieldType, field.Name, chain);
                             field.SetValue(component, target);
                         }
-                        foreach (JsonProperty setting in property.Value.EnumerateObject())
-                        {
-                            PropertyInfo member = target.GetType().GetProperty(setting.Name);
-                            member.SetValue(target, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType));
-                        }
+                        SetProperties(target, property.Value);
                     }
                     else
                     {
@@ -313,6 +304,16 @@ namespace UnityEngine
                         FillNested(component, component, given.RootElement, component.GetType().Name, chain);
                     }
                 }
+            }
+        }
+
+        /// <summary>Sets the properties that the JSON object gives on a placeholder component (a slider's range, an image's colour).</summary>
+        private static void SetProperties(Object target, JsonElement settings)
+        {
+            foreach (JsonProperty setting in settings.EnumerateObject())
+            {
+                PropertyInfo member = target.GetType().GetProperty(setting.Name);
+                member.SetValue(target, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
             }
         }
 
