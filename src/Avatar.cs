@@ -105,6 +105,9 @@ public class Avatar : MonoBehaviour
 		data = null;
 		if (model != null)
 		{
+			// Destroy takes effect at the end of the frame: the old model leaves the avatar now, so a
+			// model loaded in the same frame is the one found.
+			model.transform.SetParent(null);
 			Destroy(model);
 		}
 	}

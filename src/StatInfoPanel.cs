@@ -192,10 +192,10 @@ public class StatInfoPanel : MonoBehaviour {
             {
                 if ( source != null )
                 {
-                    // Weapon slots never add to Defence here; only head and armour items can.
+                    // Weapons in the hand slots never add to Defence here; armour held in a hand, such as a shield, can.
                     if ( source.GetSlot() == ItemSlot.RightHand || source.GetSlot() == ItemSlot.LeftHand )
                     {
-                        if ( characteristic == Characteristic.Defence )
+                        if ( characteristic == Characteristic.Defence && !Equipment.CompareBaseItemType( source, typeof( ArmourItem ) ) )
                         {
                             continue;
                         }

@@ -110,6 +110,13 @@ public class WarbandTests
         Assert.Same(warband.characters[0], MenuSystem.SelectedCharacter);
         Assert.Same(warband.characters[0], panel.character);
         Assert.True(panel.CurrentAvatar.Contains(warband.characters[0]));
+
+        // Back on the roster, the warrior's avatar opens his screen again.
+        Game.Run("WarriorPanel.Back");
+        Game.Run("RosterPanel.Init");
+        DioramaCamera.FindAvatars()[0].SendMessage("OnMouseUpAsButton");
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.True(Game.SceneLoaded("equip"));
         Game.AssertNoException();
     }
 
@@ -388,6 +395,25 @@ public class WarbandTests
         Text[] lines = panel.injuryPanel.injuryGroup.GetComponentsInChildren<Text>();
         Assert.Equal(Localisation.GetString("t.injury.outmulti", new System.Collections.Generic.Dictionary<string, object> { { "count", 2 } }), lines.Single().text);
         Assert.True(panel.injuryPanel.healButton.gameObject.activeSelf);
+        Game.AssertNoException();
+    }
+
+    [Fact]
+    public void TheDefenceDetailAddsUpToTheStatLine() => Offline(typeof(WarbandTests), nameof(DefenceBody));
+
+    public static void DefenceBody()
+    {
+        WarbandData warband = NewWarband();
+        warband.characters[0].items.SetSlotItem(ItemSlot.Armour, "human_light_armour_2");
+        warband.characters[0].items.SetSlotItem(ItemSlot.LeftHand, "human_buckler_1");
+        WarriorStatsPanel stats = OpenEquip().statsPanel;
+
+        // The base value, the armour's and the buckler's bonus.
+        stats.statItems[(int)Characteristic.Defence].item.GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Text[] lines = stats.statInfoPanel.historyGroup.GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { "0", "+10 (item)", "+5 (item)" }, lines.Select(t => t.text).Where(t => t != ""));
+        Assert.Equal("15", stats.statItems[(int)Characteristic.Defence].item.label.text);
         Game.AssertNoException();
     }
 
