@@ -14,7 +14,9 @@ namespace UnityEngine
     /// Reads Application.dataPath/inspector.json: an object keyed by component type name, each an object keyed by
     /// field. A number given for an array or list of engine objects is a count of blank placeholders (an array of
     /// objects for one of components gives a placeholder for each, with those field values); an object
-    /// given for a component field sets those properties of that component (its placeholder); any other value is
+    /// given for a component or GameObject field sets those properties of that component (its placeholder), and of the
+    /// components on its object that it names by type (a panel's FadeAnim), as a component type's own entry does for
+    /// its object (a dialog's FadeAnim); any other value is
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
     /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$onClick" maps a
@@ -248,6 +250,8 @@ namespace UnityEngine
                     }
                     if (field == null)
                     {
+                        // Another component that its object holds (a dialog's FadeAnim), keyed by type.
+                        SetComponent(component.go, property);
                         continue;
                     }
                     if (!Placeholders.IsGameType(t))
@@ -267,21 +271,12 @@ namespace UnityEngine
                             if (listed && items[i] is Component item)
                             {
                                 JsonUtility.FromJsonOverwrite(property.Value[i].GetRawText(), item);
-                                // Properties of the other components on its object (a colour button's Image), keyed by type.
-                                foreach (JsonProperty other in property.Value[i].EnumerateObject())
-                                {
-                                    Type type = other.Value.ValueKind == JsonValueKind.Object ? ComponentType(other.Name) : null;
-                                    if (type == null)
-                                    {
-                                        continue;
-                                    }
-                                    SetProperties(item.go.FindComponent(type) ?? item.go.AddComponentInternal(type, null), other.Value);
-                                }
+                                SetProperties(item, property.Value[i]);
                             }
                         }
                         field.SetValue(component, SerializationRules.MakeCollection(field.FieldType, element, items));
                     }
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && property.Value.ValueKind == JsonValueKind.Object)
+                    else if ((typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(GameObject)) && property.Value.ValueKind == JsonValueKind.Object)
                     {
                         Object target = field.GetValue(component) as Object;
                         if (Object.IsNull(target))
@@ -307,13 +302,34 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sets the properties that the JSON object gives on a placeholder component (a slider's range, an image's colour).</summary>
+        /// <summary>
+        /// Sets the properties that the JSON object gives on a placeholder component (a slider's range, an image's colour);
+        /// an object keyed by a component type gives that component on its object, with its properties (a colour button's
+        /// Image, a panel's FadeAnim).
+        /// </summary>
         private static void SetProperties(Object target, JsonElement settings)
         {
             foreach (JsonProperty setting in settings.EnumerateObject())
             {
                 PropertyInfo member = target.GetType().GetProperty(setting.Name);
-                member.SetValue(target, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
+                if (member != null)
+                {
+                    member.SetValue(target, JsonSerializer.Deserialize(setting.Value.GetRawText(), member.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
+                }
+                else
+                {
+                    SetComponent(target as GameObject ?? ((Component)target).go, setting);
+                }
+            }
+        }
+
+        /// <summary>Where the setting names a component type, that component on the object (added where it has none) gets its properties.</summary>
+        private static void SetComponent(GameObject go, JsonProperty setting)
+        {
+            Type type = setting.Value.ValueKind == JsonValueKind.Object ? ComponentType(setting.Name) : null;
+            if (type != null)
+            {
+                SetProperties(go.FindComponent(type) ?? go.AddComponentInternal(type, null), setting.Value);
             }
         }
 
