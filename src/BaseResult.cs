@@ -1,6 +1,7 @@
 public enum BaseResult
 {
-    Recovered = 0,
-    Injured = 1,
-    Dead = 2
+    None = 0,
+    Recovered = 1,
+    Injured = 2,
+    Dead = 3
 }

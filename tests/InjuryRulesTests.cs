@@ -196,6 +196,33 @@ public class InjuryRulesTests
     }
 
     [Fact]
+    public void AWarriorNotTakenOutOfActionHasNoRecoveryAndKeepsHisEquipment() => Sandbox.Run(typeof(InjuryRulesTests), nameof(StoodBody));
+
+    public static void StoodBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        BattleController battle = BattleTests.LoadBattle(ScenarioType.Skirmish, ScenarioTime.Start);
+        Player local = battle.GetPlayer(0);
+        Player enemy = battle.GetPlayer(1);
+        Character captain = local.characters[0];
+        string items = JsonUtility.ToJson(captain.data.items);
+
+        // The captain stands to the end of a won battle: he has nothing to recover from.
+        enemy.characters.ForEach(c => c.hp = -100);
+        Assert.True(Scenario.Instance.CheckWinCondition(new List<Player> { local, enemy }));
+        battle.GameOver();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+
+        BattleResult result = ResultsPanel.GetBattleResult(0);
+        Assert.Empty(result.recovery);
+        Assert.Empty(result.injuries);
+        Assert.Equal(items, JsonUtility.ToJson(captain.data.items));
+        Game.AssertNoException();
+    }
+
+    [Fact]
     public void EachLevelTakesOneMoreXpThanTheLast()
     {
         // Levels at 1, 3, 6, 10... xp: one short of a level stays a level below.
