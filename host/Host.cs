@@ -330,8 +330,8 @@ public static class Host
 
     /// <summary>
     /// What the screen shows: the loaded scenes, the text of every active Text not faded out, and on a
-    /// map each warrior's side, name, position and state and the loot lying there (standing in for the
-    /// drawn battlefield).
+    /// map each warrior's side, name, position, wounds left and state and the loot lying there (standing in
+    /// for the drawn battlefield).
     /// </summary>
     public static string Screen()
     {
@@ -354,8 +354,12 @@ public static class Host
             if (character.gameObject.activeInHierarchy && character.player != null && character.data != null)
             {
                 Vector3 p = character.position;
-                lines.Add(string.Format(CultureInfo.InvariantCulture, "warrior: {0} {1} at {2:0.#} {3:0.#}{4}{5}{6}",
-                    character.player is LocalPlayer ? "yours" : "enemy", character.data.GetName(), p.x, p.z, character.isOutOfAction() ? " (out of action)" : "",
+                // His wounds left of the health bar's full (the knock-down wounds counted in), as the bar fills them.
+                StatLine stat = character.GetStatLine();
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "warrior: {0} {1} at {2:0.#} {3:0.#}, wounds {4}/{5}{6}{7}{8}",
+                    character.player is LocalPlayer ? "yours" : "enemy", character.data.GetName(), p.x, p.z,
+                    Math.Clamp(character.HitPoints + stat.KnockDownWounds, 0, stat.Wounds + stat.KnockDownWounds), stat.Wounds + stat.KnockDownWounds,
+                    character.isOutOfAction() ? " (out of action)" : character.isStunned() ? " (stunned)" : "",
                     character.hiddenState != HiddenState.Visible ? " (hidden)" : "", character.player.ActivePlayer && character.player.ActiveCharacter == character ? " (acting)" : ""));
             }
         }

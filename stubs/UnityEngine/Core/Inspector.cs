@@ -14,7 +14,8 @@ namespace UnityEngine
     /// Reads Application.dataPath/inspector.json: an object keyed by component type name, each an object keyed by
     /// field. A number given for an array or list of engine objects is a count of blank placeholders (an array of
     /// objects for one of components gives a placeholder for each, with those field values); an object
-    /// given for a component field sets those properties of that component (its placeholder); any other value is
+    /// given for a component field sets those properties of that component (its placeholder), a string names the prefab
+    /// it is (a placeholder prefab holding the project component of that name); any other value is
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
     /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$onClick" maps a
@@ -290,6 +291,11 @@ namespace UnityEngine
                             field.SetValue(component, target);
                         }
                         SetProperties(target, property.Value);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && property.Value.ValueKind == JsonValueKind.String)
+                    {
+                        // A prefab that the component copies, by its name: its placeholder prefab (no scene object).
+                        field.SetValue(component, Placeholders.Prefab(property.Value.GetString()).GetComponent(field.FieldType));
                     }
                     else
                     {
