@@ -79,6 +79,39 @@ public class BattleTests
     }
 
     [Fact]
+    public void AWarriorWalkingOverAWyrdstonePicksItUpAsAShard() => Sandbox.Run(typeof(BattleTests), nameof(WyrdstoneBody));
+
+    public static void WyrdstoneBody()
+    {
+        Game.Boot();
+        GameController.Instance.LoadSave();
+        GameController.Instance.CreateNewWarband("reikland");
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        BattleController battle = LoadBattle(ScenarioType.WyrdstoneHunt, ScenarioTime.Middle);
+
+        // The captain starts a step off one of the hunt's wyrdstones (the other loot taken away) and walks onto it.
+        GameObject[] loot = GameObject.FindGameObjectsWithTag("Pickup");
+        GameObject stone = System.Array.Find(loot, l => l.name.StartsWith("wyrdstone"));
+        System.Array.ForEach(loot, l => l.SetActive(l == stone));
+        LocalPlayer local = (LocalPlayer)battle.GetLocalPlayer();
+        Character captain = local.characters[0];
+        captain.position = stone.transform.position + Vector3.right * 2f;
+        HoldOff(battle);
+        Game.Run("GameUI.ActionContinue");
+        for (int i = 0; i < 20 && !local.ActivePlayer; i++)
+        {
+            Engine.RunUntilIdle(Host.IdleSeconds);
+        }
+        local.Pick(null, stone.transform.position);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Button(RadialActions.Move).GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.False(stone.activeSelf);
+        Assert.Equal(1, Scenario.Instance.GetShards(captain));
+        Game.AssertNoException();
+    }
+
+    [Fact]
     public void AMissionIsFoughtToTheResultsScreen() => Sandbox.Run(typeof(BattleTests), nameof(WholeBattleBody));
 
     public static void WholeBattleBody()

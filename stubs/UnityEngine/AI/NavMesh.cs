@@ -4,20 +4,32 @@ using System;
 namespace UnityEngine.AI
 {
     /// <summary>
-    /// Navigation queries over an unbounded flat mesh: every point is on it.
+    /// Navigation queries over a mesh that is the top of the ground (the colliders on the Ground layer), less the
+    /// circles that enabled obstacles carve out of it.
     /// </summary>
     public static class NavMesh
     {
         public const int AllAreas = -1;
 
         /// <summary>
-        /// Always finds the point itself.
+        /// Finds the point of the mesh nearest the source, within maxDistance of it.
         /// </summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = new NavMeshHit();
-            hit.position = sourcePosition;
-            return true;
+            bool found = false;
+            foreach (Collider ground in Physics.OverlapSphere(sourcePosition, maxDistance, LayerMask.GetMask("Ground")))
+            {
+                Bounds b = ground.bounds;
+                Vector3 top = NavMeshObstacle.Carve(new Vector3(Mathf.Clamp(sourcePosition.x, b.min.x, b.max.x), b.max.y, Mathf.Clamp(sourcePosition.z, b.min.z, b.max.z)));
+                float distance = Vector3.Distance(top, sourcePosition);
+                if (distance <= maxDistance && (!found || distance < Vector3.Distance(hit.position, sourcePosition)))
+                {
+                    hit.position = top;
+                    found = true;
+                }
+            }
+            return found;
         }
     }
 }

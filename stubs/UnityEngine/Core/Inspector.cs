@@ -17,7 +17,8 @@ namespace UnityEngine
     /// given for a component field sets those properties of that component (its placeholder); any other value is
     /// read with JsonUtility's rules. The "$prefabs" entry maps a Resources path to the project component that its
     /// placeholder prefab holds on a child of the root (a dialog that destroys its parent on close);
-    /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$onClick" maps a
+    /// "$tags" and "$layers" map a Resources path to the tag and layer of its placeholder prefab's root; "$prefabFields"
+    /// maps one to the project components its root holds (just those), keyed by type, with their field values; "$closingClips" lists the animation clips whose last key deactivates the animated object; "$onClick" maps a
     /// project component type (or "Type.field", a Button it holds) to its method that the Button on its object calls,
     /// as its prefab wires it; "$scenes"
     /// lists per scene name the objects the scene holds (see FillScene).
@@ -62,6 +63,24 @@ namespace UnityEngine
                 return value.GetString();
             }
             return null;
+        }
+
+        /// <summary>
+        /// Puts on a placeholder prefab's root the project components that "$prefabFields" gives for its path, with their
+        /// field values; the root then holds just those (and a trigger script's collider), so a lookup of another adds none.
+        /// </summary>
+        internal static void FillPrefab(GameObject prefab, string path)
+        {
+            JsonElement paths;
+            JsonElement components;
+            if (Entries.TryGetValue("$prefabFields", out paths) && paths.TryGetProperty(path, out components))
+            {
+                foreach (JsonProperty component in components.EnumerateObject())
+                {
+                    JsonUtility.FromJsonOverwrite(component.Value.GetRawText(), prefab.GetComponent(Placeholders.GameType(component.Name, typeof(Component))));
+                }
+                prefab.placeholder = false;
+            }
         }
 
         /// <summary>Whether the clip of that state ends by deactivating its object.</summary>

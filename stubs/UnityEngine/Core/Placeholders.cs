@@ -184,7 +184,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The placeholder prefab of a path (one per path): outside every scene, so it gets no messages;
-        /// it carries the project component named like the path's last segment, and its root the tag and layer inspector.json gives.
+        /// it carries the project component named like the path's last segment, and its root the tag, layer and components inspector.json gives.
         /// </summary>
         internal static GameObject Prefab(string path)
         {
@@ -211,6 +211,7 @@ namespace UnityEngine
             prefab.tag = Inspector.PrefabValue(path, "$tags");
             string layer = Inspector.PrefabValue(path, "$layers");
             prefab.layer = layer == null ? 0 : LayerMask.NameToLayer(layer);
+            Inspector.FillPrefab(prefab, path);
             prefabs[path] = prefab;
             return prefab;
         }
