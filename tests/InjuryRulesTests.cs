@@ -167,6 +167,7 @@ public class InjuryRulesTests
         int xp = captain.data.xp;
         int level = captain.data.level;
         int points = captain.data.points;
+        string items = JsonUtility.ToJson(captain.data.items);
 
         // As Ruleset.EndTurn ends the battle.
         Assert.True(Scenario.Instance.CheckWinCondition(new List<Player> { local, enemy }));
@@ -185,6 +186,10 @@ public class InjuryRulesTests
         Assert.Equal(new[] { "human_sword_1" }, result.items);
         Assert.Equal(gold + 15, warband.gold);
         Assert.NotNull(warband.GetStashItem("human_sword_1"));
+        // The captain stood to the end: he has nothing to recover from and keeps his equipment.
+        Assert.Empty(result.recovery);
+        Assert.Empty(result.injuries);
+        Assert.Equal(items, JsonUtility.ToJson(captain.data.items));
 
         // The win counts towards the rate request.
         Assert.Equal(1, PlayerPrefs.GetInt("winCount"));
@@ -192,33 +197,6 @@ public class InjuryRulesTests
         BattleResult dead = ResultsPanel.GetBattleResult(1);
         Assert.True(dead.dead && recruit.dead);
         Assert.Equal(0, dead.xp);
-        Game.AssertNoException();
-    }
-
-    [Fact]
-    public void AWarriorNotTakenOutOfActionHasNoRecoveryAndKeepsHisEquipment() => Sandbox.Run(typeof(InjuryRulesTests), nameof(StoodBody));
-
-    public static void StoodBody()
-    {
-        Game.Boot();
-        GameController.Instance.LoadSave();
-        GameController.Instance.CreateNewWarband("reikland");
-        BattleController battle = BattleTests.LoadBattle(ScenarioType.Skirmish, ScenarioTime.Start);
-        Player local = battle.GetPlayer(0);
-        Player enemy = battle.GetPlayer(1);
-        Character captain = local.characters[0];
-        string items = JsonUtility.ToJson(captain.data.items);
-
-        // The captain stands to the end of a won battle: he has nothing to recover from.
-        enemy.characters.ForEach(c => c.hp = -100);
-        Assert.True(Scenario.Instance.CheckWinCondition(new List<Player> { local, enemy }));
-        battle.GameOver();
-        Engine.RunUntilIdle(Host.IdleSeconds);
-
-        BattleResult result = ResultsPanel.GetBattleResult(0);
-        Assert.Empty(result.recovery);
-        Assert.Empty(result.injuries);
-        Assert.Equal(items, JsonUtility.ToJson(captain.data.items));
         Game.AssertNoException();
     }
 
