@@ -115,7 +115,7 @@ public class CameraScript : MonoBehaviour {
 	{
 		// Aims 3 units above the object's pivot.
 		offset = new Vector3(0, 3, 0);
-		SetTarget(target.transform.position + offset);
+		SetTarget(target.transform.position + offset, callback);
 		// Assigned after the call because the Vector3 overload sets target to null.
 		this.target = target;
 	}
@@ -228,16 +228,16 @@ public class CameraScript : MonoBehaviour {
 			Touch touchOne = Input.GetTouch(1);
 			
 			Vector2 currentPosZero = touchZero.position;
-			// Touches are scaled to an 800x480 reference, so pinch and rotate speed do not depend
-			// on screen resolution.
+			// Touches and their deltas are scaled to an 800x480 reference, so pinch and rotate speed
+			// do not depend on screen resolution.
 			currentPosZero.x *= refWidth / Screen.width;
 			currentPosZero.y *= refHeight/ Screen.height;
 			Vector2 currentPosOne = touchOne.position;
 			currentPosOne.x *= refWidth / Screen.width;
 			currentPosOne.y *= refHeight / Screen.height;
 			 
-			Vector2 prevTouchZeroPos = currentPosZero - touchZero.deltaPosition;
-			Vector2 prevTouchOnePos = currentPosOne - touchOne.deltaPosition;
+			Vector2 prevTouchZeroPos = currentPosZero - new Vector2(touchZero.deltaPosition.x * refWidth / Screen.width, touchZero.deltaPosition.y * refHeight / Screen.height);
+			Vector2 prevTouchOnePos = currentPosOne - new Vector2(touchOne.deltaPosition.x * refWidth / Screen.width, touchOne.deltaPosition.y * refHeight / Screen.height);
 
 			float prevTouchesDistance = (prevTouchZeroPos - prevTouchOnePos).magnitude;
 			float currentTouchesDistance = (currentPosZero - currentPosOne).magnitude;

@@ -121,7 +121,7 @@ public class InputHandler
 
         float h = Input.GetAxis("Horizontal");
         float v = Input.GetAxis("Vertical");
-        if (h != 0 || v != 0)
+        if (active && (h != 0 || v != 0))
         {
             cameraScript.Pan(new Vector2(h * 10, v * 10));
         }
