@@ -32,6 +32,10 @@ public class IntroPanel : MenuPanel
             // the first screen appear.
             StartCoroutine(StartIntro(fade, fadeAnim.outDuration));
         }
+        else
+        {
+            ShowText();
+        }
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public class LevelManager : MonoBehaviour
     private IEnumerator InnerLoadMenu(string name, string addition)
     {
         // Unloads every menu scene currently open before the requested one is loaded.
-        for (int i = 0; i < SceneManager.sceneCount; i++)
+        for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
         {
             string current = SceneManager.GetSceneAt(i).name;
             if (MenuSystem.IsMenuScreen(current))
@@ -56,9 +56,9 @@ public class LevelManager : MonoBehaviour
         }
 
         Scene active = SceneManager.GetActiveScene();
-        // When the base scene addition is already active, the menu is added on top without going
-        // through the loading scene.
-        if (active.name == addition)
+        // When the base scene addition is already active, or none is given, the menu is added on
+        // top without going through the loading scene.
+        if (addition == null || active.name == addition)
         {
             AsyncOperation async = SceneManager.LoadSceneAsync(name, LoadSceneMode.Additive);
             yield return null;

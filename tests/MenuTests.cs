@@ -45,6 +45,16 @@ public class MenuTests
         Assert.True(Game.SceneLoaded("menu"));
         Assert.False(Game.SceneLoaded("campaign"));
         Assert.True(File.Exists(Application.persistentDataPath + "/playerData.json"));
+
+        // A menu loaded with no diorama named goes on the one shown, and takes every menu scene open
+        // with it; the intro reached without the tutorial's fade shows its first screen.
+        SceneManager.LoadScene("credits", LoadSceneMode.Additive);
+        Engine.Step();
+        Game.Run("LevelManager.LoadMenu intro");
+        Assert.True(Game.SceneLoaded("intro"));
+        Assert.False(Game.SceneLoaded("menu") || Game.SceneLoaded("credits"));
+        Game.Run("IntroPanel.Init");
+        Assert.True(Object.FindObjectOfType<IntroPanel>().textItems[0].buttonImage.enabled);
         Game.AssertNoException();
     }
 
