@@ -93,7 +93,13 @@ public class Loader : MonoBehaviour
 			using (StreamReader sr = new StreamReader(path))
 			{
 				string content = sr.ReadToEnd();
-				bundleData = JsonUtility.FromJson<BundleData>(content);
+				try
+				{
+					bundleData = JsonUtility.FromJson<BundleData>(content);
+				}
+				catch (System.ArgumentException)
+				{
+				}
 			}
 		}
 		
@@ -131,6 +137,7 @@ public class Loader : MonoBehaviour
 			if (!int.TryParse(download.text, out version))
 			{
 				Debug.LogWarning("downloadHashError: could not parse version");
+				version = bundleData.version;
 			}
 
 			// A changed version clears the HeadRenderer cache.

@@ -15,7 +15,9 @@ public class StartTests
 
     public static void BootBody()
     {
-        // The first scene's logos lead through the asset loader, which takes the local bundles, to init.
+        // The first scene's logos lead through the asset loader, which takes the local bundles, to init;
+        // a saved version file that can't be read counts as version 0.
+        File.WriteAllText(Application.persistentDataPath + "/bundleData.json", "{\"version\":");
         Game.Boot();
         Assert.Equal(1, Loader.GetBundleVersion());
         Assert.True(File.Exists(Application.persistentDataPath + "/bundleData.json"));
