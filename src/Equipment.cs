@@ -118,13 +118,14 @@ public class Equipment
 
     
     /// <summary>
-    /// isDone is never set when the operation is null, so a caller polling it waits indefinitely.
+    /// isDone is set when the operation is null too, with no asset cached, as for a failed load.
     /// </summary>
     private static IEnumerator LoadItemData(ItemRequest request, AssetBundleLoadAssetOperation operation)
     {
         if (operation == null)
         {
             Debug.LogError("failed to load " + request.name + " from bundle");
+            request.isDone = true;
             yield break;
         }
 
