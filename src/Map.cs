@@ -321,7 +321,7 @@ public class Map : MonoBehaviour
             hits.Sort(distanceComparer);
             // If the ghost checker is the nearest hit nothing is hidden, as nothing lies between
             // it and the origin.
-            if (hits[0].collider.gameObject.name != "GhostChecker")
+            if (hits[0].collider.gameObject != ghostChecker)
             {
                 for (int i = 0; i < hits.Count; i++)
                 {
