@@ -95,9 +95,8 @@ public class EventManager : MonoBehaviour
 		{
 				List<UnityAction> eventActions = null;
 				if (instance && instance.events.TryGetValue (key, out eventActions)) {
-						// Subscribing or unsubscribing this key from inside a handler changes the
-						// list during enumeration and throws.
-						foreach (UnityAction action in eventActions) {
+						// Handlers run from a copy, so one may subscribe or unsubscribe this key.
+						foreach (UnityAction action in eventActions.ToArray ()) {
 								action.Invoke ();
 						}
 				}
