@@ -254,6 +254,13 @@ public class CampaignPanel : MenuPanel
     {
         var warband = GameController.GetActiveWarband();
         var mission = missionPanel.selectedMission;
+        // The game only loads when the warband has active members, so the mission is neither
+        // deleted nor posted before then.
+        if (!warband.IsValid())
+        {
+            DialogBox.ShowDialog("Warning", "Warband has no active members!", DialogType.Close, null);
+            return;
+        }
         var api = MordheimApi.Create();
         // A mission with a valid opponent is deleted from the server once taken; otherwise it is
         // posted, but only for a warband with a server id.
@@ -280,14 +287,6 @@ public class CampaignPanel : MenuPanel
         }
 
         Scenario.Create(mission);
-
-        // The scenario is created before the check, but the game only loads when the warband has
-        // active members.
-        if (!warband.IsValid())
-        {
-            DialogBox.ShowDialog("Warning", "Warband has no active members!", DialogType.Close, null);
-            return;
-        }
 
         GameController.Instance.LoadGame();
     }

@@ -189,6 +189,12 @@ public class OnlineTests
             server.Add(server.Missions, "missions", rival, body);
         }
 
+        // A warband with no active members takes no mission, so the shared one stays on the server.
+        warband.characters.ForEach(c => c.dead = true);
+        TakeMission("Temple Ruins");
+        Assert.Equal(2, server.Missions.Count);
+        warband.characters.ForEach(c => c.dead = false);
+
         // Taking the shared mission deletes it; starting one of the warband's own posts it.
         TakeMission("Temple Ruins");
         Assert.DoesNotContain(server.Requests, r => r.StartsWith("POST /missions"));
