@@ -385,8 +385,7 @@ public class MordheimApi : Api {
 
     public void UpdateMatch(int index, MatchData data) {
         MatchRequest request = null;
-        // An index of -1 is also below Count, so it reaches the indexer and throws.
-        if (index < pendingRequests.Count) {
+        if (index != -1 && index < pendingRequests.Count) {
             request = pendingRequests[index];
         }
         if (request != null) {

@@ -283,6 +283,8 @@ public class OnlineTests
             MordheimApi api = MordheimApi.Create();
             int index = api.ReportOpponent(3, 8, (err, text, args) => Assert.NotNull(err));
             api.UpdateMatch(index, new MatchData { result = 0 });
+            // A warband without a server id reports no match, so it has no result to update.
+            api.UpdateMatch(api.ReportOpponent(0, 8, null), new MatchData { result = 0 });
             Engine.RunUntilIdle(Host.IdleSeconds);
             Engine.Pause(true);
             MatchHistory pending = JsonUtility.FromJson<MatchHistory>(File.ReadAllText(Application.persistentDataPath + "/match.json"));
