@@ -390,7 +390,7 @@ public class MordheimApi : Api {
         }
         if (request != null) {
             request.data = data;
-            Put("/matches/" + request.id, request, UpdateMatchResponseCallback, index);
+            Put("/matches/" + request.id, request, UpdateMatchResponseCallback, request);
         }
     }
 
@@ -400,7 +400,7 @@ public class MordheimApi : Api {
         } else {
             // The entry is removed only on success, so a failed update stays pending to be sent
             // again.
-            int index = (int)args[0];
+            int index = pendingRequests.IndexOf((MatchRequest)args[0]);
             if (index != -1 && index < pendingRequests.Count) {
                 pendingRequests.RemoveAt(index);
             }
@@ -612,15 +612,15 @@ public class MordheimApi : Api {
 
     /// <summary>
     /// Pending requests with a server id are updated, the rest are posted again. Each one carries
-    /// its index, which shifts as earlier entries are removed.
+    /// its request, which is looked up again when it is removed.
     /// </summary>
     public void ProcessPendingMatchRecords() {
         for (int i = 0; i < pendingRequests.Count; i++) {
             MatchRequest request = pendingRequests[i];
             if (request.id > 0) {
-                Put("/matches/" + request.id, request, UpdateMatchResponseCallback, i);
+                Put("/matches/" + request.id, request, UpdateMatchResponseCallback, request);
             } else {
-                Post("/matches", request, PostPendingMatch, i);
+                Post("/matches", request, PostPendingMatch, request);
             }
         }
     }
@@ -629,7 +629,7 @@ public class MordheimApi : Api {
         if (err != null) {
             err.ReportError();
         } else {
-            int index = (int)args[0];
+            int index = pendingRequests.IndexOf((MatchRequest)args[0]);
             if (index != -1 && index < pendingRequests.Count) {
                 pendingRequests.RemoveAt(index);
             }

@@ -52,11 +52,13 @@ public class OnlineTests
     {
         int news = server.AddNews("Patch notes", "A new season starts today");
         Game.Boot();
-        // A report of a match whose result could not be sent, and one whose start was not sent.
+        // Reports of two matches whose results could not be sent, and one whose start was not sent.
         Account account = server.GetAccount(DDNA.Instance.UserID);
         Record match = server.Add(server.Matches, "matches", account, new JsonObject());
+        Record other = server.Add(server.Matches, "matches", account, new JsonObject());
         File.WriteAllText(Application.persistentDataPath + "/match.json", "{\"requests\":[" +
             "{\"id\":" + match.Id + ",\"timestamp\":1,\"player_warband_id\":4,\"opponent_warband_id\":5,\"data\":{\"result\":1}}," +
+            "{\"id\":" + other.Id + ",\"timestamp\":1,\"player_warband_id\":4,\"opponent_warband_id\":7,\"data\":{\"result\":1}}," +
             "{\"id\":0,\"timestamp\":2,\"player_warband_id\":4,\"opponent_warband_id\":6,\"data\":{\"result\":0}}]}");
 
         Game.Run("StartPanel.Continue");
@@ -66,6 +68,9 @@ public class OnlineTests
         Assert.Equal(Application.version, (string)account.Device["versions"]["version"]);
         Assert.Equal(1, (int)match.Body["data"]["result"]);
         Assert.Contains(server.Matches.Values, m => (int)m.Body["opponent_warband_id"] == 6);
+        // Each report sent is no longer pending.
+        MordheimApi.Create().SaveMatchRecords();
+        Assert.Equal("{\"requests\":[]}", File.ReadAllText(Application.persistentDataPath + "/match.json"));
         Assert.Contains("A new season starts today", Host.Screen());
 
         Game.Run("NewsDialog.Close");
