@@ -96,9 +96,9 @@ public class Scenario : MonoBehaviour {
 		int stage = System.Math.Min(9, rating / 100);
 		MissionData mission = new MissionData();
 		MapLocation location = PickScenarioLocation(stage);
-		// Rerolls until the location is active and not already in the warband's missions. This
-		// never ends if every location is taken.
-		while(MissionExists(warband, location)) {
+		// Rerolls until the location is active and not already in the warband's missions, unless
+		// every active location is taken.
+		while(MissionExists(warband, location) && data.locations.Exists(x => !MissionExists(warband, x))) {
 			location = PickScenarioLocation(stage);
 		}
 		mission.locationId = location.id;
