@@ -556,10 +556,8 @@ public class Scenario : MonoBehaviour {
 		shards = character.ApplyAbilities("shardcount", shards);
 		switch(type) {
 			case ScenarioType.DefendTheFind:
-			BattleController gc = GameObject.FindGameObjectWithTag("BattleController").GetComponent<BattleController>();
-			Player player = gc.GetLocalPlayer();
-			// Only checked for the local player: a defending character inside its own spawn range
-			// gets one extra shard.
+			Player player = character.player;
+			// A defending character inside its own side's spawn range gets one extra shard.
 			if (player.defender) {
 				Spawn spawn = player.spawn;
 				Collider[] hits = Physics.OverlapSphere(spawn.transform.position, spawn.range, 
