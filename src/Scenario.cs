@@ -96,9 +96,9 @@ public class Scenario : MonoBehaviour {
 		int stage = System.Math.Min(9, rating / 100);
 		MissionData mission = new MissionData();
 		MapLocation location = PickScenarioLocation(stage);
-		// Rerolls until the location is active and not already in the warband's missions. This
-		// never ends if every location is taken.
-		while(MissionExists(warband, location)) {
+		// Rerolls until the location is active and not already in the warband's missions, unless
+		// every active location is taken.
+		while(MissionExists(warband, location) && data.locations.Exists(x => !MissionExists(warband, x))) {
 			location = PickScenarioLocation(stage);
 		}
 		mission.locationId = location.id;
@@ -556,10 +556,8 @@ public class Scenario : MonoBehaviour {
 		shards = character.ApplyAbilities("shardcount", shards);
 		switch(type) {
 			case ScenarioType.DefendTheFind:
-			BattleController gc = GameObject.FindGameObjectWithTag("BattleController").GetComponent<BattleController>();
-			Player player = gc.GetLocalPlayer();
-			// Only checked for the local player: a defending character inside its own spawn range
-			// gets one extra shard.
+			Player player = character.player;
+			// A defending character inside its own side's spawn range gets one extra shard.
 			if (player.defender) {
 				Spawn spawn = player.spawn;
 				Collider[] hits = Physics.OverlapSphere(spawn.transform.position, spawn.range, 
