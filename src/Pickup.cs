@@ -181,10 +181,11 @@ public class Pickup : MonoBehaviour
 		if(range > 0f)
 		{
 			bool success = false;
+			int tries = 0;
 
-			// Loops until a free spot is found. If every nearby navmesh point is already used,
-			// this never ends.
-			while(!success)
+			// Loops until a free spot is found, for up to ten searches. If every nearby navmesh
+			// point is already used, the pickup stays at the given position.
+			while(!success && tries++ < 10)
 			{
 				success = RandomPointInSphere(position, range, out result);
 			}
@@ -202,8 +203,9 @@ public class Pickup : MonoBehaviour
 	{
 		Vector3 result = Vector3.zero;
 		bool success = false;
+		int tries = 0;
 
-		while(!success)
+		while(!success && tries++ < 10)
 		{
 			success = RandomPointInSphere(position, range, out result);
 		}
@@ -214,7 +216,8 @@ public class Pickup : MonoBehaviour
 
 	/// <summary>
 	/// Tries up to 30 random points snapped to the grid, accepting the navmesh point within 1 unit
-	/// that is not yet used. An exact Vector3 match decides "used".
+	/// that is not yet used. An exact Vector3 match decides "used". On failure the result is the
+	/// centre.
 	/// </summary>
 	private static bool RandomPointInSphere(Vector3 centre, float range, out Vector3 result)
 	{
@@ -239,7 +242,7 @@ public class Pickup : MonoBehaviour
 			count++;
 		}
 
-		result = Vector3.zero;
+		result = centre;
 		return false;
 	}
 

@@ -220,6 +220,14 @@ public class BattleRulesTests
         Engine.Step();
         Assert.Contains(pickup, marksman.GetCollectedItems());
         Assert.False(pickup.gameObject.activeSelf);
+
+        // Loot scattered about a spot whose every point in reach is taken lies on the spot itself, as
+        // does a pickup respawned there.
+        Vector3 spot = Grid.GridPosition(marksman.position + Vector3.left * 6f);
+        Pickup.Spawn("wyrdstone", spot, 1f);
+        Assert.Equal(spot, Pickup.Spawn("wyrdstone", spot, 1f).transform.position);
+        Pickup.Respawn(pickup, spot, 1f);
+        Assert.Equal(spot, pickup.transform.position);
         Game.AssertNoException();
     }
 
