@@ -112,7 +112,8 @@ public class Pickup : MonoBehaviour
 	public void OnTriggerEnter(Collider other)
 	{
 		Character character = other.gameObject.GetComponent<Character>();
-		BattleController battle = GameObject.FindGameObjectWithTag("BattleController").GetComponent<BattleController>();
+		GameObject battleObject = GameObject.FindGameObjectWithTag("BattleController");
+		BattleController battle = battleObject ? battleObject.GetComponent<BattleController>() : null;
 
 		if(battle && battle.GetState() == GameState.GameOver) return;
 
