@@ -43,6 +43,9 @@ public class MoveController : MonoBehaviour {
     IEnumerator ResetMove() {
         yield return new WaitForFixedUpdate();
         targetReached = false;
+        if (routine != null) {
+            StopCoroutine(routine);
+        }
         routine = StartCoroutine(CheckForStuck());
     }
 

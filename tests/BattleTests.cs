@@ -105,7 +105,11 @@ public class BattleTests
         local.Pick(null, stone.transform.position);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Button(RadialActions.Move).GetComponent<Button>().onClick.Invoke();
-        Engine.RunUntilIdle(Host.IdleSeconds);
+        // Sent on to the stone again before he gets there, he ends the walk with nothing left running.
+        Engine.Step();
+        Engine.Step();
+        captain.Move(stone.transform.position);
+        Assert.True(Engine.RunUntilIdle(Host.IdleSeconds));
         Assert.False(stone.activeSelf);
         Assert.Equal(1, Scenario.Instance.GetShards(captain));
         Game.AssertNoException();
