@@ -654,7 +654,10 @@ public class BattleView : MonoBehaviour
 		{
 			bool success = currentAction.info.result;
 			String msgTag = success ? "t.battle.msg.recover" : "t.battle.msg.stunned";
-			infoDisplay.ShowInfo(Localisation.GetString(msgTag), character.position);
+			if (infoDisplay != null)
+			{
+				infoDisplay.ShowInfo(Localisation.GetString(msgTag), character.position);
+			}
 
 			if (success)
 			{
@@ -676,10 +679,13 @@ public class BattleView : MonoBehaviour
 	
 	public void AnimateReloadAction()
 	{
-		infoDisplay.ShowInfo(
-				Localisation.GetString("t.battle.msg.reload"),
-				currentAction.character.position
-				);
+		if (infoDisplay != null)
+		{
+			infoDisplay.ShowInfo(
+					Localisation.GetString("t.battle.msg.reload"),
+					currentAction.character.position
+					);
+		}
 		StartCoroutine(StartRecoverFinished());
 	}
 
@@ -1178,10 +1184,13 @@ public class BattleView : MonoBehaviour
 			AchievementManager.IncrementAchievement("fencer", 1);
 		}
 
-		infoDisplay.ShowAttackInfo(
-				player,
-				info,
-				target.position);
+		if (infoDisplay != null)
+		{
+			infoDisplay.ShowAttackInfo(
+					player,
+					info,
+					target.position);
+		}
 
 		// A miss never calls Attacked or Die on the target, so its animFinished would never fire.
 		// The one-second timer ends the action instead.
