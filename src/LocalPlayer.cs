@@ -456,9 +456,11 @@ public class LocalPlayer : Player
 		{
 				base.PathComplete (error, path);
 
-				// Only a complete path replaces lastPath; a failed search keeps the previous one.
+				// Only a complete path is kept; a failed search clears the previous one.
 				if (!error && path.status == NavMeshPathStatus.PathComplete) {
 						lastPath = path;
+				} else {
+						lastPath = null;
 				}
 
 				if (lastPath != null) {

@@ -102,6 +102,12 @@ public class BattleTests
         {
             Engine.RunUntilIdle(Host.IdleSeconds);
         }
+        // A rooftop over the stone, with no path up to it, picked after the stone, offers no move.
+        local.Pick(null, stone.transform.position);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        local.Pick(null, stone.transform.position + Vector3.up * 5f);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Null(Button(RadialActions.Move));
         local.Pick(null, stone.transform.position);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Button(RadialActions.Move).GetComponent<Button>().onClick.Invoke();
