@@ -86,8 +86,7 @@ public class CharacterDisplay : MonoBehaviour {
 	public void RefreshStatus() {
 		if (character.player.IsLocal) {
 			if (hiddenIcon != null) {
-				// The hidden icon needs both hidden and in-cover state here, unlike in Show.
-				var state = character.Hidden && character.InCover;
+				var state = character.Hidden;
 				hiddenIcon.gameObject.SetActive (state);
 				if (state) {
 					// Scale is set back to one first, since a clear earlier may have shrunk it to
