@@ -112,7 +112,8 @@ public class Pickup : MonoBehaviour
 	public void OnTriggerEnter(Collider other)
 	{
 		Character character = other.gameObject.GetComponent<Character>();
-		BattleController battle = GameObject.FindGameObjectWithTag("BattleController").GetComponent<BattleController>();
+		GameObject battleObject = GameObject.FindGameObjectWithTag("BattleController");
+		BattleController battle = battleObject ? battleObject.GetComponent<BattleController>() : null;
 
 		if(battle && battle.GetState() == GameState.GameOver) return;
 
@@ -181,10 +182,11 @@ public class Pickup : MonoBehaviour
 		if(range > 0f)
 		{
 			bool success = false;
+			int tries = 0;
 
-			// Loops until a free spot is found. If every nearby navmesh point is already used,
-			// this never ends.
-			while(!success)
+			// Loops until a free spot is found, for up to ten searches. If every nearby navmesh
+			// point is already used, the pickup stays at the given position.
+			while(!success && tries++ < 10)
 			{
 				success = RandomPointInSphere(position, range, out result);
 			}
@@ -202,8 +204,9 @@ public class Pickup : MonoBehaviour
 	{
 		Vector3 result = Vector3.zero;
 		bool success = false;
+		int tries = 0;
 
-		while(!success)
+		while(!success && tries++ < 10)
 		{
 			success = RandomPointInSphere(position, range, out result);
 		}
@@ -214,7 +217,8 @@ public class Pickup : MonoBehaviour
 
 	/// <summary>
 	/// Tries up to 30 random points snapped to the grid, accepting the navmesh point within 1 unit
-	/// that is not yet used. An exact Vector3 match decides "used".
+	/// that is not yet used. An exact Vector3 match decides "used". On failure the result is the
+	/// centre.
 	/// </summary>
 	private static bool RandomPointInSphere(Vector3 centre, float range, out Vector3 result)
 	{
@@ -239,7 +243,7 @@ public class Pickup : MonoBehaviour
 			count++;
 		}
 
-		result = Vector3.zero;
+		result = centre;
 		return false;
 	}
 

@@ -102,10 +102,20 @@ public class BattleTests
         {
             Engine.RunUntilIdle(Host.IdleSeconds);
         }
+        // A rooftop over the stone, with no path up to it, picked after the stone, offers no move.
+        local.Pick(null, stone.transform.position);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        local.Pick(null, stone.transform.position + Vector3.up * 5f);
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Null(Button(RadialActions.Move));
         local.Pick(null, stone.transform.position);
         Engine.RunUntilIdle(Host.IdleSeconds);
         Button(RadialActions.Move).GetComponent<Button>().onClick.Invoke();
-        Engine.RunUntilIdle(Host.IdleSeconds);
+        // Sent on to the stone again before he gets there, he ends the walk with nothing left running.
+        Engine.Step();
+        Engine.Step();
+        captain.Move(stone.transform.position);
+        Assert.True(Engine.RunUntilIdle(Host.IdleSeconds));
         Assert.False(stone.activeSelf);
         Assert.Equal(1, Scenario.Instance.GetShards(captain));
         Game.AssertNoException();
