@@ -803,6 +803,7 @@ public class LoadoutPanel : MenuPanel
 				if (Equipment.IsTwoHanded(currItem) || Equipment.IsTwoHanded(newItem))
 				{
 					RemoveItem(otherSlotButton);
+					otherSlotButton.Refresh(null);
 				}
 			}
 		}

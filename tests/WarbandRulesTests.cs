@@ -121,6 +121,7 @@ public class WarbandRulesTests
         Game.Run("LoadoutPanel.Action");
         Assert.Equal("human_buckler_1", captain.items.GetSlotItem(ItemSlot.LeftHand));
         Assert.Equal("", captain.items.GetSlotItem(ItemSlot.RightHand));
+        Assert.Equal(0, warband.GetItemCount("human_buckler_1"));
 
         // The items panel fills the pouch slot chosen.
         loadout.selectButtons[(int)ItemPanels.Items].onClick.Invoke();
