@@ -33,6 +33,7 @@ public class ShopPanel : MenuPanel
     private int filter = -1;
     private ItemManifest manifest;
     private DioramaCamera dioramaCamera;
+    private Coroutine addItemsRoutine;
 
     /// <summary>
     /// The active warband must exist before filter buttons or item lists are built, since both read
@@ -143,7 +144,13 @@ public class ShopPanel : MenuPanel
 
     void AddItems(float delay = 0.0f)
     {
-        StartCoroutine(StartAddItems(delay));
+        // A rebuild still waiting or loading is stopped, so only the latest one fills the list.
+        if (addItemsRoutine != null)
+        {
+            StopCoroutine(addItemsRoutine);
+        }
+
+        addItemsRoutine = StartCoroutine(StartAddItems(delay));
     }
 
     /// <summary>

@@ -273,7 +273,12 @@ public class WarbandTests
         int paid = warband.GetShopContentsCost("human_shield_1") + warband.GetShopContentsCost("human_axe_1");
         MenuSystem.LoadMenuScreen("shop", true);
         Engine.RunUntilIdle(Host.IdleSeconds);
-        Game.Run("ShopPanel.Init");
+        // A filter tapped while the list waits to fill: the left hand's items, each once.
+        Host.Command("ShopPanel.Init");
+        ShopPanel panel = Object.FindObjectOfType<ShopPanel>();
+        panel.slotIndicators[(int)ItemSlot.LeftHand].GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Single(panel.itemList.GetComponentsInChildren<InventoryItemButton>().Select(b => b.Item), "human_shield_1");
         Game.Run("ShopPanel.SelectItem human_shield_1");
         Game.Run("ShopPanel.Buy");
         Game.Run("ShopPanel.SelectItem human_axe_1");
