@@ -373,6 +373,13 @@ public class ShopPanel : MenuPanel
             yield return null;
         }
 
+        // A second press while the request was pending finds the item already bought out of the
+        // stock.
+        if (!warband.ShopContentsContains(selectedItem))
+        {
+            yield break;
+        }
+
         ItemData itemData = request.asset;
         int cost = warband.GetShopContentsCost(selectedItem);
 
@@ -429,6 +436,12 @@ public class ShopPanel : MenuPanel
         while (!request.isDone)
         {
             yield return null;
+        }
+
+        // A second press while the request was pending finds the last copy already sold.
+        if (warband.GetStashCount(selectedItem) == 0)
+        {
+            yield break;
         }
 
         ItemManifestEntry entry = manifest.GetEntry(selectedItem);
