@@ -33,10 +33,11 @@ public class ShardPanel : MonoBehaviour
         // Opening the panel uses up the sale, even if the player cancels.
         warband.canSellShards = false;
         shards = warband.shards;
-        // Starts at all shards, so next is disabled and previous stays as set in the scene.
+        // Starts at all shards, so next is disabled and previous is enabled unless there are none.
         Calculate();
         shardCountLabel.text = shards.ToString();
         nextButton.interactable = false;
+        previousButton.interactable = shards > 0;
         sellButton.interactable = shards > 0;
 
         anim.Show();

@@ -200,8 +200,12 @@ public class WarbandTests
         Game.Run("WarbandInfoPanel.Init");
 
         // The agent offers the sale; a click on the dialog opens the shard panel with every shard.
-        // Cancelling sells nothing and uses up the offer until the next battle.
+        // Cancelling, here at none, sells nothing and uses up the offer until the next battle.
         Game.Run("CharacterDialog.OnClick");
+        for (int i = 0; i < 3; i++)
+        {
+            Game.Run("ShardPanel.Decrease");
+        }
         Game.Run("ShardPanel.Cancel");
         Assert.Equal(500, warband.gold);
         Assert.False(warband.canSellShards);
@@ -210,6 +214,7 @@ public class WarbandTests
         Game.Run("CharacterDialog.OnClick");
         ShardPanel shards = Object.FindObjectOfType<ShardPanel>();
         Assert.Equal("3", shards.shardCountLabel.text);
+        Assert.True(shards.previousButton.interactable);
         Game.Run("ShardPanel.Decrease");
         Game.Run("ShardPanel.Decrease");
         Game.Run("ShardPanel.Increase");
