@@ -267,8 +267,9 @@ public class WarbandPurchasePanel : MonoBehaviour
             this.purchaseSound.Play();
         }
 
-        // The fate balance changes only for fate purchases, so only then is the display updated.
-        if(fate)
+        // The fate balance changes only for fate purchases, so only then is the display updated,
+        // where the panel has one.
+        if(fate && resourcePanel)
         {
             resourcePanel.DisplayFate(PlayerData.GetFate());
         }
