@@ -196,6 +196,7 @@ public class SaveData {
 						}
 					}catch (Exception e) {
 						Debug.LogException(e);
+						warband = null;
 					}
 				}
 			}

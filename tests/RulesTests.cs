@@ -3,7 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Rules the warband jobs rest on: the reward tax, the shard value and the save file's crc check.
+/// Rules the warband jobs rest on: the reward tax, the shard value and the save file's crc check and
+/// migration.
 /// </summary>
 public class RulesTests
 {
@@ -37,6 +38,19 @@ public class RulesTests
         string path = Application.persistentDataPath + "/warband1.json";
         File.WriteAllText(path, File.ReadAllText(path).Replace("120", "9999"));
         Assert.False(SaveData.ValidateSaveSlot(1));
+        Assert.Null(SaveData.LoadWarbandData(1));
+    }
+
+    [Fact]
+    public void ASaveWhoseMigrationFailsLoadsAsNone() => Sandbox.Run(typeof(RulesTests), nameof(MigrationBody));
+
+    public static void MigrationBody()
+    {
+        // A warrior of a template the game no longer holds stops the refresh from the templates.
+        Game.Boot();
+        WarbandData warband = WarbandTemplate.Instance.GenerateStartingWarband("reikland");
+        warband.characters[0].template = "old_captain";
+        SaveData.SaveWarbandData(1, warband);
         Assert.Null(SaveData.LoadWarbandData(1));
     }
 }
