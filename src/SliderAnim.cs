@@ -22,9 +22,8 @@ public class SliderAnim : MonoBehaviour {
 
 	void Awake () {
 		rectTransform = base.gameObject.GetComponent<RectTransform>();
-		// Only the x position is stored, yet Up and Down also slide back to this value on the y
-		// axis, so a vertical slider rests at y equal to the stored x.
-		origin = rectTransform.anchoredPosition.x;
+		// The position on the axis of the slide is stored: y for Up and Down, x otherwise.
+		origin = (slideDirection == SlideDirection.Up || slideDirection == SlideDirection.Down) ? rectTransform.anchoredPosition.y : rectTransform.anchoredPosition.x;
 	}
 
 	public void Show () {
