@@ -29,11 +29,12 @@ public class StatInfoPanel : MonoBehaviour {
     private List<Ability> abilities = new List<Ability>();
 
     /// <summary>
-    /// Clears rows from any earlier warrior and hides the panel until the asynchronous load has
-    /// filled it, so stale or half-built rows are never shown.
+    /// Stops any earlier load, clears rows from any earlier warrior and hides the panel until the
+    /// asynchronous load has filled it, so stale or half-built rows are never shown.
     /// </summary>
     public void Init( CharacterData data, Characteristic characteristic )
     {
+        StopAllCoroutines();
         ClearHistoryItems();
 
         labelText.gameObject.SetActive( false );

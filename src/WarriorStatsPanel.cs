@@ -52,6 +52,8 @@ public class WarriorStatsPanel : MonoBehaviour
 		if(rankInfoPanel != null)
 			rankInfoPanel.gameObject.SetActive(false);
 
+		// A load still waiting on items is stopped, so it cannot write into the new warrior's slots.
+		StopAllCoroutines();
 		slots.Clear();
 		abilities.Clear();
 		// Clearing here matters because LoadItems adds the four slot keys with Dictionary.Add,
