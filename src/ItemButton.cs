@@ -86,6 +86,8 @@ public class ItemButton : MonoBehaviour
             valid = true;
         }
 
+        // An earlier load still pending is stopped, so it cannot finish last with the old item.
+        StopAllCoroutines();
         // Coroutines cannot start on an inactive object, so an inactive button keeps its icon
         // hidden and label unchanged until refreshed again.
         if(gameObject.activeInHierarchy)
