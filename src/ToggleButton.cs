@@ -29,14 +29,14 @@ public class ToggleButton : MonoBehaviour {
 		toggle = !toggle;
 		// Coroutines cannot start on an inactive object, so the flag alone changes here and the
 		// image is not updated.
-		if (this.gameObject.activeSelf) {
+		if (this.gameObject.activeInHierarchy) {
 			StartToggle();
 		}
 	}
 
 	public void SetToggle (bool toggle) {
 		this.toggle = toggle;
-		if (this.gameObject.activeSelf) {
+		if (this.gameObject.activeInHierarchy) {
 			StartToggle();
 		} else {
 			// Inactive path: set the final alpha directly, since no fade can run.
