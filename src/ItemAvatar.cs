@@ -7,14 +7,15 @@ public class ItemAvatar : MonoBehaviour
 
     public void Init(string itemName)
     {
-        // The previous model is removed first so only one model sits under this transform,
-        // although a load still running can add a second.
+        // The previous model, and any load still running, is cleared first so only one model sits
+        // under this transform.
         Clear();
         StartCoroutine(LoadModel(itemName));
     }
 
     public void Clear()
     {
+        StopAllCoroutines();
         if (model != null)
         {
             Destroy(model);
