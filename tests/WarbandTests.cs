@@ -200,8 +200,12 @@ public class WarbandTests
         Game.Run("WarbandInfoPanel.Init");
 
         // The agent offers the sale; a click on the dialog opens the shard panel with every shard.
-        // Cancelling sells nothing and uses up the offer until the next battle.
+        // Cancelling, here at none, sells nothing and uses up the offer until the next battle.
         Game.Run("CharacterDialog.OnClick");
+        for (int i = 0; i < 3; i++)
+        {
+            Game.Run("ShardPanel.Decrease");
+        }
         Game.Run("ShardPanel.Cancel");
         Assert.Equal(500, warband.gold);
         Assert.False(warband.canSellShards);
@@ -210,6 +214,7 @@ public class WarbandTests
         Game.Run("CharacterDialog.OnClick");
         ShardPanel shards = Object.FindObjectOfType<ShardPanel>();
         Assert.Equal("3", shards.shardCountLabel.text);
+        Assert.True(shards.previousButton.interactable);
         Game.Run("ShardPanel.Decrease");
         Game.Run("ShardPanel.Decrease");
         Game.Run("ShardPanel.Increase");
@@ -273,7 +278,12 @@ public class WarbandTests
         int paid = warband.GetShopContentsCost("human_shield_1") + warband.GetShopContentsCost("human_axe_1");
         MenuSystem.LoadMenuScreen("shop", true);
         Engine.RunUntilIdle(Host.IdleSeconds);
-        Game.Run("ShopPanel.Init");
+        // A filter tapped while the list waits to fill: the left hand's items, each once.
+        Host.Command("ShopPanel.Init");
+        ShopPanel panel = Object.FindObjectOfType<ShopPanel>();
+        panel.slotIndicators[(int)ItemSlot.LeftHand].GetComponent<Button>().onClick.Invoke();
+        Engine.RunUntilIdle(Host.IdleSeconds);
+        Assert.Single(panel.itemList.GetComponentsInChildren<InventoryItemButton>().Select(b => b.Item), "human_shield_1");
         Game.Run("ShopPanel.SelectItem human_shield_1");
         Game.Run("ShopPanel.Buy");
         Game.Run("ShopPanel.SelectItem human_axe_1");
