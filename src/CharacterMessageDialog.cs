@@ -20,10 +20,11 @@ public class CharacterMessageDialog : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Calls overlap: an earlier message's timer can hide a later one early.
+	/// A new message stops an earlier message's timer, so it shows for its own duration.
 	/// </summary>
 	public void Show (string message, float duration) {
 		dialogText.text = message;
+		StopAllCoroutines ();
 		StartCoroutine (ShowRoutine (duration));
 	}
 
