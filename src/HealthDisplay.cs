@@ -38,6 +38,7 @@ public class HealthDisplay : MonoBehaviour {
 	private IEnumerator UpdateFill(float start, float end, float time) {
 		for(float t=0; t<1; t+=Time.deltaTime / time) {
 			float delta = Mathf.Lerp(start, end, t);
+			lastAmount = delta;
 			// Fill is scaled by offset; with offset 1, amount 0.5 fills half the bar.
 			healthBar.fillAmount = Mathf.Lerp(0f, offset, delta);
 			if(!showTeamColour) {
