@@ -177,18 +177,17 @@ public class HirePanel : MenuPanel
 
     void CheckHiredCount()
     {
-        // A single hire logs "hiredOne"; two or more log "hiredTwo" and move the tutorial on,
-        // which can repeat on every later hire.
+        // A single hire logs "hiredOne"; the second logs "hiredTwo" and moves the tutorial on.
         if (inTutorial && hiredCount == 1)
         {
             Metrics.TutorialProgress("hiredOne");
         }
-        else if (inTutorial && hiredCount >= 2)
+        else if (inTutorial && hiredCount == 2)
         {
             Metrics.TutorialProgress("hiredTwo");
         }
 
-        if (inTutorial && hiredCount >= 2)
+        if (inTutorial && hiredCount == 2)
         {
             // The tutorial continues only after the second hire; the back button stays locked
             // until its dialog is dismissed.
@@ -567,8 +566,9 @@ public class HirePanel : MenuPanel
 
         purchasing = false;
 
-        // During the tutorial the back button stays locked until ContinueTutorial releases it.
-        if (!inTutorial)
+        // During the tutorial the back button stays locked until ContinueTutorial releases it
+        // after the second hire.
+        if (!inTutorial || hiredCount > 2)
         {
             backButton.GetComponent<Button>().interactable = true;
         }
