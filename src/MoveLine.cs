@@ -61,7 +61,7 @@ public class MoveLine : MonoBehaviour
 
         if (path.Length > 0)
         {
-            Color color = MoveColor;
+            Color color = distance > move ? RunColor : MoveColor;
             lineRenderer.startColor = color;
             lineRenderer.endColor = color;
 
