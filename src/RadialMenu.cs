@@ -146,7 +146,10 @@ public class RadialMenu : MonoBehaviour
             transform.localPosition = new Vector3(x, y, z);
             yield return null;
         }
-        transform.localPosition = end;
+        if (transform)
+        {
+            transform.localPosition = end;
+        }
     }
 
     /// <summary>
