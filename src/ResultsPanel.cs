@@ -668,6 +668,7 @@ public class ResultsPanel : MenuPanel {
             result.healed = true;
             
             // The same result is redrawn instead of advancing, which restarts its display.
+            StopAllCoroutines();
             SelectAvatar();
 
             healEffect.SetActive(true);
