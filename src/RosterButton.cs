@@ -33,6 +33,7 @@ public class RosterButton : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
     private RosterButtonType buttonType;
     private int slotIndex;
     private Vector3 startPos;
+    private bool loading;
 
     private Dictionary<ItemSlot, Item> slots = new Dictionary<ItemSlot, Item>();
 
@@ -94,6 +95,7 @@ public class RosterButton : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
     /// </summary>
     public void SetupCharacter(CharacterData data)
     {
+        StopAllCoroutines();
         character = data;
         if (character != null)
         {
@@ -116,6 +118,7 @@ public class RosterButton : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
             injuryLabel.text = character.injury.ToString();
             // Stats are shown only after the items have loaded, so the panel stays hidden until
             // DisplayStats finishes.
+            loading = true;
             StartCoroutine(DisplayStats());
             data.slot = slotIndex;
             button.image.enabled = true;
@@ -141,6 +144,7 @@ public class RosterButton : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
         defenceLabel.text = GetDefence().ToString();
 
         statDisplay.SetActive(true);
+        loading = false;
     }
 
     /// <summary>
@@ -317,7 +321,7 @@ public class RosterButton : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
         movingButton = null;
         if (Data != null)
         {
-            statDisplay.SetActive(true);
+            statDisplay.SetActive(!loading);
             nameLabel.gameObject.SetActive(true);
         }
     }
