@@ -32,7 +32,7 @@ public class ScaleAnim : MonoBehaviour {
 	}
 
 	public void Hide () {
-		Slide(origin, 0, outDuration);
+		Slide(layoutElement.preferredHeight, 0, outDuration);
 	}
 
 	/// <summary>
