@@ -34,10 +34,12 @@ public class TutorialText : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Hide does not disable the button image again, so a later Show makes it clickable at once.
+	/// Hide disables the button image again, so a later Show waits its full second before taking clicks.
 	/// </summary>
 	public void Hide () {
 		fadeAnim.Hide();
+		StopAllCoroutines();
+		buttonImage.enabled = false;
 	}
 
 	public void OnClick () {
