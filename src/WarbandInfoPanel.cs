@@ -387,7 +387,7 @@ public class WarbandInfoPanel : MenuPanel {
         }
         else
         {
-            if ( string.IsNullOrEmpty( nameLabel.text ) )
+            if ( string.IsNullOrEmpty( GameController.StripPunctuation( nameLabel.text ) ) )
             {
                 nameLabel.text = Localisation.GetString( "t.warband.name." + warband.type );
                 DialogBox.ShowDialog( Localisation.GetString( "t.dialog.title.warn" ), Localisation.GetString( "t.dialog.emptyname" ), DialogType.Close );
