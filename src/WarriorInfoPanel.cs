@@ -33,7 +33,7 @@ public class WarriorInfoPanel : MonoBehaviour
 
         // StartCoroutine needs an active object, so an inactive panel keeps alpha 0 until Init
         // runs again while active.
-        if (gameObject.activeSelf && this.canvasGroup != null)
+        if (gameObject.activeInHierarchy && this.canvasGroup != null)
         {
             StartCoroutine(Fade.FadeCanvasGroup(this.canvasGroup, 1.0f, 0.25f));
         }
