@@ -37,9 +37,8 @@ public class CreditsPanel : MenuPanel
 
 		var text = operation.GetAsset<TextAsset>();
 
-		// Splits on the platform newline, so an asset saved with other line endings stays as one
-		// line.
-		var lines = text.text.Split(new string[]{System.Environment.NewLine}, 0);
+		// Splits on any line ending, so an asset saved on another platform still gives its lines.
+		var lines = text.text.Split(new string[]{"\r\n", "\n", "\r"}, 0);
 		for (int i = 0; i < lines.Length; ++i)
 		{
 			GameObject obj = null;
