@@ -62,11 +62,12 @@ public class WarriorSelectPanel : MenuPanel
 
     void Cleanup()
     {
-        // Destroy runs at frame end and the list is not cleared, so it keeps the destroyed objects
-        // and a later Cleanup visits them again.
+        // Destroy runs at frame end; the list is cleared so a later Cleanup does not visit them
+        // again.
         for (int i = 0; i < this.characters.Count; i++)
         {
             Destroy(this.characters[i]);
         }
+        this.characters.Clear();
     }
 }
