@@ -534,7 +534,10 @@ public class WarriorPanel : MenuPanel
             HirePanel.GenerateCharacters(warband);
 
             // Update the diorama
-            this.currentAvatar.Clear();
+            if (this.currentAvatar)
+            {
+                this.currentAvatar.Clear();
+            }
 
             // Promote a new leader if needed
             if (character.leader)
