@@ -61,8 +61,7 @@ public class HUDFPS : MonoBehaviour {
 		{
 			// display two fractional digits (f2 format)
 			float fps = accum / frames;
-			string format = System.String.Format("{0:F2} FPS",fps);
-			text.text = format;
+			text.text = System.String.Format("{0:F2} FPS",fps);
 			
 			// Below 10 shows red, from 10 up to 30 shows yellow, and 30 or more shows green.
 			if(fps < 10)

@@ -18,7 +18,6 @@ public class HintList : ScriptableObject {
 	/// Returns null when no hint has that id; the first match wins if ids repeat.
 	/// </summary>
 	public TutorialHint GetHint(string id) {
-		TutorialHint hint = hints.Find(x => x.id == id);
-		return hint;
+		return hints.Find(x => x.id == id);
 	}
 }

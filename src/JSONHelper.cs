@@ -18,8 +18,7 @@ public class JSONHelper {
 			object val = field.GetValue(obj);
 
 			if(field.FieldType.BaseType == typeof(System.Object) && field.FieldType.FullName != "System.String") {
-				var n = ToJSON(val);
-				node.Add(field.Name, n);
+				node.Add(field.Name, ToJSON(val));
 			} else {
 				node.Add(field.Name, val.ToString());
 			}
