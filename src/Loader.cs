@@ -45,7 +45,7 @@ public class Loader : MonoBehaviour
 	// Use this for initialization
 	void Awake () { 
 		if (CurrentBundleVersion.androidStore == 1) {
-			var _ = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/AmazonGameCircleManager"));
+			Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/AmazonGameCircleManager"));
 		}
 	}
 
