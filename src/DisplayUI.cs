@@ -25,7 +25,7 @@ public class DisplayUI : MonoBehaviour {
 		if(!initialised) {
 		    GameObject overlayUI = GameObject.FindGameObjectWithTag("Overlay");
             overlay = overlayUI.GetComponent<Overlay>();
-            icon = (GameObject)Instantiate(iconPrefab);
+            icon = Instantiate(iconPrefab);
             icon.transform.SetParent(overlayUI.transform, false);
 		    Vector3 pos = new Vector3(transform.position.x, transform.position.y + offset, transform.position.z);
 			DirectionMarker marker = icon.GetComponentInChildren<DirectionMarker>();

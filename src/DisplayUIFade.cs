@@ -30,7 +30,7 @@ public class DisplayUIFade : MonoBehaviour {
 		if(!initialised) {
 			GameObject overlayUI = GameObject.FindGameObjectWithTag("Overlay");
 			canvas = overlayUI.GetComponent<Canvas>();
-			icon = (GameObject)Instantiate(iconPrefab);
+			icon = Instantiate(iconPrefab);
 			icon.transform.SetParent(canvas.transform, false);
 			Vector3 pos = new Vector3(transform.position.x, transform.position.y + offset, transform.position.z);
 			Vector3 screenPoint = Camera.main.WorldToScreenPoint(pos);
