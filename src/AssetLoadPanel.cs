@@ -26,7 +26,7 @@ public class AssetLoadPanel : MonoBehaviour
 		yield return Loader.Instance.StartDownload(bundleCountLabel);
 		if (Loader.Instance.GetError())
 		{
-			DialogBox.ShowDialog("Download Error", Loader.Instance.GetErrorMessage(), DialogType.OkCancel, X => Retry(), "Retry", "Quit");
+			DialogBox.ShowDialog("Download Error", Loader.Instance.GetErrorMessage(), DialogType.OkCancel, result => Retry(), "Retry", "Quit");
 			yield break;
 		}
 
