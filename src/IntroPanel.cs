@@ -73,11 +73,11 @@ public class IntroPanel : MenuPanel
         }
     }
 
-    IEnumerator StartIntro(GameObject obj, float duration)
+    IEnumerator StartIntro(GameObject fadeObject, float duration)
     {
         yield return new WaitForSeconds(duration);
 
-        Destroy(obj);
+        Destroy(fadeObject);
 
         ShowText();
     }
