@@ -25,15 +25,15 @@ public class LeaderboardPanel : MenuPanel
 
         WarbandData warband = GameController.GetActiveWarband();
         // Without a warband uri, id 0 is sent.
-        int uri = 0;
+        int warbandId = 0;
 
         if (!string.IsNullOrEmpty(warband.uri))
         {
-            uri = Api.GetIDFromURI(warband.uri);
+            warbandId = Api.GetIDFromURI(warband.uri);
         }
 
         MordheimApi api = MordheimApi.Create();
-        api.GetLeaderboard(type, uri, offset, count, ApiResponse);
+        api.GetLeaderboard(type, warbandId, offset, count, ApiResponse);
     }
 
     void ApiResponse(ApiError err, string text)
@@ -69,16 +69,16 @@ public class LeaderboardPanel : MenuPanel
     void AddItem(string rank, JSONNode node)
     {
         // Spawn the campaign item entry into the list
-        GameObject obj = Instantiate(prefab);
-        LeaderboardItem itemComp = obj.GetComponent<LeaderboardItem>();
+        GameObject row = Instantiate(prefab);
+        LeaderboardItem itemComp = row.GetComponent<LeaderboardItem>();
 
         // Initialised before reparenting and activation, so the labels are filled in before the
         // row first appears.
         itemComp.Init(type, rank, node);
 
-        obj.transform.SetParent(group.transform, false);
-        obj.SetActive(true);
-        items.Add(obj);
+        row.transform.SetParent(group.transform, false);
+        row.SetActive(true);
+        items.Add(row);
     }
 
     public void Clear()
