@@ -41,36 +41,36 @@ public class CreditsPanel : MenuPanel
 		var lines = text.text.Split(new string[]{"\r\n", "\n", "\r"}, 0);
 		for (int i = 0; i < lines.Length; ++i)
 		{
-			GameObject obj = null;
+			GameObject label = null;
 			string[] words = lines[i].Split(new char[]{' '});
 			if (words[0] == "#")
 			{
-				obj = Instantiate(headerPrefab, group.transform, false);
+				label = Instantiate(headerPrefab, group.transform, false);
 				string headerText = lines[i].Substring(2);
 				// Substring(0, 2) throws if the header text is shorter than two characters.
 				if (headerText.Substring(0, 2) == "t.")
 				{
 					headerText = Localisation.GetString(headerText);
 				}
-				obj.GetComponent<Text>().text = headerText;
+				label.GetComponent<Text>().text = headerText;
 			}
 			else if (words[0] == "##")
 			{
-				obj = Instantiate(subheaderPrefab, group.transform, false);
+				label = Instantiate(subheaderPrefab, group.transform, false);
 				string subheaderText = lines[i].Substring(3);
 				if (subheaderText.Substring(0, 2) == "t.")
 				{
 					subheaderText = Localisation.GetString(subheaderText);
 				}
-				obj.GetComponent<Text>().text = subheaderText;
+				label.GetComponent<Text>().text = subheaderText;
 			}
 			else
 			{
-				obj = Instantiate(linePrefab, group.transform, false);
-				obj.GetComponent<Text>().text = lines[i];
+				label = Instantiate(linePrefab, group.transform, false);
+				label.GetComponent<Text>().text = lines[i];
 			}
 
-			obj.SetActive(true);
+			label.SetActive(true);
 		}
 
 		// Waits a frame so the layout has measured the new lines before the group height is read.
