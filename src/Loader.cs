@@ -208,8 +208,8 @@ public class Loader : MonoBehaviour
 		}
 		else
 		{
-			string conf = (!Application.isEditor) ? CurrentBundleVersion.channel : "alpha";
-			AssetBundleManager.SetSourceAssetBundleURL("https://static.studio.example/game/AssetBundles/" + conf + "/");	
+			string channel = (!Application.isEditor) ? CurrentBundleVersion.channel : "alpha";
+			AssetBundleManager.SetSourceAssetBundleURL("https://static.studio.example/game/AssetBundles/" + channel + "/");	
 		}
 	}
 
