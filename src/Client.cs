@@ -149,10 +149,10 @@ public class Client {
                         // Metrics and match-record sync run only when the second Me call is
                         // neither Error nor Ok; on Ok it finishes without them.
                         if (status != AuthStatus.Ok) {
-                            var perf = new Dictionary<string, object>();
-                            perf.Add("serverID", user.account.account_id.ToString());
+                            var parameters = new Dictionary<string, object>();
+                            parameters.Add("serverID", user.account.account_id.ToString());
 
-                            Metrics.CustomEvent("login", perf);
+                            Metrics.CustomEvent("login", parameters);
                             api.ReportInfo();
                             api.LoadMatchRecords();
                             api.ProcessPendingMatchRecords();
