@@ -45,7 +45,7 @@ public class Loader : MonoBehaviour
 	// Use this for initialization
 	void Awake () { 
 		if (CurrentBundleVersion.androidStore == 1) {
-			var _ = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/AmazonGameCircleManager"));
+			Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/AmazonGameCircleManager"));
 		}
 	}
 
@@ -208,8 +208,8 @@ public class Loader : MonoBehaviour
 		}
 		else
 		{
-			string conf = (!Application.isEditor) ? CurrentBundleVersion.channel : "alpha";
-			AssetBundleManager.SetSourceAssetBundleURL("https://static.studio.example/game/AssetBundles/" + conf + "/");	
+			string channel = (!Application.isEditor) ? CurrentBundleVersion.channel : "alpha";
+			AssetBundleManager.SetSourceAssetBundleURL("https://static.studio.example/game/AssetBundles/" + channel + "/");	
 		}
 	}
 
