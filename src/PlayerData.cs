@@ -71,13 +71,13 @@ public class PlayerData
 		// This replaces the new instance, so field defaults apply only to fields missing from the
 		// JSON. The version is then forced to the current value whatever was saved.
 		data = JsonUtility.FromJson<PlayerData>(json);
-		data.version = 17;
+		data.version = SaveData.VERSION;
 		data.IsValid = true;
 		return data;
 	}
 
 	public static PlayerData Create()
 	{
-		return new PlayerData { version = 17, IsValid = true };
+		return new PlayerData { version = SaveData.VERSION, IsValid = true };
 	}
 }
