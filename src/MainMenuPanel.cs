@@ -33,7 +33,7 @@ public class MainMenuPanel : MenuPanel
 		bool exists = false;
 		
 		// Checks save slots 0 to 2. Any save at all swaps New Game for Load.
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < SaveData.MAX_SAVE_SLOTS; i++)
 		{
 			if (SaveData.WarbandDataExists(i))
 			{

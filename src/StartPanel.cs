@@ -32,7 +32,7 @@ public class StartPanel : MenuPanel
 
 		// Three warband save slots are checked; if none holds data, this is a first run and the
 		// tutorial starts.
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < SaveData.MAX_SAVE_SLOTS; i++)
 		{
 			if (SaveData.WarbandDataExists(i))
 			{
