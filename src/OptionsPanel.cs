@@ -122,7 +122,7 @@ public class OptionsPanel : MenuPanel
         // to two.
         warband.missions.Clear();
 
-        for (int i = 0; i < 2; ++i) {
+        for (int i = 0; i < CampaignPanel.MISSION_COUNT; ++i) {
 
             MissionData missionData = Scenario.Instance.PickMission(warband, warband.GetRating());
             MapLocation map = Scenario.Instance.GetMapLocation(missionData.locationId);
