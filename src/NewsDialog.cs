@@ -58,7 +58,7 @@ public class NewsDialog : MonoBehaviour {
 	}
 
 	void AddItem (AnnounceData data) {
-		GameObject obj = (GameObject)Instantiate(itemPrefab, group.transform, false);
+		GameObject obj = Instantiate(itemPrefab, group.transform, false);
 		NewsItem item = obj.GetComponent<NewsItem>();
 		item.Init(data);
 		obj.SetActive(true);
