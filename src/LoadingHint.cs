@@ -14,7 +14,6 @@ public class LoadingHint : MonoBehaviour
         label.gameObject.SetActive(false);
         yield return new WaitForSeconds(2);
         label.gameObject.SetActive(true);
-        string text = HintManager.GetHintText();
-        label.text = Localisation.GetString(text);
+        label.text = Localisation.GetString(HintManager.GetHintText());
     }
 }

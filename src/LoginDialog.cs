@@ -18,8 +18,7 @@ public class LoginDialog : MonoBehaviour {
     public static LoginDialog Show()
     {
         GameObject uiPanel = Instantiate((GameObject)Resources.Load("LoginDialog"));
-        LoginDialog dialog = uiPanel.GetComponentInChildren<LoginDialog>();
-        return dialog;
+        return uiPanel.GetComponentInChildren<LoginDialog>();
     }
 
     void Awake()
