@@ -22,8 +22,7 @@ public class NewsDialog : MonoBehaviour {
 	/// item; errors are dropped silently.
 	/// </summary>
 	public static void Show () {
-		MordheimApi myApi = MordheimApi.Create();
-		myApi.FetchNews(OnFetchNews);
+		MordheimApi.Create().FetchNews(OnFetchNews);
 	}
 	
 	/// <summary>
@@ -51,8 +50,7 @@ public class NewsDialog : MonoBehaviour {
 	void Open (AnnounceList list) {
 		newsList = list;
 		for( int i=0; i<list.news.Count; ++i ) {
-			AnnounceData data = list.news[i];
-			AddItem(data);
+			AddItem(list.news[i]);
 		}
 		fade.Show();
 	}
@@ -69,8 +67,7 @@ public class NewsDialog : MonoBehaviour {
 	/// Show.
 	/// </summary>
 	public void Close () {
-		MordheimApi myApi = MordheimApi.Create();
-		myApi.ClearNews(newsList);
+		MordheimApi.Create().ClearNews(newsList);
 		StartCoroutine(DelayedDestroy());
 	}
 
