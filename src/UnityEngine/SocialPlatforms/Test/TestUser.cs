@@ -38,8 +38,7 @@ namespace UnityEngine.SocialPlatforms.Test
 		/// The user name is the player data id while id comes from DeltaDNA, so the two can differ.
 		/// </summary>
 		public string userName { get {
-				PlayerData data = GameController.GetPlayerData();
-				return data.id;
+				return GameController.GetPlayerData().id;
 			}
 		}
 		public string id { get { return DDNA.Instance.UserID; } }
