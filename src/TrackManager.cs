@@ -91,9 +91,7 @@ public class TrackManager : MonoBehaviour
 	{
 		if(!audioSource.isPlaying)
 		{
-			var snapShot = mixer.FindSnapshot("Menu");
-			
-			snapShot.TransitionTo(2);
+			mixer.FindSnapshot("Menu").TransitionTo(2);
 
 			if(!themePlayed)
 			{
@@ -150,9 +148,7 @@ public class TrackManager : MonoBehaviour
 
 		while(t < 1)
 		{
-			float val = Mathf.Lerp(audioSource.volume, 0, t);
-			
-			audioSource.volume = val;
+			audioSource.volume = Mathf.Lerp(audioSource.volume, 0, t);
 			
 			yield return null;
 
