@@ -50,8 +50,7 @@ public class ScaleAnim : MonoBehaviour {
 
 		for ( float t = 0f; t < 1; t += Time.deltaTime / aTime ) {
 			// slide
-			float p = Mathf.Lerp(start, end, t);
-			layoutElement.preferredHeight = p;
+			layoutElement.preferredHeight = Mathf.Lerp(start, end, t);
 			yield return null;
 		}
 

@@ -70,7 +70,6 @@ public class Stamp : MonoBehaviour
 	private float EaseIn(float t)
 	{
 		// Slow start, fast finish: t = 0.5 gives about 0.29.
-		t = 1 - Mathf.Cos(t * Mathf.PI * 0.5f);
-		return t;
+		return 1 - Mathf.Cos(t * Mathf.PI * 0.5f);
 	}
 }
