@@ -53,16 +53,16 @@ public class LoginDialog : MonoBehaviour {
         // nothing.
         if (boxAnim.GetComponent<CanvasGroup>().alpha == 1)
         {
-            string val = textInput.text.Trim();
+            string username = textInput.text.Trim();
 
-            if (string.IsNullOrEmpty(val))
+            if (string.IsNullOrEmpty(username))
             {
                 DialogBox.ShowDialog("Error", "Please enter a username", DialogType.Close, null, null);
             }
             else
             {
                 PlayerData playerData = GameController.GetPlayerData();
-                playerData.id = val;
+                playerData.id = username;
                 GameController.Instance.Save();
             }
 
