@@ -38,8 +38,8 @@ public class NewsDialog : MonoBehaviour {
 			// The component may sit on a child of the loaded prefab root, which is why Close
 			// destroys the parent object.
 			GameObject obj = (GameObject)Instantiate(Resources.Load("NewsDialog"));
-			NewsDialog comp = obj.GetComponentInChildren<NewsDialog>();
-			comp.Open(list);
+			NewsDialog dialog = obj.GetComponentInChildren<NewsDialog>();
+			dialog.Open(list);
 		}
 		
 	}
