@@ -18,10 +18,10 @@ public class ReleaseNotesPanel : MenuPanel
         List<ReleaseNote> notesList = ReleaseNote.GetReleaseList();
         foreach (ReleaseNote note in notesList)
         {
-            GameObject obj = (GameObject) Instantiate(Resources.Load("MenuButton"));
-            Text text = obj.GetComponentInChildren<Text>();
+            GameObject button = (GameObject) Instantiate(Resources.Load("MenuButton"));
+            Text text = button.GetComponentInChildren<Text>();
             text.text = note.title;
-            obj.transform.SetParent(group.transform);
+            button.transform.SetParent(group.transform);
         }
     }
 }
