@@ -109,8 +109,8 @@ public class Localisation : MonoBehaviour
 	/// </summary>
 	public static string GetString(string key, Dictionary<string,object> args)
 	{
-		string val = (instance != null) ? instance.Get(key, args) : string.Empty;
-		return (!string.IsNullOrEmpty(val)) ? val : string.Empty;
+		string text = (instance != null) ? instance.Get(key, args) : string.Empty;
+		return (!string.IsNullOrEmpty(text)) ? text : string.Empty;
 	}
 
 	static bool KeyExists(JSONNode node, string key)
@@ -168,7 +168,7 @@ public class Localisation : MonoBehaviour
 	/// Replaces each __key__ with its value, e.g. {"n":3} turns "__n__ coins" into "3 coins". A
 	/// null value throws.
 	/// </summary>
-	string ApplyArguments(string val, Dictionary<string,object> args)
+	string ApplyArguments(string text, Dictionary<string,object> args)
 	{
 		if(args != null && args.Count > 0)
 		{
@@ -178,11 +178,11 @@ public class Localisation : MonoBehaviour
 				object value = args[it.Current];
 				string key = it.Current;
 
-				val = val.Replace("__" + key + "__", value.ToString());
+				text = text.Replace("__" + key + "__", value.ToString());
 			}
 		}
 
-		return val;
+		return text;
 	}
 
 	/// <summary>
