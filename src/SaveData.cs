@@ -144,13 +144,13 @@ public class SaveData {
 							warband.highestCharacterCount = warband.GetCharacterCount();
 						}
 						// fix invalid items
-						ItemManifest im = Equipment.GetItemManifest();
+						ItemManifest manifest = Equipment.GetItemManifest();
 						// Invalid names are gathered first and removed afterwards, so the stash is
 						// not changed while it is being looped over.
 						List<string> invalidItems = new List<string>();
 						for (int i = 0; i < warband.stash.Count; ++i) {
 							string item = warband.stash[i].name;
-							ItemManifestEntry entry = im.GetEntry(item);
+							ItemManifestEntry entry = manifest.GetEntry(item);
 							if (entry == null) {
 								invalidItems.Add(item);
 							}
@@ -162,15 +162,15 @@ public class SaveData {
 						invalidItems.Clear();
 						for (int i = 0; i < warband.shopContents.Count; ++i) {
 							string item = warband.shopContents[i].name;
-							ItemManifestEntry entry = im.GetEntry(item);
+							ItemManifestEntry entry = manifest.GetEntry(item);
 							if (entry == null) {
 								invalidItems.Add(item);
 							}
 						}
 						foreach(string s in invalidItems) {
-							ShopItemData sid = warband.shopContents.Find(x => x.name == s);
-							if (sid != null) {
-								warband.shopContents.Remove(sid);
+							ShopItemData shopItem = warband.shopContents.Find(x => x.name == s);
+							if (shopItem != null) {
+								warband.shopContents.Remove(shopItem);
 							}
 						}
 						WarbandTemplateData warbandTemplate = WarbandTemplate.Instance.GetWarbandTemplate(warband.type);
@@ -236,11 +236,11 @@ public class SaveData {
 		// Runs after ValidateSkills so that only skills still found in the trees add unlocks.
 		Skills.RefreshItemUnlocks(data);
 		// automatically remove invalid items
-		ItemManifest im = Equipment.GetItemManifest();
+		ItemManifest manifest = Equipment.GetItemManifest();
 		for (int i = 0; i < data.items.slots.Count; ++i) {
 			string item = data.items.slots[i].item;
 			if (!string.IsNullOrEmpty(item)) {
-				ItemManifestEntry entry = im.GetEntry(item);
+				ItemManifestEntry entry = manifest.GetEntry(item);
 				if (entry == null) {
 					data.items.slots[i].item = string.Empty;
 				}
@@ -249,7 +249,7 @@ public class SaveData {
 		for (int i = 0; i < data.items.pouches.Count; ++i) {
 			string item = data.items.pouches[i].item;
 			if (!string.IsNullOrEmpty(item)) {
-				ItemManifestEntry entry = im.GetEntry(item);
+				ItemManifestEntry entry = manifest.GetEntry(item);
 				if (entry == null) {
 					data.items.pouches[i].item = string.Empty;
 				}
