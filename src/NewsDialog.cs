@@ -22,8 +22,7 @@ public class NewsDialog : MonoBehaviour {
 	/// item; errors are dropped silently.
 	/// </summary>
 	public static void Show () {
-		MordheimApi myApi = MordheimApi.Create();
-		myApi.FetchNews(OnFetchNews);
+		MordheimApi.Create().FetchNews(OnFetchNews);
 	}
 	
 	/// <summary>
@@ -39,8 +38,8 @@ public class NewsDialog : MonoBehaviour {
 			// The component may sit on a child of the loaded prefab root, which is why Close
 			// destroys the parent object.
 			GameObject obj = (GameObject)Instantiate(Resources.Load("NewsDialog"));
-			NewsDialog comp = obj.GetComponentInChildren<NewsDialog>();
-			comp.Open(list);
+			NewsDialog dialog = obj.GetComponentInChildren<NewsDialog>();
+			dialog.Open(list);
 		}
 		
 	}
@@ -51,14 +50,13 @@ public class NewsDialog : MonoBehaviour {
 	void Open (AnnounceList list) {
 		newsList = list;
 		for( int i=0; i<list.news.Count; ++i ) {
-			AnnounceData data = list.news[i];
-			AddItem(data);
+			AddItem(list.news[i]);
 		}
 		fade.Show();
 	}
 
 	void AddItem (AnnounceData data) {
-		GameObject obj = (GameObject)Instantiate(itemPrefab, group.transform, false);
+		GameObject obj = Instantiate(itemPrefab, group.transform, false);
 		NewsItem item = obj.GetComponent<NewsItem>();
 		item.Init(data);
 		obj.SetActive(true);
@@ -69,8 +67,7 @@ public class NewsDialog : MonoBehaviour {
 	/// Show.
 	/// </summary>
 	public void Close () {
-		MordheimApi myApi = MordheimApi.Create();
-		myApi.ClearNews(newsList);
+		MordheimApi.Create().ClearNews(newsList);
 		StartCoroutine(DelayedDestroy());
 	}
 
