@@ -104,8 +104,7 @@ public class Item
     {
         if (data)
         {
-            string name = data.name;
-            return name;
+            return data.name;
         }
         return string.Empty;
     }

@@ -10,10 +10,6 @@ public class ItemManifest : ScriptableObject {
 	/// Linear search by name; null when no entry has that name.
 	/// </summary>
 	public ItemManifestEntry GetEntry(string name) {
-		ItemManifestEntry detail = null;
-
-		detail = entries.Find(x => x.name == name);
-
-		return detail;
+		return entries.Find(x => x.name == name);
 	}
 }
