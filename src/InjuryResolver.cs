@@ -190,9 +190,7 @@ public class InjuryResolver : MonoBehaviour
 
     void ResolveInjuryResult(BattleResult battleResult, Character character)
     {
-        var table = injuryTable;
-
-        var result = (InjuryResult)rand.ChanceFromTable(table);
+        var result = (InjuryResult)rand.ChanceFromTable(injuryTable);
         // Light wounds cost a missed battle only 75% of the time.
         var lightChance = 75;
 
@@ -284,8 +282,7 @@ public class InjuryResolver : MonoBehaviour
 
     private void ResolveRecoveryResult(BattleResult battleResult, Character character)
     {
-        ChanceEntry[] table = recoverTable;
-        var result = (RecoveryResult)rand.ChanceFromTable(table);
+        var result = (RecoveryResult)rand.ChanceFromTable(recoverTable);
 
 		// Only leaders can be robbed; anyone else rolled as robbed recovers fully.
 		if (character.data.type != WarriorType.Leader && result == RecoveryResult.Robbed)
