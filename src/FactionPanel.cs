@@ -222,7 +222,7 @@ public class FactionPanel : MenuPanel
         ClearLines();
         for (int i = 0; i < characterData.info.Length; i++)
         {
-            GameObject gameObject = (GameObject)Instantiate(infoTextPrefab);
+            GameObject gameObject = Instantiate(infoTextPrefab);
             gameObject.SetActive(true);
             Text text = gameObject.GetComponent<Text>();
             text.text = Localisation.GetString(characterData.info[i]);

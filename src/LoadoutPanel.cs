@@ -436,7 +436,7 @@ public class LoadoutPanel : MenuPanel
                             continue;
                         }
 
-                        ItemData item = (ItemData)request.asset;
+                        ItemData item = request.asset;
 
                         if (item.slot == slot)
                         {
