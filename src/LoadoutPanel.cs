@@ -234,7 +234,7 @@ public class LoadoutPanel : MenuPanel
             {
                 // Pouch position i is stored at pouchSlots index i, which EquipToPouch later uses
                 // as the pouch index.
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < EquipmentData.POUCH_COUNT; i++)
                 {
                     ItemButton pouchButton = AddSlot(ItemSlot.Pouch, character.items.GetPouchItem(i), loadoutGroup);
                     slots.Add(pouchButton);
