@@ -190,8 +190,8 @@ public class FactionPanel : MenuPanel
         // A value of 1 scrolls the info list back to its top for each new faction.
         scroll.value = 1;
         selectedWarband = type;
-        WarbandTemplateData characterData = WarbandTemplate.Instance.GetWarbandTemplate(type);
-        WarriorTemplateData customData = characterData.GetWarriorTemplate("avatar");
+        WarbandTemplateData warbandTemplate = WarbandTemplate.Instance.GetWarbandTemplate(type);
+        WarriorTemplateData avatarTemplate = warbandTemplate.GetWarriorTemplate("avatar");
         Metrics.TutorialProgress("selectWarband");
 
         if (selectedButton)
@@ -213,24 +213,24 @@ public class FactionPanel : MenuPanel
             }
         }
 
-        title.text = Localisation.GetString(characterData.name);
-        description.text = Localisation.GetString(characterData.description);
+        title.text = Localisation.GetString(warbandTemplate.name);
+        description.text = Localisation.GetString(warbandTemplate.description);
         InstructionText.HideAll();
 
         // Info lines from the previous faction are destroyed first so that lists do not
         // accumulate.
         ClearLines();
-        for (int i = 0; i < characterData.info.Length; i++)
+        for (int i = 0; i < warbandTemplate.info.Length; i++)
         {
-            GameObject gameObject = Instantiate(infoTextPrefab);
-            gameObject.SetActive(true);
-            Text text = gameObject.GetComponent<Text>();
-            text.text = Localisation.GetString(characterData.info[i]);
-            gameObject.transform.SetParent(listGroup.transform, false);
-            lines.Add(gameObject);
+            GameObject line = Instantiate(infoTextPrefab);
+            line.SetActive(true);
+            Text text = line.GetComponent<Text>();
+            text.text = Localisation.GetString(warbandTemplate.info[i]);
+            line.transform.SetParent(listGroup.transform, false);
+            lines.Add(line);
         }
 
-        icon.sprite = characterData.icon;
+        icon.sprite = warbandTemplate.icon;
 
         if (infoPanel != null)
         {
@@ -238,13 +238,13 @@ public class FactionPanel : MenuPanel
             infoPanel.SendMessage("Show");
         }
 
-        CharacterData cdata = characterData.GenerateCharacter(customData);
+        CharacterData avatarData = warbandTemplate.GenerateCharacter(avatarTemplate);
         // The avatar colours are replaced with exactly the first two template colours. The
         // template must therefore define at least two.
-        cdata.customColors.Clear();
-        cdata.customColors.Add(ColorData.FromColor((customData.colours).Get(0)));
-        cdata.customColors.Add(ColorData.FromColor((customData.colours).Get(1)));
-        avatar.Init(cdata);
+        avatarData.customColors.Clear();
+        avatarData.customColors.Add(ColorData.FromColor((avatarTemplate.colours).Get(0)));
+        avatarData.customColors.Add(ColorData.FromColor((avatarTemplate.colours).Get(1)));
+        avatar.Init(avatarData);
         StartCoroutine(avatar.LoadModel());
 
         SetupActionButtons(button.GetComponent<FactionButton>());
