@@ -239,17 +239,17 @@ public class ResultsPanel : MenuPanel {
         } else {
 
             // Remove our dead from the roster now.
-            bool playSFX = false;
+            bool removedDead = false;
             // The loop runs backwards so that removing characters does not shift the indices still
             // to be visited.
             for (int i = warband.characters.Count - 1; i >= 0; i--) {
                 if (warband.characters[i].dead) {
                     warband.RemoveCharacter(warband.characters[i]);
-                    playSFX = true;
+                    removedDead = true;
                 }   // if
             }   // for
 
-            if (playSFX) {
+            if (removedDead) {
 
                 // Replacement recruits are only generated when at least one character was removed.
                 HirePanel.GenerateCharacters(warband);
@@ -273,7 +273,7 @@ public class ResultsPanel : MenuPanel {
     private void SetupResults(BattleResult result) {
 
         CharacterData data = warband.characters[result.character];
-        string character = data.GetName();
+        string characterName = data.GetName();
 
         // Make sure the preview list is empty
         Clear();
@@ -296,7 +296,7 @@ public class ResultsPanel : MenuPanel {
         // Did they die?
         if (result.dead) {
 
-            AddMessage(Localisation.GetString("t.results.msg.dead", new Dictionary<String, System.Object> {{"name", character}}));
+            AddMessage(Localisation.GetString("t.results.msg.dead", new Dictionary<String, System.Object> {{"name", characterName}}));
             HintManager.ShowHint("spendfateresurrect");
 
         } else {
