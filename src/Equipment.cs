@@ -100,13 +100,13 @@ public class Equipment
         }
         else
         {
-            ItemManifestEntry itemData = manifest.GetEntry(name);
-            if (itemData == null)
+            ItemManifestEntry entry = manifest.GetEntry(name);
+            if (entry == null)
             {
                 return null;
             }
 
-            AssetBundleLoadAssetOperation operation = AssetBundleManager.LoadAssetAsync(itemData.bundle, itemData.name, typeof(ItemData));
+            AssetBundleLoadAssetOperation operation = AssetBundleManager.LoadAssetAsync(entry.bundle, entry.name, typeof(ItemData));
 
             // Concurrent requests for the same uncached name each start their own load; AddToCache
             // ignores the duplicates.
