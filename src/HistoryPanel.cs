@@ -47,13 +47,13 @@ public class HistoryPanel : MenuPanel
 
     void SetupEntry(MatchRecord record)
     {
-        GameObject obj = Instantiate(prefab);
-        HistoryItem item = obj.GetComponent<HistoryItem>();
+        GameObject entry = Instantiate(prefab);
+        HistoryItem item = entry.GetComponent<HistoryItem>();
         item.Init(this, record);
         // Passing false keeps the prefab's local layout instead of its world position.
-        obj.transform.SetParent(group.transform, false);
+        entry.transform.SetParent(group.transform, false);
 
-        historyItems.Add(obj);
+        historyItems.Add(entry);
     }
 
     public void Select(MatchRecord record)

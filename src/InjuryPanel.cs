@@ -194,17 +194,17 @@ public class InjuryPanel : MonoBehaviour
     /// </summary>
     GameObject AddText(GameObject parent, string text)
     {
-        GameObject obj = Instantiate(itemPrefab);
-        obj.SetActive(true);
-        obj.transform.SetParent(parent.transform, false);
+        GameObject line = Instantiate(itemPrefab);
+        line.SetActive(true);
+        line.transform.SetParent(parent.transform, false);
 
-        Text setText = obj.GetComponent<Text>();
-        if (setText)
+        Text label = line.GetComponent<Text>();
+        if (label)
         {
-            setText.text = text;
+            label.text = text;
         }
 
-        return obj;
+        return line;
     }
 
     public void FireWarrior()

@@ -112,15 +112,15 @@ public class ItemInfoPanel : MonoBehaviour
         // Each prefab instance must have a Text component on its root.
         for (int i = 0; i < infoLines.Length; i++)
         {
-            GameObject obj = Instantiate(infoTextPrefab);
-            obj.SetActive(true);
+            GameObject line = Instantiate(infoTextPrefab);
+            line.SetActive(true);
 
-            Text text = obj.GetComponent<Text>();
+            Text text = line.GetComponent<Text>();
             text.text = infoLines[i];
 
-            obj.transform.SetParent(listGroup.transform, false);
+            line.transform.SetParent(listGroup.transform, false);
 
-            lines.Add(obj);
+            lines.Add(line);
         }
 
         scroll.value = 1;
