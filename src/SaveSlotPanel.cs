@@ -18,7 +18,7 @@ public class SaveSlotPanel : MenuPanel {
     /// <summary>
     /// -1 means no slot is selected; only a slot that holds a save is ever stored here.
     /// </summary>
-    private int selectedSlot = -1;
+    private int selectedSlot = GameController.INVALID_INDEX;
     List<GameObject> slotButtons = new List<GameObject>();
 
     public override void Init()
@@ -30,7 +30,7 @@ public class SaveSlotPanel : MenuPanel {
             GameController.Instance.LoadSave();
         }
         PlayerData playerData = GameController.GetPlayerData();
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < SaveData.MAX_SAVE_SLOTS; i++)
         {
             slotButtons.Add(AddSaveSlotButton(group, i));
         }
@@ -40,7 +40,7 @@ public class SaveSlotPanel : MenuPanel {
             newButton.interactable = false;
         }
         // The last active save starts selected.
-        if (playerData.activeSlot != -1)
+        if (playerData.activeSlot != GameController.INVALID_INDEX)
         {
             SlotSelected(playerData.activeSlot);
         }
@@ -124,7 +124,7 @@ public class SaveSlotPanel : MenuPanel {
 
     public void LoadSlot()
     {
-        if (selectedSlot != -1)
+        if (selectedSlot != GameController.INVALID_INDEX)
         {
             GameController.Instance.LoadWarband(selectedSlot);
             MenuSystem.ClearMenuStack();
@@ -134,7 +134,7 @@ public class SaveSlotPanel : MenuPanel {
 
     public void DeleteSlot()
     {
-        if (selectedSlot != -1)
+        if (selectedSlot != GameController.INVALID_INDEX)
         {
             DialogBox.ShowDialog(
                 Localisation.GetString("t.dialog.title.warn"),
@@ -156,7 +156,7 @@ public class SaveSlotPanel : MenuPanel {
                 Destroy(group.transform.GetChild(i).gameObject);
             }
             slotButtons.Clear();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SaveData.MAX_SAVE_SLOTS; i++)
             {
                 slotButtons.Add(AddSaveSlotButton(group, i));
             }
