@@ -135,7 +135,7 @@ public class WarbandData
 
 	public int MaxCharacterCount()
 	{
-		return 8;
+		return GameController.MAX_WARBAND_SIZE;
 	}
 
 	public int GetItemCount(string item)
@@ -166,7 +166,7 @@ public class WarbandData
 	/// </summary>
 	public CharacterData AddCharacter(CharacterData data)
 	{
-		if (GetCharacterCount() < 8)
+		if (GetCharacterCount() < GameController.MAX_WARBAND_SIZE)
 		{
 			data.slot = FindSlot(characters.FindAll(x => !x.dead), GetCharacterCount());
 		}

@@ -24,7 +24,7 @@ public class WarbandSelectPanel : MenuPanel
     {
         // Create warrior buttons
         base.Init();
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GameController.MAX_WARBAND_SIZE; i++)
         {
             WarriorButton button = AddCharacterButton(warbandGroup);
             buttons.Add(button);
