@@ -119,7 +119,7 @@ public class WarriorTemplateData : ScriptableObject {
 		WarbandTemplate.GenerateStat(Characteristic.Leadership, this, stats);
 
         // Critical hit is always set to 15 instead of being rolled.
-        stats.Set(Characteristic.CriticalHit, 15);
+        stats.Set(Characteristic.CriticalHit, Ruleset.CRITICAL_CHANCE);
 		data.stats = stats;
 
         // equipment
