@@ -111,7 +111,7 @@ public class WarriorStatsPanel : MonoBehaviour
 
 		// Characteristic 0 is Move, shown as two values, move and run, each with its own bonus.
 		int val = stats.Get(stat);
-		if((int)stat == 0)
+		if(stat == Characteristic.Move)
 		{
 			MoveStatItem moveItem = (MoveStatItem)item;
 			moveItem.Apply(MoveStatType.Move, val, GetMove(MoveStatType.Move));
