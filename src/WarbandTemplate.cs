@@ -216,23 +216,23 @@ public class WarbandTemplate:MonoBehaviour {
         // the slot.
         ChanceEntry[] armour_chances = new ChanceEntry[]
         {
-            new ChanceEntry(50, (object)"human_light_armour_2"),
-            new ChanceEntry(50, (object)"human_medium_armour_3")
+            new ChanceEntry(50, "human_light_armour_2"),
+            new ChanceEntry(50, "human_medium_armour_3")
         };
 
         ChanceEntry[] weapon_chances = new ChanceEntry[]
         {
-            new ChanceEntry(33, (object)"human_sword_1"),
-            new ChanceEntry(33, (object)"human_axe_1"),
-            new ChanceEntry(33, (object)"human_hammer_1")
+            new ChanceEntry(33, "human_sword_1"),
+            new ChanceEntry(33, "human_axe_1"),
+            new ChanceEntry(33, "human_hammer_1")
         };
 
         ChanceEntry[] shield_chances = new ChanceEntry[]
         {
-            new ChanceEntry(25, (object)"human_buckler_1"),
-            new ChanceEntry(25, (object)"human_shield_1"),
-            new ChanceEntry(25, (object)"human_bow"),
-            new ChanceEntry(25, (object)"human_pistol")
+            new ChanceEntry(25, "human_buckler_1"),
+            new ChanceEntry(25, "human_shield_1"),
+            new ChanceEntry(25, "human_bow"),
+            new ChanceEntry(25, "human_pistol")
         };
 
 
@@ -269,42 +269,42 @@ public class WarbandTemplate:MonoBehaviour {
         // An empty string leaves the slot empty, so about half the fighters go without armour.
         ChanceEntry[] armour_chances = new ChanceEntry[]
         {
-            new ChanceEntry(50, (object)string.Empty),
-            new ChanceEntry(25, (object)"human_light_armour_2"),
-            new ChanceEntry(25, (object)"human_medium_armour_3")
+            new ChanceEntry(50, string.Empty),
+            new ChanceEntry(25, "human_light_armour_2"),
+            new ChanceEntry(25, "human_medium_armour_3")
         };
 
         ChanceEntry[] melee_weapon_chances = new ChanceEntry[]
         {
-            new ChanceEntry(14, (object)"human_dagger_1"),
-            new ChanceEntry(14, (object)"human_axe_1"),
-            new ChanceEntry(14, (object)"human_hammer_1"),
-            new ChanceEntry(14, (object)"human_sword_1"),
-            new ChanceEntry(14, (object)"human_great_axe_1"),
-            new ChanceEntry(14, (object)"human_great_hammer_1"),
-            new ChanceEntry(14, (object)"human_long_sword_1")
+            new ChanceEntry(14, "human_dagger_1"),
+            new ChanceEntry(14, "human_axe_1"),
+            new ChanceEntry(14, "human_hammer_1"),
+            new ChanceEntry(14, "human_sword_1"),
+            new ChanceEntry(14, "human_great_axe_1"),
+            new ChanceEntry(14, "human_great_hammer_1"),
+            new ChanceEntry(14, "human_long_sword_1")
         };
 
         // Marksmen hold nothing or a dagger in the right hand. Their bow comes from
         // ranged_shield_chances into the left hand.
         ChanceEntry[] ranged_weapon_chances = new ChanceEntry[]
         {
-            new ChanceEntry(50, (object)string.Empty),
-            new ChanceEntry(50, (object)"human_dagger_1")
+            new ChanceEntry(50, string.Empty),
+            new ChanceEntry(50, "human_dagger_1")
         };
 
         ChanceEntry[] melee_shield_chances = new ChanceEntry[]
         {
-            new ChanceEntry(50, (object)string.Empty),
-            new ChanceEntry(25, (object)"human_shield_1"),
-            new ChanceEntry(25, (object)"human_buckler_1")
+            new ChanceEntry(50, string.Empty),
+            new ChanceEntry(25, "human_shield_1"),
+            new ChanceEntry(25, "human_buckler_1")
         };
 
         ChanceEntry[] ranged_shield_chances = new ChanceEntry[]
         {
-            new ChanceEntry(33, (object)"human_short_bow"),
-            new ChanceEntry(33, (object)"human_bow"),
-            new ChanceEntry(33, (object)"human_long_bow")
+            new ChanceEntry(33, "human_short_bow"),
+            new ChanceEntry(33, "human_bow"),
+            new ChanceEntry(33, "human_long_bow")
         };
 
         // An even split. The template also decides which weapon and left-hand tables apply.
