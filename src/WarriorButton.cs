@@ -73,7 +73,7 @@ public class WarriorButton : MonoBehaviour
             {
                 if (data != null)
                 {
-                    MenuSystem.SelectedCharacter = (CharacterData)data;
+                    MenuSystem.SelectedCharacter = data;
                     pane.WarriorCustomise();
                 }
             }
