@@ -264,9 +264,7 @@ public class RosterButton : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 
     int GetWounds()
     {
-        int wounds = character.stats.Get(Characteristic.Wounds);
-
-        return wounds;
+        return character.stats.Get(Characteristic.Wounds);
     }
 
     public void SetAddState()
