@@ -59,25 +59,25 @@ public class RosterPanel : MenuPanel
             avatars[i].AllowDrag = false;
             avatars[i].Clear();
         }
-        // Dead warriors are skipped, so a avatar indexes only the living; the scene needs at least
+        // Dead warriors are skipped, so avatarIndex counts only the living; the scene needs at least
         // as many avatars as living warriors.
-        int a = 0;
+        int avatarIndex = 0;
         for(int i = 0; i < warband.characters.Count; i++)
         {
             CharacterData c = warband.characters[i];
 
             if (!c.dead)
             {
-                avatars[a].Init(warband.characters[i]);
+                avatars[avatarIndex].Init(warband.characters[i]);
                 if (warband.characters[i].injury > 0)
                 {
-                    avatars[a].state = AvatarState.Injured;
+                    avatars[avatarIndex].state = AvatarState.Injured;
                 }
                 else
                 {
-                    avatars[a].state = AvatarState.Normal;
+                    avatars[avatarIndex].state = AvatarState.Normal;
                 }
-                a++;
+                avatarIndex++;
             }
         }
         StartCoroutine(LoadAvatars());
