@@ -92,19 +92,19 @@ public class RosterPanel : MenuPanel
 
     void DisplayHints()
     {
-        CharacterData a = warband.characters.Find(x => !x.dead && x.injury > 0);
-        CharacterData b = warband.characters.Find(x => !x.dead && x.HasPermanentInjury());
-        CharacterData c = warband.characters.Find(x => !x.dead && x.points > 0);
+        CharacterData injured = warband.characters.Find(x => !x.dead && x.injury > 0);
+        CharacterData permanentlyInjured = warband.characters.Find(x => !x.dead && x.HasPermanentInjury());
+        CharacterData withPoints = warband.characters.Find(x => !x.dead && x.points > 0);
         
-        if (a != null)
+        if (injured != null)
         {
             HintManager.ShowHint("injury");
         }
-        if (b != null)
+        if (permanentlyInjured != null)
         {
             HintManager.ShowHint("severeinjury");
         }
-        if (c != null)
+        if (withPoints != null)
         {
             HintManager.ShowHint("advancement");
         }
