@@ -128,12 +128,12 @@ public class RosterPanel : MenuPanel
     /// Input is blocked until the NPC dialog is dismissed; SelectedCharacter ignores clicks while
     /// the blocker is active.
     /// </summary>
-    IEnumerator StartTutorial(GameObject obj, float duration)
+    IEnumerator StartTutorial(GameObject fadeCanvas, float duration)
     {
         backButton.SetActive(false);
         blocker.SetActive(true);
         yield return new WaitForSeconds(duration);
-        Destroy(obj);
+        Destroy(fadeCanvas);
 
         npcDialog.Show(TutorialManager.GetNPCData(warband.type), Localisation.GetString("t.tutorial.npctext.roster"), 0f, 0f, delegate ()
         {

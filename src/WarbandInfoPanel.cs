@@ -66,13 +66,13 @@ public class WarbandInfoPanel : MenuPanel {
 
         // The fade canvas is faded out and then destroyed by StartTutorial after the same
         // duration.
-        GameObject obj = GameObject.FindGameObjectWithTag( "FadeCanvas" );
+        GameObject fadeCanvas = GameObject.FindGameObjectWithTag( "FadeCanvas" );
 
-        if ( obj != null )
+        if ( fadeCanvas != null )
         {
-            FadeAnim fade = obj.GetComponent<FadeAnim>();
+            FadeAnim fade = fadeCanvas.GetComponent<FadeAnim>();
             fade.FadeCanvas( 1.0f, 0.0f, fade.outDuration );
-            StartCoroutine( StartTutorial( obj, fade.outDuration ) );
+            StartCoroutine( StartTutorial( fadeCanvas, fade.outDuration ) );
         }
         
         Avatar[] avatars = GameObject.FindObjectsOfType<Avatar>();
@@ -233,7 +233,7 @@ public class WarbandInfoPanel : MenuPanel {
         return false;
     }
 
-    private IEnumerator StartTutorial( GameObject obj, float duration )
+    private IEnumerator StartTutorial( GameObject fadeCanvas, float duration )
     {
         mainMenuButton.SetActive( false );
 
@@ -253,7 +253,7 @@ public class WarbandInfoPanel : MenuPanel {
         // Waits for the fade to finish before destroying it and starting the next tutorial step.
         yield return new WaitForSeconds( duration );
 
-        Destroy( obj );
+        Destroy( fadeCanvas );
 
         if ( next != null )
         {

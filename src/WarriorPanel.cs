@@ -128,18 +128,18 @@ public class WarriorPanel : MenuPanel
 
         // The equip tutorial starts only when a FadeCanvas object is present; the fade object is
         // destroyed once the fade ends.
-        GameObject obj = GameObject.FindGameObjectWithTag("FadeCanvas");
-        if (obj != null)
+        GameObject fadeCanvas = GameObject.FindGameObjectWithTag("FadeCanvas");
+        if (fadeCanvas != null)
         {
-            FadeAnim fade = obj.GetComponent<FadeAnim>();
+            FadeAnim fade = fadeCanvas.GetComponent<FadeAnim>();
             fade.FadeCanvas(1.0f, 0.0f, fade.outDuration);
-            StartCoroutine(StartTutorial(obj, fade.outDuration));
+            StartCoroutine(StartTutorial(fadeCanvas, fade.outDuration));
         }
 
         StartSkillTutorial();
     }
 
-    IEnumerator StartTutorial(GameObject obj, float duration)
+    IEnumerator StartTutorial(GameObject fadeCanvas, float duration)
     {
         this.inTutorial = true;
         this.backButton.gameObject.SetActive(false);
@@ -159,7 +159,7 @@ public class WarriorPanel : MenuPanel
         }
 
         yield return new WaitForSeconds(duration);
-        Destroy(obj);
+        Destroy(fadeCanvas);
 
         Button button = this.equipButton.GetComponent<Button>();
         button.interactable = true;
