@@ -223,7 +223,7 @@ public class WarriorPanel : MenuPanel
         {
             // The tutorial moves on only when every warrior, dead ones included, has something in
             // at least one hand.
-            bool flag = true;
+            bool allArmed = true;
             for(int i=0; i<warband.characters.Count; ++i)
             {
                 CharacterData data = warband.characters[i];
@@ -233,11 +233,11 @@ public class WarriorPanel : MenuPanel
 
                 if(string.IsNullOrEmpty(left) && string.IsNullOrEmpty(right))
                 {
-                    flag = false;
+                    allArmed = false;
                 }
             }
 
-            if(flag)
+            if(allArmed)
             {
                 AdvanceTutorialSequence();
             }
