@@ -239,33 +239,33 @@ public class SkillsPanel : MenuPanel
                 }
             }
 
-            foreach (List<SkillData> list2 in groups.Values)
+            foreach (List<SkillData> members in groups.Values)
             {
                 // Sorted by groupIndex so the first non-unlocked member is the next step in the
                 // group.
-                list2.Sort((SkillData a, SkillData b) => { return a.groupIndex.CompareTo(b.groupIndex); });
+                members.Sort((SkillData a, SkillData b) => { return a.groupIndex.CompareTo(b.groupIndex); });
                 // When every member is unlocked, the last one stands for the group.
-                SkillData s = list2[list2.Count - 1];
+                SkillData shown = members[members.Count - 1];
                 int completed = 0;
 
-                for (int i = 0; i < list2.Count; i++)
+                for (int i = 0; i < members.Count; i++)
                 {
-                    if (list2[i].GetState(character) == SkillState.Unlocked)
+                    if (members[i].GetState(character) == SkillState.Unlocked)
                     {
                         completed++;
                     }
 
-                    if (list2[i].GetState(character) == SkillState.Available || list2[i].GetState(character) == SkillState.Locked)
+                    if (members[i].GetState(character) == SkillState.Available || members[i].GetState(character) == SkillState.Locked)
                     {
-                        s = list2[i];
+                        shown = members[i];
                         // Stops at the first Available or Locked member, so completed counts only
                         // the unlocked run before it.
                         break;
                     }
                 }
 
-                items.Add(s);
-                skillCounts.Add(new Vector2(completed, list2.Count));
+                items.Add(shown);
+                skillCounts.Add(new Vector2(completed, members.Count));
             }
 
             for (int i = 0; i < items.Count; i++)
