@@ -167,7 +167,7 @@ public class StatInfoPanel : MonoBehaviour {
     private void SetupHistory( CharacterData data, Characteristic characteristic )
     {
         StatLineData stats = data.stats;
-        int item = stats.stat[ ( int )characteristic ];
+        int baseValue = stats.stat[ ( int )characteristic ];
 
         List<StatHistoryData> history   = stats.GetHistory( characteristic );
 
@@ -175,11 +175,11 @@ public class StatInfoPanel : MonoBehaviour {
         // for weight below.
         if ( characteristic == Characteristic.Move )
         {
-            historyItems.Add( AddBaseMoveStat( item ) );
+            historyItems.Add( AddBaseMoveStat( baseValue ) );
         }
         else
         {
-            historyItems.Add( AddBaseStat( item ) );
+            historyItems.Add( AddBaseStat( baseValue ) );
         }
 
         for ( int i = 0; i < history.Count; i++ )
