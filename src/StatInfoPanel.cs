@@ -314,8 +314,8 @@ public class StatInfoPanel : MonoBehaviour {
             {
                 // Injury data ends in one extra character that is dropped before the rest is
                 // parsed as the injury result number; a non-numeric remainder throws.
-                string stat = data.data.Substring( 0, data.data.Length - 1 );
-                suffix = " (" + InjuryResolver.InjuryResultToString( ( InjuryResult )int.Parse( stat ) ) + ")";
+                string injuryResult = data.data.Substring( 0, data.data.Length - 1 );
+                suffix = " (" + InjuryResolver.InjuryResultToString( ( InjuryResult )int.Parse( injuryResult ) ) + ")";
             }
             else if ( data.type == StatHistoryType.SkillIncrease )
             {
