@@ -171,10 +171,10 @@ public class WarbandTemplate:MonoBehaviour {
 
     public CharacterData GenerateCharacter(string warband, string template)
     {
-        WarbandTemplateData temp = GetWarbandTemplate(warband);
-        if (temp != null)
+        WarbandTemplateData warbandTemplate = GetWarbandTemplate(warband);
+        if (warbandTemplate != null)
         {
-            return temp.GenerateCharacter(template);
+            return warbandTemplate.GenerateCharacter(template);
         }
 
         return null;
