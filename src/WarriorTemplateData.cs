@@ -76,18 +76,18 @@ public class WarriorTemplateData : ScriptableObject {
 	}
 
 	/// <summary>
-	/// src and dst are easy to misread: dst is the template and src is the character's items. A
+	/// Copies the template's slot items, source, into the character's items, target. A
 	/// slot item "a,b" picks one at random.
 	/// </summary>
-	private void AssignEquipment(EquipmentData src, EquipmentData dst) {
-		if (src != null && dst != null) {
-			for (int i = 0; i < src.slots.Count; i++) {
-				// Indexes dst by src's slot count, so the template needs at least as many slots.
-				if (!string.IsNullOrEmpty(dst.slots[i].item)) {
-					string[] items = dst.slots[i].item.Split(new char[]{','});
+	private void AssignEquipment(EquipmentData target, EquipmentData source) {
+		if (target != null && source != null) {
+			for (int i = 0; i < target.slots.Count; i++) {
+				// Indexes source by target's slot count, so the template needs at least as many slots.
+				if (!string.IsNullOrEmpty(source.slots[i].item)) {
+					string[] items = source.slots[i].item.Split(new char[]{','});
 					int index = GameController.GetRNG().Range(0, items.Length);
 
-					src.slots[i].item = items[index];
+					target.slots[i].item = items[index];
 				}
 			}
 		}
