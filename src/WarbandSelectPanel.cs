@@ -42,10 +42,10 @@ public class WarbandSelectPanel : MenuPanel
 
     WarriorButton AddCharacterButton(GameObject parent)
     {
-        GameObject character = Instantiate((GameObject)Resources.Load("WarriorSelectButton"));
-        WarriorButton button = character.GetComponent<WarriorButton>();
+        GameObject buttonObject = Instantiate((GameObject)Resources.Load("WarriorSelectButton"));
+        WarriorButton button = buttonObject.GetComponent<WarriorButton>();
         button.SetMenuPanel(this);
-        character.transform.SetParent(parent.transform, false);
+        buttonObject.transform.SetParent(parent.transform, false);
         return button;
     }
 
