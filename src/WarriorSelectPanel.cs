@@ -10,7 +10,7 @@ public class WarriorSelectPanel : MenuPanel
     public GameObject group;
 
     private GameObject parent;
-    private List<GameObject> characters = new List<GameObject>();
+    private List<GameObject> buttons = new List<GameObject>();
 
     public override void Select(GameObject sender)
     {
@@ -51,23 +51,23 @@ public class WarriorSelectPanel : MenuPanel
             return;
         }
 
-        GameObject character = Instantiate((GameObject)Resources.Load("WarriorButton"));
-        CharacterButton button = character.GetComponent<CharacterButton>();
+        GameObject buttonObject = Instantiate((GameObject)Resources.Load("WarriorButton"));
+        CharacterButton button = buttonObject.GetComponent<CharacterButton>();
         button.Init(data);
         button.SetMenuPanel(this);
-        character.transform.SetParent(parent.transform, false);
+        buttonObject.transform.SetParent(parent.transform, false);
 
-        this.characters.Add(character);
+        this.buttons.Add(buttonObject);
     }
 
     void Cleanup()
     {
         // Destroy runs at frame end; the list is cleared so a later Cleanup does not visit them
         // again.
-        for (int i = 0; i < this.characters.Count; i++)
+        for (int i = 0; i < this.buttons.Count; i++)
         {
-            Destroy(this.characters[i]);
+            Destroy(this.buttons[i]);
         }
-        this.characters.Clear();
+        this.buttons.Clear();
     }
 }
