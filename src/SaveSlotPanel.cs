@@ -69,14 +69,14 @@ public class SaveSlotPanel : MenuPanel {
 
     GameObject AddSaveSlotButton(GameObject parent, int slot)
     {
-        GameObject obj = (GameObject)Instantiate(Resources.Load("SaveSlotButton"));
-        Button button = obj.GetComponent<Button>();
+        GameObject buttonObject = (GameObject)Instantiate(Resources.Load("SaveSlotButton"));
+        Button button = buttonObject.GetComponent<Button>();
 
         button.onClick.AddListener(delegate {
             SlotSelected(slot);
         });
         
-        Text text = obj.GetComponentInChildren<Text>();
+        Text text = buttonObject.GetComponentInChildren<Text>();
         // A save that exists but can't be loaded is deleted here and shown as empty.
         bool exists = SaveData.WarbandDataExists(slot);
         string label = Localisation.GetString("t.load.label.empty");
@@ -96,9 +96,9 @@ public class SaveSlotPanel : MenuPanel {
         {
             text.text = label;
         }
-        obj.transform.SetParent(parent.transform, false);
+        buttonObject.transform.SetParent(parent.transform, false);
         
-        return obj;
+        return buttonObject;
     }
 
     void SlotSelected(int slot)
