@@ -18,7 +18,7 @@ public class ShardPanel : MonoBehaviour
 
     private WarbandData warband;
     private int shards;
-    private int value;
+    private int grossGold;
     private int gold;
     private FadeAnim anim;
 
@@ -45,10 +45,10 @@ public class ShardPanel : MonoBehaviour
 
     void Calculate()
     {
-        value = GameController.ShardsToGold(shards);
+        grossGold = GameController.ShardsToGold(shards);
         // Gross gold from shards becomes net gold based on the warrior count; the net amount is
         // what the warband receives.
-        gold = GameController.GetNetReward(value, warband.GetCharacterCount());
+        gold = GameController.GetNetReward(grossGold, warband.GetCharacterCount());
         goldLabel.UpdateText(0, gold);
     }
 
@@ -78,7 +78,7 @@ public class ShardPanel : MonoBehaviour
         Dictionary<string, object> parms = new Dictionary<string, object>();
         parms.Add("shardCount", shards);
         parms.Add("warriorCount", warband.GetCharacterCount());
-        parms.Add("grossGold", value);
+        parms.Add("grossGold", grossGold);
         parms.Add("netGold", gold);
         Metrics.CustomEvent(action, parms);
 
