@@ -63,7 +63,7 @@ public class WarbandData
 	/// </summary>
 	public int GetRating()
 	{
-		int leaderValue = 0;
+		int characterCount = 0;
 		int characterValue = 0;
 		for (int i = 0; i < characters.Count; ++i)
 		{
@@ -71,17 +71,17 @@ public class WarbandData
 			{
 				WarriorTemplateData warriorTemplate = template != null ? template.GetWarriorTemplate(characters[i].template) : null;
 				var renowned = warriorTemplate != null ? warriorTemplate.xpAdjust : 0;
-				leaderValue += 1;
+				characterCount += 1;
 				characterValue += characters[i].xp + renowned;
 			}
 		}
 
-		return leaderValue * 5 + characterValue;
+		return characterCount * 5 + characterValue;
 	}
 
 	public static int GetRating(WarbandTemplateData template, List<CharacterData> characters)
 	{
-		int leaderValue = 0;
+		int characterCount = 0;
 		int characterValue = 0;
 		for (int i = 0; i < characters.Count; ++i)
 		{
@@ -89,12 +89,12 @@ public class WarbandData
 			{
 				WarriorTemplateData warriorTemplate = template != null ? template.GetWarriorTemplate(characters[i].template) : null;
 				var renowned = warriorTemplate != null ? warriorTemplate.xpAdjust : 0;
-				leaderValue += 1;
+				characterCount += 1;
 				characterValue += characters[i].xp + renowned;
 			}
 		}
 
-		return leaderValue * 5 + characterValue;
+		return characterCount * 5 + characterValue;
 	}
 
 	/// <summary>
@@ -102,7 +102,7 @@ public class WarbandData
 	/// </summary>
 	public int GetVolatileRating()
 	{
-		int leaderValue = 0;
+		int characterCount = 0;
 		int characterValue = 0;
 		for (int i = 0; i < characters.Count; ++i)
 		{
@@ -110,12 +110,12 @@ public class WarbandData
 			{
 				WarriorTemplateData warriorTemplate = template != null ? template.GetWarriorTemplate(characters[i].template) : null;
 				var renowned = warriorTemplate != null ? warriorTemplate.xpAdjust : 0;
-				leaderValue += 1;
+				characterCount += 1;
 				characterValue += characters[i].xp + renowned;
 			}
 		}
 
-		return leaderValue * 5 + characterValue;
+		return characterCount * 5 + characterValue;
 	}
 
 	public int GetCharacterCount()
