@@ -24,7 +24,7 @@ public class SkillButton : MonoBehaviour
     /// </summary>
     public void Init(SkillState state, Vector2 skillCount)
     {
-        bool isLast = false;
+        bool unlocked = false;
         locked.gameObject.SetActive(false);
 
         switch (state)
@@ -38,7 +38,7 @@ public class SkillButton : MonoBehaviour
                 break;
             case SkillState.Unlocked:
                 label.color = unlockedTextColor;
-                isLast = true;
+                unlocked = true;
                 break;
         }
 
@@ -51,11 +51,11 @@ public class SkillButton : MonoBehaviour
             count.gameObject.SetActive(true);
             // For groups, the selected highlight depends on all members being unlocked, not on
             // this skill's state; 2/3 stays unselected even if Unlocked.
-            isLast = completed == size;
+            unlocked = completed == size;
             count.color = state == SkillState.Locked ? lockedTextColor : (completed == size ? unlockedTextColor : availableTextColor);
         }
 
-        if (isLast)
+        if (unlocked)
         {
             toggle.SetToggle(true);
         }
