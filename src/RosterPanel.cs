@@ -59,25 +59,25 @@ public class RosterPanel : MenuPanel
             avatars[i].AllowDrag = false;
             avatars[i].Clear();
         }
-        // Dead warriors are skipped, so a avatar indexes only the living; the scene needs at least
+        // Dead warriors are skipped, so avatarIndex counts only the living; the scene needs at least
         // as many avatars as living warriors.
-        int a = 0;
+        int avatarIndex = 0;
         for(int i = 0; i < warband.characters.Count; i++)
         {
             CharacterData c = warband.characters[i];
 
             if (!c.dead)
             {
-                avatars[a].Init(warband.characters[i]);
+                avatars[avatarIndex].Init(warband.characters[i]);
                 if (warband.characters[i].injury > 0)
                 {
-                    avatars[a].state = AvatarState.Injured;
+                    avatars[avatarIndex].state = AvatarState.Injured;
                 }
                 else
                 {
-                    avatars[a].state = AvatarState.Normal;
+                    avatars[avatarIndex].state = AvatarState.Normal;
                 }
-                a++;
+                avatarIndex++;
             }
         }
         StartCoroutine(LoadAvatars());
@@ -92,19 +92,19 @@ public class RosterPanel : MenuPanel
 
     void DisplayHints()
     {
-        CharacterData a = warband.characters.Find(x => !x.dead && x.injury > 0);
-        CharacterData b = warband.characters.Find(x => !x.dead && x.HasPermanentInjury());
-        CharacterData c = warband.characters.Find(x => !x.dead && x.points > 0);
+        CharacterData injured = warband.characters.Find(x => !x.dead && x.injury > 0);
+        CharacterData permanentlyInjured = warband.characters.Find(x => !x.dead && x.HasPermanentInjury());
+        CharacterData withPoints = warband.characters.Find(x => !x.dead && x.points > 0);
         
-        if (a != null)
+        if (injured != null)
         {
             HintManager.ShowHint("injury");
         }
-        if (b != null)
+        if (permanentlyInjured != null)
         {
             HintManager.ShowHint("severeinjury");
         }
-        if (c != null)
+        if (withPoints != null)
         {
             HintManager.ShowHint("advancement");
         }
@@ -128,12 +128,12 @@ public class RosterPanel : MenuPanel
     /// Input is blocked until the NPC dialog is dismissed; SelectedCharacter ignores clicks while
     /// the blocker is active.
     /// </summary>
-    IEnumerator StartTutorial(GameObject obj, float duration)
+    IEnumerator StartTutorial(GameObject fadeCanvas, float duration)
     {
         backButton.SetActive(false);
         blocker.SetActive(true);
         yield return new WaitForSeconds(duration);
-        Destroy(obj);
+        Destroy(fadeCanvas);
 
         npcDialog.Show(TutorialManager.GetNPCData(warband.type), Localisation.GetString("t.tutorial.npctext.roster"), 0f, 0f, delegate ()
         {
