@@ -566,7 +566,7 @@ public class Character : MonoBehaviour {
         }
 
         // load up the pouch for consumables
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
             // The null entry is added before the load so that LoadPouchSlot can assign by index.
             // All four pouch entries exist even when empty.
             pouchSlots.Add(null);
@@ -1035,7 +1035,7 @@ public class Character : MonoBehaviour {
         }
 
         // pouch
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
             // This cast assumes every pouch item is a ConsumableItem.
             ConsumableItem item = (ConsumableItem)GetPouchSlotItem(i);
             if (item != null) {
@@ -1052,7 +1052,7 @@ public class Character : MonoBehaviour {
         }
 
         // pouch
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
             ConsumableItem item = (ConsumableItem)GetPouchSlotItem(i);
             if (item != null) {
                 result = item.Apply(type, result);
@@ -1069,7 +1069,7 @@ public class Character : MonoBehaviour {
         }
 
         // pouch
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
             ConsumableItem item = (ConsumableItem)GetPouchSlotItem(i);
             if (item != null) {
                 result = item.Apply(type, result);
@@ -1085,7 +1085,7 @@ public class Character : MonoBehaviour {
         }
 
         // pouch
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
             ConsumableItem item = (ConsumableItem)GetPouchSlotItem(i);
             if (item != null) {
                 result = item.Apply(type, result);

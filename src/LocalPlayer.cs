@@ -831,7 +831,7 @@ public class LocalPlayer : Player
 				actionList.Clear ();
 
 				// Pouch slots 0 to 3; consumables already used get no button.
-				for (int i = 0; i < 4; ++i) {
+				for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
 						Item item = activeCharacter.GetPouchSlotItem (i);
 
 						if (item != null) {
