@@ -1131,7 +1131,7 @@ public class Character : MonoBehaviour {
     // mental
 
     void ApplyMentalState() {
-        MentalState state = (MentalState)data.GetMentalState();
+        MentalState state = data.GetMentalState();
         if ((state & MentalState.Fear) != 0) {
             // A fear-causing character is also immune to fear.
             mentalState |= MentalState.Fear | MentalState.FearImmune;
