@@ -158,9 +158,9 @@ public class ShotIncreaseAbility : Ability
 
     public override int Apply(string type, int val)
     {
-        // The extra shot applies only when the last move rate, cast to int, is zero, meaning the
-        // warrior did not move.
-        if (type == "shots" && (int)owner.lastMoveRate == 0)
+        // The extra shot applies only when the last move rate is None, meaning the warrior did not
+        // move.
+        if (type == "shots" && owner.lastMoveRate == MoveRate.None)
         {
             AbilityManager.RecordAbility(this, "shots", true);
             return val + 1;
