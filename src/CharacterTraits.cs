@@ -671,7 +671,7 @@ public class MandrakeAbility : Ability
 
 public class CrimsonAbility : Ability
 {
-    private int initVal;
+    private int initiativeBonus;
 
     public CrimsonAbility(): base() { }
 
@@ -680,7 +680,7 @@ public class CrimsonAbility : Ability
         GameRandom rng = AbilityManager.ruleset.GetRNG();
         // The upper bound is exclusive if Range follows the integer convention, giving an
         // Initiative bonus of 10 to 30 that is fixed once per activation.
-        initVal = rng.Range(10, 31);
+        initiativeBonus = rng.Range(10, 31);
         return true;
     }
 
@@ -696,8 +696,8 @@ public class CrimsonAbility : Ability
         }
         if (stat == Characteristic.Initiative)
         {
-            // Until Activate runs, initVal is 0 and Initiative is unchanged.
-            return val + initVal;
+            // Until Activate runs, initiativeBonus is 0 and Initiative is unchanged.
+            return val + initiativeBonus;
         }
         return base.ApplyToStat(stat, val);
     }
