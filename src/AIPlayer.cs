@@ -261,8 +261,7 @@ public class AIPlayer : Player
 
 				Character[] c = GetOpponents ();
 				for (int i = 0; i < c.Length; i++) {
-						AIObjective a1 = new AIObjective (AIObjectiveType.Character, c [i].gameObject);
-						list.Add (a1);
+						list.Add (new AIObjective (AIObjectiveType.Character, c [i].gameObject));
 				}
 		
 				// Assumes GetLeader returns a leader whenever the current character is not one.
