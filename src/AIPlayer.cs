@@ -270,9 +270,9 @@ public class AIPlayer : Player
 				}
 
 				// pickups
-				GameObject[] result = GameObject.FindGameObjectsWithTag ("Pickup");
-				for (int i = 0; i < result.Length; i++) {
-						list.Add (new AIObjective (AIObjectiveType.Pickup, result [i].gameObject));
+				GameObject[] pickups = GameObject.FindGameObjectsWithTag ("Pickup");
+				for (int i = 0; i < pickups.Length; i++) {
+						list.Add (new AIObjective (AIObjectiveType.Pickup, pickups [i].gameObject));
 				}
 
 				return list;
