@@ -643,8 +643,7 @@ public class BattleController : MonoBehaviour
 
         // The defender spawns first so it gets the first spawn point; attackers take later ones.
         var defender = players.Find(delegate (Player x) {
-            bool defender = true;
-            return x.defender == defender;
+            return x.defender;
         });
 
         if (tutorialBattle)
