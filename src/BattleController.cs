@@ -1111,19 +1111,19 @@ public class BattleController : MonoBehaviour
     public int GetAverageOpponentRating(Player player)
     {
         int total = 0;
-        int num = 0;
+        int opponentCount = 0;
         for (int i = 0; i < players.Count; i++)
         {
             if (players[i] != player)
             {
                 total += players[i].GetRating();
-                ++num;
+                ++opponentCount;
             }
         }
 
-        // Integer division truncates. It throws if this is the only player, because num would be
-        // 0.
-        return total / num;
+        // Integer division truncates. It throws if this is the only player, because opponentCount
+        // would be 0.
+        return total / opponentCount;
     }
 
     public bool IsUnderdog(Player player)
