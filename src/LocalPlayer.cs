@@ -487,8 +487,8 @@ public class LocalPlayer : Player
 								// On the first tutorial turn Move is offered only if the
 								// destination is within 0.1 of (-5, 0, 3).
 								if (BattleController.tutorialBattle && currentTurn == 0) {
-										float z = Vector3.Distance (destination, new Vector3 (-5.0f, 0.0f, 3.0f));
-										if (z <= 0.1f) {
+										float distance = Vector3.Distance (destination, new Vector3 (-5.0f, 0.0f, 3.0f));
+										if (distance <= 0.1f) {
 												actionList.Add (RadialActions.Move);
 												Metrics.TutorialProgress ("selectMove");
 										}
