@@ -625,7 +625,7 @@ public class LocalPlayer : Player
 				}
 		}
 
-		int count = 0;
+		int lastKnownPositionCount = 0;
 
 		void ResetLastTarget ()
 		{
@@ -1017,12 +1017,12 @@ public class LocalPlayer : Player
 
 				// Every fourth call animates a hint on the closest character, then the counter
 				// restarts.
-				if (++count > 3) {
+				if (++lastKnownPositionCount > 3) {
 						float dist;
 						Character closest = FindClosestCharacterToPosition (position, out dist);
 						battleController.AnimateHint (closest);
 
-						count = 0;
+						lastKnownPositionCount = 0;
 				}
 		}
 
