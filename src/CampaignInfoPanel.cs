@@ -68,16 +68,16 @@ public class CampaignInfoPanel : MonoBehaviour
         {
             // The 1.1999999 factor means a rating exactly 1.2 times the other's still counts as
             // the larger step.
-            float difference = opponentRating * 1.1999999f;
-            if (rating > difference)
+            float threshold = opponentRating * 1.1999999f;
+            if (rating > threshold)
                 return "Very Easy";
             else
                 return "Easy";
         }
         else if (rating < opponentRating)
         {
-            float difference = rating * 1.1999999f;
-            if (opponentRating > difference)
+            float threshold = rating * 1.1999999f;
+            if (opponentRating > threshold)
                 return "Very Hard";
             else
                 return "Hard";
