@@ -12,10 +12,10 @@ public class Hammer : CombatItem {
     /// </summary>
     public override int GetStatBonus(Characteristic stat) {
         if (stat == Characteristic.Defence) {
-            int value = target.GetDefence();
+            int targetDefence = target.GetDefence();
             int stat_value = GetStat(stat);
-            if (stat_value > 0 && value > stat_value) {
-                return stat_value - value;
+            if (stat_value > 0 && targetDefence > stat_value) {
+                return stat_value - targetDefence;
             }
             return 0;
         }
