@@ -104,19 +104,19 @@ public class AIDebug : MonoBehaviour
 	{
 		if (chosenAction != null)
 		{
-			var l = chosenAction.moveList;
+			var moveList = chosenAction.moveList;
 
 			// draw weight
-			for (int j = 0; j < l.Count; j++)
+			for (int j = 0; j < moveList.Count; j++)
 			{
 				float min = 0f;
 				// The first entry's weight is treated as the maximum, so the list is assumed
 				// sorted heaviest first; negatives clamp to 0.
-				float max = l[0].weight;
-				float a = (Mathf.Max(0f, l[j].weight) - min) / (max - min);
+				float max = moveList[0].weight;
+				float a = (Mathf.Max(0f, moveList[j].weight) - min) / (max - min);
 				// Maps the weight to hue 0–120 degrees: red for 0, green for the maximum.
 				Gizmos.color = Color.HSVToRGB((120.0f * a) / 360.0f, 1.0f, 1.0f);
-				Gizmos.DrawCube(l[j].position + new Vector3(0, 0.2f, 0), new Vector3(2, 0.1f, 2));
+				Gizmos.DrawCube(moveList[j].position + new Vector3(0, 0.2f, 0), new Vector3(2, 0.1f, 2));
 			}
 		}
 	}
