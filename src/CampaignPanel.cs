@@ -96,7 +96,7 @@ public class CampaignPanel : MenuPanel
         selectedButton.SetToggle(true);
     }
 
-    IEnumerator StartTutorial(GameObject obj, float duration)
+    IEnumerator StartTutorial(GameObject canvasObj, float duration)
     {
         inTutorial = true;
         // Back stays disabled for the rest of the tutorial; nothing here enables it again.
@@ -104,7 +104,7 @@ public class CampaignPanel : MenuPanel
 
         yield return new WaitForSeconds(duration);
 
-        Destroy(obj);
+        Destroy(canvasObj);
         // The blocker stops input while the NPC dialog shows and is lifted when the dialog is
         // dismissed.
         blocker.SetActive(true);
