@@ -261,8 +261,7 @@ public class AIPlayer : Player
 
 				Character[] c = GetOpponents ();
 				for (int i = 0; i < c.Length; i++) {
-						AIObjective a1 = new AIObjective (AIObjectiveType.Character, c [i].gameObject);
-						list.Add (a1);
+						list.Add (new AIObjective (AIObjectiveType.Character, c [i].gameObject));
 				}
 		
 				// Assumes GetLeader returns a leader whenever the current character is not one.
@@ -271,9 +270,9 @@ public class AIPlayer : Player
 				}
 
 				// pickups
-				GameObject[] result = GameObject.FindGameObjectsWithTag ("Pickup");
-				for (int i = 0; i < result.Length; i++) {
-						list.Add (new AIObjective (AIObjectiveType.Pickup, result [i].gameObject));
+				GameObject[] pickups = GameObject.FindGameObjectsWithTag ("Pickup");
+				for (int i = 0; i < pickups.Length; i++) {
+						list.Add (new AIObjective (AIObjectiveType.Pickup, pickups [i].gameObject));
 				}
 
 				return list;

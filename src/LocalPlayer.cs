@@ -487,8 +487,8 @@ public class LocalPlayer : Player
 								// On the first tutorial turn Move is offered only if the
 								// destination is within 0.1 of (-5, 0, 3).
 								if (BattleController.tutorialBattle && currentTurn == 0) {
-										float z = Vector3.Distance (destination, new Vector3 (-5.0f, 0.0f, 3.0f));
-										if (z <= 0.1f) {
+										float distance = Vector3.Distance (destination, new Vector3 (-5.0f, 0.0f, 3.0f));
+										if (distance <= 0.1f) {
 												actionList.Add (RadialActions.Move);
 												Metrics.TutorialProgress ("selectMove");
 										}
@@ -625,7 +625,7 @@ public class LocalPlayer : Player
 				}
 		}
 
-		int count = 0;
+		int lastKnownPositionCount = 0;
 
 		void ResetLastTarget ()
 		{
@@ -831,7 +831,7 @@ public class LocalPlayer : Player
 				actionList.Clear ();
 
 				// Pouch slots 0 to 3; consumables already used get no button.
-				for (int i = 0; i < 4; ++i) {
+				for (int i = 0; i < EquipmentData.POUCH_COUNT; ++i) {
 						Item item = activeCharacter.GetPouchSlotItem (i);
 
 						if (item != null) {
@@ -1017,12 +1017,12 @@ public class LocalPlayer : Player
 
 				// Every fourth call animates a hint on the closest character, then the counter
 				// restarts.
-				if (++count > 3) {
+				if (++lastKnownPositionCount > 3) {
 						float dist;
 						Character closest = FindClosestCharacterToPosition (position, out dist);
 						battleController.AnimateHint (closest);
 
-						count = 0;
+						lastKnownPositionCount = 0;
 				}
 		}
 
