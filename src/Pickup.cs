@@ -29,14 +29,14 @@ public class Pickup : MonoBehaviour
 		if(markerPrefab)
 		{
 			GameObject canvas = GameObject.Find("HighlightCanvas");
-			marker = GameObject.Instantiate(markerPrefab) as GameObject;
+			marker = GameObject.Instantiate(markerPrefab);
 			marker.transform.SetParent(canvas.transform, false);
 			marker.SetActive(false);
 		}
 
 		if(particlePrefab)
 		{
-			emitter = GameObject.Instantiate(particlePrefab) as GameObject;
+			emitter = GameObject.Instantiate(particlePrefab);
 			emitter.transform.SetParent(transform, false);
 			emitter.name = particlePrefab.name;
 		}
@@ -125,7 +125,7 @@ public class Pickup : MonoBehaviour
 
 			if(collectEffectPrefab)
 			{
-				GameObject emitter = GameObject.Instantiate(collectEffectPrefab) as GameObject;
+				GameObject emitter = GameObject.Instantiate(collectEffectPrefab);
 				// Adds to the prefab's own position, so any offset authored in the effect prefab
 				// is kept.
 				emitter.transform.position += transform.position;

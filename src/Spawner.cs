@@ -37,7 +37,7 @@ public class Spawner : MonoBehaviour
 			if(t > time)
 			{
 				time += spawnTime;
-				GameObject go = (GameObject)Instantiate(prefab, parent.transform, false);
+				GameObject go = Instantiate(prefab, parent.transform, false);
 				go.SetActive(true);
 			}
 			yield return null;
