@@ -125,10 +125,10 @@ public class Pickup : MonoBehaviour
 
 			if(collectEffectPrefab)
 			{
-				GameObject emitter = GameObject.Instantiate(collectEffectPrefab);
+				GameObject effect = GameObject.Instantiate(collectEffectPrefab);
 				// Adds to the prefab's own position, so any offset authored in the effect prefab
 				// is kept.
-				emitter.transform.position += transform.position;
+				effect.transform.position += transform.position;
 			}
 
 			if(battle != null)
