@@ -48,10 +48,10 @@ public class MercBehaviour : AIBehaviour
                 if ((character.availableActions & Actions.Move) > 0)
                 {
                     int leaderRange = player.GetLeaderRange();
-                    var shotLeader = player.GetLeader();
+                    var leader = player.GetLeader();
 
                     // Moves toward the leader only when farther away than the leader range.
-                    if (leaderRange < Vector3.Distance(shotLeader.position, character.position))
+                    if (leaderRange < Vector3.Distance(leader.position, character.position))
                     {
                         actions.Add(new WeightedAction(BehaviourActions.Move, 2));
                     }
