@@ -326,10 +326,10 @@ public class Player : MonoBehaviour {
 		}
 		
 		// Running or a noisy action blocks hiding, even in cover.
-		bool isSafe = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
+		bool isNoisy = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
 		bool isStartled = character.isStunned() || character.fleeing;
 		
-		if(character.InCover && !isSafe && !withinAwarenessRange && !isStartled)
+		if(character.InCover && !isNoisy && !withinAwarenessRange && !isStartled)
 		{
 			hidden = true;
 		}
@@ -383,11 +383,11 @@ public class Player : MonoBehaviour {
 		bool withinAwarenessRange = CheckCharacterAwareness(character);
 		bool withinMiddleDistanceRange = CheckCharacterMiddleDistance(character);
 		
-		bool isSafe = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
+		bool isNoisy = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
 		bool isStartled = character.isStunned() || character.fleeing;
 		
 		// now we are at destination perform test
-		if(Map.PointInCover(destination) && !isSafe && !withinAwarenessRange && !isStartled)
+		if(Map.PointInCover(destination) && !isNoisy && !withinAwarenessRange && !isStartled)
 		{
 			hidden = true;
 		}
