@@ -245,7 +245,7 @@ public class Player : MonoBehaviour {
 		Spawn(characters[0]);
 	}
 	
-	int iterator;
+	int spawnIndex;
 	private void SpawnNextCharacter(GameObject sender)
 	{
 		Character character = sender.GetComponent<Character>();
@@ -253,13 +253,13 @@ public class Player : MonoBehaviour {
 		// fighter.
 		character.readyCallback -= SpawnNextCharacter;
 		
-		// iterator is never reset here, so a second call to SpawnCharacters on the same player
+		// spawnIndex is never reset here, so a second call to SpawnCharacters on the same player
 		// would not place anyone after the first fighter.
-		iterator++;
+		spawnIndex++;
 		
-		if(iterator < characters.Count)
+		if(spawnIndex < characters.Count)
 		{
-			Spawn(characters[iterator]);
+			Spawn(characters[spawnIndex]);
 		}
 	}
 	
