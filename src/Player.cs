@@ -635,8 +635,8 @@ public class Player : MonoBehaviour {
 					outLimitPath = moveGrid.LimitPath(outLimitPath, MoveLine.GetLength(outLimitPath) - targetRadius);
 				}
 				
-				float destinationDistance2 = Vector3.Distance(outLimitPath[outLimitPath.Length-1], target.position);
-			if(destinationDistance2 <= target.GetRadius())
+				float finalDistance = Vector3.Distance(outLimitPath[outLimitPath.Length-1], target.position);
+			if(finalDistance <= target.GetRadius())
 				{
 					Debug.LogError ("gona move to target's exact position! BAD");
 				}
