@@ -162,13 +162,13 @@ public class Player : MonoBehaviour {
 	
 	private void LoadPathfinder()
 	{
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Pathfinder");
-		if(gameObject == null)
+		GameObject pathfinderObject = GameObject.FindGameObjectWithTag("Pathfinder");
+		if(pathfinderObject == null)
 		{
-			gameObject = Instantiate(Resources.Load("Pathfinder")) as GameObject;
+			pathfinderObject = Instantiate(Resources.Load("Pathfinder")) as GameObject;
 		}
 		
-		pathfinder = gameObject.GetComponent<Pathfinder>();
+		pathfinder = pathfinderObject.GetComponent<Pathfinder>();
 	}
 	
 	public virtual void Init(BattleController battleController, WarbandData warband)
@@ -793,11 +793,11 @@ public class Player : MonoBehaviour {
 				}
 			}
 			
-			int minElements = characters.Count;
+			int characterCount = characters.Count;
 			// Rout threshold is half the roster rounded up: 7 fighters gives 3 + (int)((3.5 - 3) *
 			// 2) = 4, 6 fighters gives 3 + 0 = 3. An empty roster gives 0, which never allows
 			// rout.
-			int routThreshold = minElements / 2 + (int)(((float)minElements / 2f - minElements / 2) * 2f);
+			int routThreshold = characterCount / 2 + (int)(((float)characterCount / 2f - characterCount / 2) * 2f);
 			
 			canRout = routThreshold != 0 && outOfActionCount >= routThreshold;
 		}
@@ -810,20 +810,20 @@ public class Player : MonoBehaviour {
 			if(!activeCharacter.ApplyAbilities("alonetest", true))
 				return;
 			
-			int combatRange = ruleset.GetOpponentInCombatCount(activeCharacter);
+			int opponentsInCombat = ruleset.GetOpponentInCombatCount(activeCharacter);
 			Character friendly = ruleset.FindFriendlyInRange(activeCharacter);
 			if(friendly == null)
 			{
 
 				// The test is taken when alone and either engaged by two or more opponents or last
 				// hit by a ranged attack.
-				if(combatRange >= 2 || activeCharacter.lastDamage == DamageType.Ranged) 
+				if(opponentsInCombat >= 2 || activeCharacter.lastDamage == DamageType.Ranged) 
 				{
 					if(!ruleset.LeadershipTest(activeCharacter))
 					{
 						Flee();
 						
-						if(combatRange >= 2)
+						if(opponentsInCombat >= 2)
 						{
 							MessageDisplay.QueueMessage(activeCharacter.name + " is all alone!");
 						}
@@ -951,10 +951,10 @@ public class Player : MonoBehaviour {
 		{
 			if(!characters[i].isOutOfAction())
 			{
-				int temp = characters[i].GetStatLine().Leadership;
-				if(temp > leadership)
+				int candidateLeadership = characters[i].GetStatLine().Leadership;
+				if(candidateLeadership > leadership)
 				{
-					leadership = temp;
+					leadership = candidateLeadership;
 					index = i;
 				}
 			}
