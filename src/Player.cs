@@ -25,9 +25,7 @@ public class InitiativeComparer : IComparer<Character>
 		int x = a.GetInitiative();
 		int y = b.GetInitiative();
 		// The comparison is negated so higher initiative sorts first.
-		int result = x.CompareTo(y) * -1;
-	
-		return result;
+		return x.CompareTo(y) * -1;
 	}
 }
 
@@ -775,12 +773,10 @@ public class Player : MonoBehaviour {
 				}
 			}
 			
-			int currentHP = hitPoints;
-			
 			// Compares the surviving HP with a fraction of the HP summed at spawn; hpThreshold is
 			// a fraction of startingHP, so 20 starting HP with a threshold of 0.5 allows rout at
 			// 10 or less.
-			canRout = currentHP <= startingHP * ruleset.hpThreshold;
+			canRout = hitPoints <= startingHP * ruleset.hpThreshold;
 		}
 		else
 		{
