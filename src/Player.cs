@@ -529,7 +529,7 @@ public class Player : MonoBehaviour {
 			}
 			
 			// Pouch slots 0 to 3 are scanned. Any unconsumed consumable enables the Item action.
-			for(int i = 0; i < 4; i++)
+			for(int i = 0; i < EquipmentData.POUCH_COUNT; i++)
 			{
 				ConsumableItem item = activeCharacter.GetPouchSlotItem(i) as ConsumableItem;
 				if(item != null && !item.consumed)
