@@ -54,14 +54,12 @@ public class RandomUtil
 
 	public static int Range(int min, int max)
 	{
-		var val = UnityEngine.Random.Range(min, max);
-		return val;
+		return UnityEngine.Random.Range(min, max);
 	}
 
 	public static float Range(float min, float max)
 	{
-		var val = UnityEngine.Random.Range(min, max);
-		return val;
+		return UnityEngine.Random.Range(min, max);
 	}
 
 	/// <summary>
