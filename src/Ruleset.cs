@@ -569,8 +569,8 @@ public class Ruleset : MonoBehaviour
         // The last argument turns parry off, so a ranged attack can never be parried.
         ActionInfo info = ApplyDamage(hits, stopped, attacker, defender, false);
 
-        string o = "itemActioned";
-        Dictionary<string, object> p = new Dictionary<string, object>
+        string eventName = "itemActioned";
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "action", "Ranged" },
             { "itemID", attacker.ActiveItem.GetAssetName() },
@@ -580,12 +580,12 @@ public class Ruleset : MonoBehaviour
 	        { "userLevel", attacker.data.level },
 	        { "userXP", attacker.data.xp }
         };
-        Metrics.CustomEvent(o, p);
+        Metrics.CustomEvent(eventName, eventData);
         
         if (info.attackResult == AttackResult.OutOfAction)
         {
-            string o2 = "playerKill";
-            Dictionary<string, object> p2 = new Dictionary<string, object>
+            string killEventName = "playerKill";
+            Dictionary<string, object> killEventData = new Dictionary<string, object>
             {
                 { "targetID", "unused" },
                 { "targetType", defender.data.template },
@@ -594,7 +594,7 @@ public class Ruleset : MonoBehaviour
                 { "attackType", "Ranged" },
                 { "injury", info.injury.ToString() }
             };
-            Metrics.CustomEvent(o2, p2);
+            Metrics.CustomEvent(killEventName, killEventData);
             
             AchievementManager.CheckCombatAchievements(attacker);
         }
@@ -676,8 +676,8 @@ public class Ruleset : MonoBehaviour
         ActionInfo info = ApplyDamage(hits, stopped, attacker, defender);
         info.mentalState = mentalState;
 
-        string o = "itemActioned";
-        Dictionary<string, object> p = new Dictionary<string, object>
+        string eventName = "itemActioned";
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "action", "Melee" },
             { "itemID", attacker.ActiveItem.GetAssetName() },
@@ -687,13 +687,13 @@ public class Ruleset : MonoBehaviour
 	        { "userLevel", attacker.data.level },
 	        { "userXP", attacker.data.xp }
         };
-        Metrics.CustomEvent(o, p);
+        Metrics.CustomEvent(eventName, eventData);
 
         
         if (info.attackResult == AttackResult.OutOfAction)
         {
-            string o2 = "playerKill";
-            Dictionary<string, object> p2 = new Dictionary<string, object>
+            string killEventName = "playerKill";
+            Dictionary<string, object> killEventData = new Dictionary<string, object>
             {
                 { "targetID", "unused" },
                 { "targetType", defender.data.template },
@@ -702,7 +702,7 @@ public class Ruleset : MonoBehaviour
                 { "attackType", "Melee" },
                 { "injury", info.injury.ToString() }
             };
-            Metrics.CustomEvent(o2, p2);
+            Metrics.CustomEvent(killEventName, killEventData);
             
             AchievementManager.CheckCombatAchievements(attacker);
         }
@@ -865,8 +865,8 @@ public class Ruleset : MonoBehaviour
         {
             info.result = item.Activate();
 
-            string o = "itemActioned";
-            Dictionary<string, object> p = new Dictionary<string, object>
+            string eventName = "itemActioned";
+            Dictionary<string, object> eventData = new Dictionary<string, object>
             {
                 { "action", "Item" },
                 { "itemID", item.GetAssetName() },
@@ -875,7 +875,7 @@ public class Ruleset : MonoBehaviour
 	            { "userLevel", character.data.level },
 	            { "userXP", character.data.xp }
             };
-            Metrics.CustomEvent(o, p);
+            Metrics.CustomEvent(eventName, eventData);
         }
 
         return info;
