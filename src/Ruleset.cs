@@ -254,9 +254,9 @@ public class Ruleset : MonoBehaviour
 
             if (!character.isOutOfAction() && character.inCombat)
             {
-                bool friendlyOK = FindOpponentInCombatRange(character) != null;
+                bool reachesOpponent = FindOpponentInCombatRange(character) != null;
                 bool opponentOK = 1 <= GetOpponentInCombatCount(character);
-                character.inCombat = friendlyOK || opponentOK;
+                character.inCombat = reachesOpponent || opponentOK;
                 if (!character.inCombat)
                 {
                     Debug.Log("character "+character.name+" is now out of combat");
@@ -522,15 +522,15 @@ public class Ruleset : MonoBehaviour
         distanceModifier += weapon.GetMoveMod(moveMod);
         distanceModifier += attacker.shotsTaken * data.multipleShotMod;
 
-        int toWound = data.rangedBase + (line.BallisticSkill - distanceModifier);
+        int toHit = data.rangedBase + (line.BallisticSkill - distanceModifier);
 
-        return Mathf.Clamp(toWound, 0, 100);
+        return Mathf.Clamp(toHit, 0, 100);
     }
 
     public int GetMeleeToHit(Character attacker, Character defender)
     {
-        int toWound = data.meleeBase + (attacker.GetWeaponSkill() - defender.GetWeaponSkill());
-        return Mathf.Clamp(toWound, 0, 100);
+        int toHit = data.meleeBase + (attacker.GetWeaponSkill() - defender.GetWeaponSkill());
+        return Mathf.Clamp(toHit, 0, 100);
     }
 
     public ActionInfo ResolveRangeAttack(Character attacker, Character defender, bool free = false)
@@ -561,10 +561,10 @@ public class Ruleset : MonoBehaviour
         int attack = weapon.GetStrength() > 0 ? weapon.GetStrength() : attacker.GetStrength();
 
         attack = attacker.ApplyAbilities("ranged_strength", attack);
-        int d = GetDamage(attack);
+        int rolls = GetDamage(attack);
         float defence = GetDefence(attacker, defender);
         int stopped;
-        int hits = GetHits(d, value, defence, out stopped);
+        int hits = GetHits(rolls, value, defence, out stopped);
 
         // The last argument turns parry off, so a ranged attack can never be parried.
         ActionInfo info = ApplyDamage(hits, stopped, attacker, defender, false);
@@ -659,9 +659,9 @@ public class Ruleset : MonoBehaviour
         }
 
         int attack = attacker.GetStrength();
-        int d = GetDamage(attack);
+        int rolls = GetDamage(attack);
         int stopped;
-        int hits = GetHits(d, value, GetDefence(attacker, defender), out stopped);
+        int hits = GetHits(rolls, value, GetDefence(attacker, defender), out stopped);
 
         // Forcing sets exactly one unstopped hit before abilities are applied, but the dice were
         // still rolled, which advances the RNG.
@@ -731,10 +731,10 @@ public class Ruleset : MonoBehaviour
         {
             // The crit roll is made on every damaging hit even when parry is off, so the number of
             // RNG calls does not depend on parry.
-            bool critcal = rand.Chance(attacker.GetCriticalHitChance());
+            bool critical = rand.Chance(attacker.GetCriticalHitChance());
             int parryChance = parry ? defender.GetParryChance() : 0;
-            hits = critcal ? hits * 2 : hits;
-            info.critical = critcal;
+            hits = critical ? hits * 2 : hits;
+            info.critical = critical;
 
             if (!defender.isStunned() && parryChance > 0 && rand.Chance(parryChance))
             {
@@ -788,8 +788,8 @@ public class Ruleset : MonoBehaviour
     public int GetDamage(int strength)
     {
         int rolls = strength / 10;
-        int a = strength % 10 * 10;
-        if (a > 0 && rand.Chance(a))
+        int remainderChance = strength % 10 * 10;
+        if (remainderChance > 0 && rand.Chance(remainderChance))
             rolls += 1;
         return rolls;
     }
