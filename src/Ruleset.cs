@@ -271,17 +271,17 @@ public class Ruleset : MonoBehaviour
 
         for (int i = 0; i < characters.Count; i++)
         {
-            var comparer = characters[i];
+            var other = characters[i];
 
-            if (comparer.isOutOfAction() || comparer.isStunned())
+            if (other.isOutOfAction() || other.isStunned())
                 continue;
 
-            if (comparer != character && character.player == comparer.player)
+            if (other != character && character.player == other.player)
             {
-                float dist = Vector3.Distance(pos, comparer.position);
+                float dist = Vector3.Distance(pos, other.position);
                 if (dist <= data.friendlyRange * MOVE_SCALE)
                 {
-                    return comparer;
+                    return other;
                 }
             }
         }
@@ -295,19 +295,19 @@ public class Ruleset : MonoBehaviour
 
         for (int i = 0; i < characters.Count; i++)
         {
-            var comparer = characters[i];
+            var other = characters[i];
 
-            if (comparer.isOutOfAction())
+            if (other.isOutOfAction())
                 continue;
 
-            if (comparer != character && character.player != comparer.player)
+            if (other != character && character.player != other.player)
             {
-                float dist = Vector3.Distance(pos, comparer.position);
+                float dist = Vector3.Distance(pos, other.position);
                 // Reach is the attacker's attack range plus the target's radius. Unlike the count
                 // check, this ignores obstacles.
-                if (dist <= character.GetAttackRange() + comparer.GetRadius())
+                if (dist <= character.GetAttackRange() + other.GetRadius())
                 {
-                    return comparer;
+                    return other;
                 }
             }
         }
@@ -322,17 +322,17 @@ public class Ruleset : MonoBehaviour
 
         for (int i = 0; i < characters.Count; i++)
         {
-            var comparer = characters[i];
+            var other = characters[i];
 
-            if (comparer.isOutOfAction())
+            if (other.isOutOfAction())
                 continue;
 
-            if (comparer != character && character.player != comparer.player)
+            if (other != character && character.player != other.player)
             {
-                float dist = Vector3.Distance(pos, comparer.position);
+                float dist = Vector3.Distance(pos, other.position);
                 // Reach is taken from the opponent's side, and terrain between the two must be
                 // clear at 1.5 units of height.
-                if (dist <= comparer.GetAttackRange() + character.GetRadius() && AttackCheck(pos, comparer.position, 1.5f, 1.5f))
+                if (dist <= other.GetAttackRange() + character.GetRadius() && AttackCheck(pos, other.position, 1.5f, 1.5f))
                 {
                     count++;
                 }
