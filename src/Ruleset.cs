@@ -488,9 +488,7 @@ public class Ruleset : MonoBehaviour
     public float GetDefence(Character attacker, Character defender)
     {
         int defenceMod = defender.GetDefence(attacker);
-        float defence = (100 - defenceMod) * 0.01f;
-
-        return defence;
+        return (100 - defenceMod) * 0.01f;
     }
 
     /// <summary>
