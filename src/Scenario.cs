@@ -303,12 +303,12 @@ public class Scenario : MonoBehaviour {
 		if (mission.time == ScenarioTime.End) {
 			for(int i = 0; i < players.Count; ++i) {
 				// Rolls 1 to 3 shards per player. The outer loop runs that many passes over the
-				// characters, but original caps the total handed out at the rolled number.
-				int num = rand.Range(1, 4);
-				int original = num;
-				for(int j = 0; j < num; ++j) {
+				// characters, but remaining caps the total handed out at the rolled number.
+				int shardCount = rand.Range(1, 4);
+				int remaining = shardCount;
+				for(int j = 0; j < shardCount; ++j) {
 					foreach(Character character in players[i].characters) {
-						if (original <= 0) {
+						if (remaining <= 0) {
 							// for some reasons the numbers can differ, capping it
 							break;
 						}
@@ -317,7 +317,7 @@ public class Scenario : MonoBehaviour {
 						// pickup in the scene.
 						go.SetActive(false);
 						character.AddCollectedItem(go.GetComponent<Pickup>());
-						original -= 1;
+						remaining -= 1;
 					}
 				}
 			}
@@ -475,11 +475,11 @@ public class Scenario : MonoBehaviour {
 
 	bool OccupyWinCondition(List<Player> players) {
 		bool winCheck = false;
-		BattleController gc = GameObject.FindGameObjectWithTag("BattleController").GetComponent<BattleController>();
-		OccupyObjective ob = (OccupyObjective)GetObjective(null);
+		BattleController battleController = GameObject.FindGameObjectWithTag("BattleController").GetComponent<BattleController>();
+		OccupyObjective occupy = (OccupyObjective)GetObjective(null);
 		// Occupy is decided only after round 8, and only when the first two players hold different
 		// numbers in the zone. A tie goes on playing.
-		if (gc.GetRuleset().Round > 8) {
+		if (battleController.GetRuleset().Round > 8) {
 			int[] result = new int[players.Count];
 			for (int i = 0; i < players.Count; ++i) {
 				Player opposite = players[i];
@@ -487,7 +487,7 @@ public class Scenario : MonoBehaviour {
 				for (int j = 0; j < opposite.characters.Count; ++j) {
 					Character character = opposite.characters[j];
 					if (!character.isOutOfAction()) {
-						count += ob.CharacterInRadius(character) ? 1 : 0;
+						count += occupy.CharacterInRadius(character) ? 1 : 0;
 					}
 				}
 				result[i] = count;
