@@ -109,8 +109,7 @@ public class Scenario : MonoBehaviour {
 	public bool MissionExists(WarbandData warband, MapLocation location) {
 		if (!location.active)
 			return true;
-		MissionData md = warband.missions.Find(x => x.locationId == location.id);
-		return md != null;
+		return warband.missions.Find(x => x.locationId == location.id) != null;
 	}
 
 	public MissionData GetMission() {
@@ -149,8 +148,7 @@ public class Scenario : MonoBehaviour {
 					entries.Add(new ChanceEntry(data.locations[i].chances[stage], data.locations[i]));
 				}
 			}
-			MapLocation location = (MapLocation)rand.ChanceFromTable(entries.ToArray());
-			return location;
+			return (MapLocation)rand.ChanceFromTable(entries.ToArray());
 		}
 		return new MapLocation();
 	}
@@ -549,8 +547,7 @@ public class Scenario : MonoBehaviour {
 		int shards = 0;
 		List<Pickup> collected = character.GetCollectedItems();
 		for (int i = 0; i < collected.Count; ++i) {
-			int count = collected[i].ItemCount("wyrdstone");
-			shards += count;
+			shards += collected[i].ItemCount("wyrdstone");
 		}
 		// Abilities adjust the collected count before the Defend the Find bonus is added.
 		shards = character.ApplyAbilities("shardcount", shards);
