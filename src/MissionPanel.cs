@@ -210,7 +210,7 @@ public class MissionPanel : MenuPanel
 
         // The warband always ends up holding at least two missions. If it already has two or more,
         // count is zero or negative and nothing is added.
-        int target = 2;
+        int target = CampaignPanel.MISSION_COUNT;
         int count = target - warband.missions.Count;
         for (int i = 0; i < count; ++i) {
 
