@@ -25,9 +25,7 @@ public class InitiativeComparer : IComparer<Character>
 		int x = a.GetInitiative();
 		int y = b.GetInitiative();
 		// The comparison is negated so higher initiative sorts first.
-		int result = x.CompareTo(y) * -1;
-	
-		return result;
+		return x.CompareTo(y) * -1;
 	}
 }
 
@@ -162,13 +160,13 @@ public class Player : MonoBehaviour {
 	
 	private void LoadPathfinder()
 	{
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Pathfinder");
-		if(gameObject == null)
+		GameObject pathfinderObject = GameObject.FindGameObjectWithTag("Pathfinder");
+		if(pathfinderObject == null)
 		{
-			gameObject = Instantiate(Resources.Load("Pathfinder")) as GameObject;
+			pathfinderObject = Instantiate(Resources.Load("Pathfinder")) as GameObject;
 		}
 		
-		pathfinder = gameObject.GetComponent<Pathfinder>();
+		pathfinder = pathfinderObject.GetComponent<Pathfinder>();
 	}
 	
 	public virtual void Init(BattleController battleController, WarbandData warband)
@@ -245,7 +243,7 @@ public class Player : MonoBehaviour {
 		Spawn(characters[0]);
 	}
 	
-	int iterator;
+	int spawnIndex;
 	private void SpawnNextCharacter(GameObject sender)
 	{
 		Character character = sender.GetComponent<Character>();
@@ -253,13 +251,13 @@ public class Player : MonoBehaviour {
 		// fighter.
 		character.readyCallback -= SpawnNextCharacter;
 		
-		// iterator is never reset here, so a second call to SpawnCharacters on the same player
+		// spawnIndex is never reset here, so a second call to SpawnCharacters on the same player
 		// would not place anyone after the first fighter.
-		iterator++;
+		spawnIndex++;
 		
-		if(iterator < characters.Count)
+		if(spawnIndex < characters.Count)
 		{
-			Spawn(characters[iterator]);
+			Spawn(characters[spawnIndex]);
 		}
 	}
 	
@@ -326,10 +324,10 @@ public class Player : MonoBehaviour {
 		}
 		
 		// Running or a noisy action blocks hiding, even in cover.
-		bool isSafe = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
+		bool isNoisy = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
 		bool isStartled = character.isStunned() || character.fleeing;
 		
-		if(character.InCover && !isSafe && !withinAwarenessRange && !isStartled)
+		if(character.InCover && !isNoisy && !withinAwarenessRange && !isStartled)
 		{
 			hidden = true;
 		}
@@ -383,11 +381,11 @@ public class Player : MonoBehaviour {
 		bool withinAwarenessRange = CheckCharacterAwareness(character);
 		bool withinMiddleDistanceRange = CheckCharacterMiddleDistance(character);
 		
-		bool isSafe = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
+		bool isNoisy = character.lastMoveRate == MoveRate.Run || character.NoisyAction();
 		bool isStartled = character.isStunned() || character.fleeing;
 		
 		// now we are at destination perform test
-		if(Map.PointInCover(destination) && !isSafe && !withinAwarenessRange && !isStartled)
+		if(Map.PointInCover(destination) && !isNoisy && !withinAwarenessRange && !isStartled)
 		{
 			hidden = true;
 		}
@@ -531,7 +529,7 @@ public class Player : MonoBehaviour {
 			}
 			
 			// Pouch slots 0 to 3 are scanned. Any unconsumed consumable enables the Item action.
-			for(int i = 0; i < 4; i++)
+			for(int i = 0; i < EquipmentData.POUCH_COUNT; i++)
 			{
 				ConsumableItem item = activeCharacter.GetPouchSlotItem(i) as ConsumableItem;
 				if(item != null && !item.consumed)
@@ -635,8 +633,8 @@ public class Player : MonoBehaviour {
 					outLimitPath = moveGrid.LimitPath(outLimitPath, MoveLine.GetLength(outLimitPath) - targetRadius);
 				}
 				
-				float destinationDistance2 = Vector3.Distance(outLimitPath[outLimitPath.Length-1], target.position);
-			if(destinationDistance2 <= target.GetRadius())
+				float finalDistance = Vector3.Distance(outLimitPath[outLimitPath.Length-1], target.position);
+			if(finalDistance <= target.GetRadius())
 				{
 					Debug.LogError ("gona move to target's exact position! BAD");
 				}
@@ -775,12 +773,10 @@ public class Player : MonoBehaviour {
 				}
 			}
 			
-			int currentHP = hitPoints;
-			
 			// Compares the surviving HP with a fraction of the HP summed at spawn; hpThreshold is
 			// a fraction of startingHP, so 20 starting HP with a threshold of 0.5 allows rout at
 			// 10 or less.
-			canRout = currentHP <= startingHP * ruleset.hpThreshold;
+			canRout = hitPoints <= startingHP * ruleset.hpThreshold;
 		}
 		else
 		{
@@ -793,11 +789,11 @@ public class Player : MonoBehaviour {
 				}
 			}
 			
-			int minElements = characters.Count;
+			int characterCount = characters.Count;
 			// Rout threshold is half the roster rounded up: 7 fighters gives 3 + (int)((3.5 - 3) *
 			// 2) = 4, 6 fighters gives 3 + 0 = 3. An empty roster gives 0, which never allows
 			// rout.
-			int routThreshold = minElements / 2 + (int)(((float)minElements / 2f - minElements / 2) * 2f);
+			int routThreshold = characterCount / 2 + (int)(((float)characterCount / 2f - characterCount / 2) * 2f);
 			
 			canRout = routThreshold != 0 && outOfActionCount >= routThreshold;
 		}
@@ -810,20 +806,20 @@ public class Player : MonoBehaviour {
 			if(!activeCharacter.ApplyAbilities("alonetest", true))
 				return;
 			
-			int combatRange = ruleset.GetOpponentInCombatCount(activeCharacter);
+			int opponentsInCombat = ruleset.GetOpponentInCombatCount(activeCharacter);
 			Character friendly = ruleset.FindFriendlyInRange(activeCharacter);
 			if(friendly == null)
 			{
 
 				// The test is taken when alone and either engaged by two or more opponents or last
 				// hit by a ranged attack.
-				if(combatRange >= 2 || activeCharacter.lastDamage == DamageType.Ranged) 
+				if(opponentsInCombat >= 2 || activeCharacter.lastDamage == DamageType.Ranged) 
 				{
 					if(!ruleset.LeadershipTest(activeCharacter))
 					{
 						Flee();
 						
-						if(combatRange >= 2)
+						if(opponentsInCombat >= 2)
 						{
 							MessageDisplay.QueueMessage(activeCharacter.name + " is all alone!");
 						}
@@ -951,10 +947,10 @@ public class Player : MonoBehaviour {
 		{
 			if(!characters[i].isOutOfAction())
 			{
-				int temp = characters[i].GetStatLine().Leadership;
-				if(temp > leadership)
+				int candidateLeadership = characters[i].GetStatLine().Leadership;
+				if(candidateLeadership > leadership)
 				{
-					leadership = temp;
+					leadership = candidateLeadership;
 					index = i;
 				}
 			}

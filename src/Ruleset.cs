@@ -254,9 +254,9 @@ public class Ruleset : MonoBehaviour
 
             if (!character.isOutOfAction() && character.inCombat)
             {
-                bool friendlyOK = FindOpponentInCombatRange(character) != null;
+                bool reachesOpponent = FindOpponentInCombatRange(character) != null;
                 bool opponentOK = 1 <= GetOpponentInCombatCount(character);
-                character.inCombat = friendlyOK || opponentOK;
+                character.inCombat = reachesOpponent || opponentOK;
                 if (!character.inCombat)
                 {
                     Debug.Log("character "+character.name+" is now out of combat");
@@ -271,17 +271,17 @@ public class Ruleset : MonoBehaviour
 
         for (int i = 0; i < characters.Count; i++)
         {
-            var comparer = characters[i];
+            var other = characters[i];
 
-            if (comparer.isOutOfAction() || comparer.isStunned())
+            if (other.isOutOfAction() || other.isStunned())
                 continue;
 
-            if (comparer != character && character.player == comparer.player)
+            if (other != character && character.player == other.player)
             {
-                float dist = Vector3.Distance(pos, comparer.position);
+                float dist = Vector3.Distance(pos, other.position);
                 if (dist <= data.friendlyRange * MOVE_SCALE)
                 {
-                    return comparer;
+                    return other;
                 }
             }
         }
@@ -295,19 +295,19 @@ public class Ruleset : MonoBehaviour
 
         for (int i = 0; i < characters.Count; i++)
         {
-            var comparer = characters[i];
+            var other = characters[i];
 
-            if (comparer.isOutOfAction())
+            if (other.isOutOfAction())
                 continue;
 
-            if (comparer != character && character.player != comparer.player)
+            if (other != character && character.player != other.player)
             {
-                float dist = Vector3.Distance(pos, comparer.position);
+                float dist = Vector3.Distance(pos, other.position);
                 // Reach is the attacker's attack range plus the target's radius. Unlike the count
                 // check, this ignores obstacles.
-                if (dist <= character.GetAttackRange() + comparer.GetRadius())
+                if (dist <= character.GetAttackRange() + other.GetRadius())
                 {
-                    return comparer;
+                    return other;
                 }
             }
         }
@@ -322,17 +322,17 @@ public class Ruleset : MonoBehaviour
 
         for (int i = 0; i < characters.Count; i++)
         {
-            var comparer = characters[i];
+            var other = characters[i];
 
-            if (comparer.isOutOfAction())
+            if (other.isOutOfAction())
                 continue;
 
-            if (comparer != character && character.player != comparer.player)
+            if (other != character && character.player != other.player)
             {
-                float dist = Vector3.Distance(pos, comparer.position);
+                float dist = Vector3.Distance(pos, other.position);
                 // Reach is taken from the opponent's side, and terrain between the two must be
                 // clear at 1.5 units of height.
-                if (dist <= comparer.GetAttackRange() + character.GetRadius() && AttackCheck(pos, comparer.position, 1.5f, 1.5f))
+                if (dist <= other.GetAttackRange() + character.GetRadius() && AttackCheck(pos, other.position, 1.5f, 1.5f))
                 {
                     count++;
                 }
@@ -488,9 +488,7 @@ public class Ruleset : MonoBehaviour
     public float GetDefence(Character attacker, Character defender)
     {
         int defenceMod = defender.GetDefence(attacker);
-        float defence = (100 - defenceMod) * 0.01f;
-
-        return defence;
+        return (100 - defenceMod) * 0.01f;
     }
 
     /// <summary>
@@ -522,15 +520,15 @@ public class Ruleset : MonoBehaviour
         distanceModifier += weapon.GetMoveMod(moveMod);
         distanceModifier += attacker.shotsTaken * data.multipleShotMod;
 
-        int toWound = data.rangedBase + (line.BallisticSkill - distanceModifier);
+        int toHit = data.rangedBase + (line.BallisticSkill - distanceModifier);
 
-        return Mathf.Clamp(toWound, 0, 100);
+        return Mathf.Clamp(toHit, 0, 100);
     }
 
     public int GetMeleeToHit(Character attacker, Character defender)
     {
-        int toWound = data.meleeBase + (attacker.GetWeaponSkill() - defender.GetWeaponSkill());
-        return Mathf.Clamp(toWound, 0, 100);
+        int toHit = data.meleeBase + (attacker.GetWeaponSkill() - defender.GetWeaponSkill());
+        return Mathf.Clamp(toHit, 0, 100);
     }
 
     public ActionInfo ResolveRangeAttack(Character attacker, Character defender, bool free = false)
@@ -561,16 +559,16 @@ public class Ruleset : MonoBehaviour
         int attack = weapon.GetStrength() > 0 ? weapon.GetStrength() : attacker.GetStrength();
 
         attack = attacker.ApplyAbilities("ranged_strength", attack);
-        int d = GetDamage(attack);
+        int rolls = GetDamage(attack);
         float defence = GetDefence(attacker, defender);
         int stopped;
-        int hits = GetHits(d, value, defence, out stopped);
+        int hits = GetHits(rolls, value, defence, out stopped);
 
         // The last argument turns parry off, so a ranged attack can never be parried.
         ActionInfo info = ApplyDamage(hits, stopped, attacker, defender, false);
 
-        string o = "itemActioned";
-        Dictionary<string, object> p = new Dictionary<string, object>
+        string eventName = "itemActioned";
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "action", "Ranged" },
             { "itemID", attacker.ActiveItem.GetAssetName() },
@@ -580,12 +578,12 @@ public class Ruleset : MonoBehaviour
 	        { "userLevel", attacker.data.level },
 	        { "userXP", attacker.data.xp }
         };
-        Metrics.CustomEvent(o, p);
+        Metrics.CustomEvent(eventName, eventData);
         
         if (info.attackResult == AttackResult.OutOfAction)
         {
-            string o2 = "playerKill";
-            Dictionary<string, object> p2 = new Dictionary<string, object>
+            string killEventName = "playerKill";
+            Dictionary<string, object> killEventData = new Dictionary<string, object>
             {
                 { "targetID", "unused" },
                 { "targetType", defender.data.template },
@@ -594,7 +592,7 @@ public class Ruleset : MonoBehaviour
                 { "attackType", "Ranged" },
                 { "injury", info.injury.ToString() }
             };
-            Metrics.CustomEvent(o2, p2);
+            Metrics.CustomEvent(killEventName, killEventData);
             
             AchievementManager.CheckCombatAchievements(attacker);
         }
@@ -659,9 +657,9 @@ public class Ruleset : MonoBehaviour
         }
 
         int attack = attacker.GetStrength();
-        int d = GetDamage(attack);
+        int rolls = GetDamage(attack);
         int stopped;
-        int hits = GetHits(d, value, GetDefence(attacker, defender), out stopped);
+        int hits = GetHits(rolls, value, GetDefence(attacker, defender), out stopped);
 
         // Forcing sets exactly one unstopped hit before abilities are applied, but the dice were
         // still rolled, which advances the RNG.
@@ -676,8 +674,8 @@ public class Ruleset : MonoBehaviour
         ActionInfo info = ApplyDamage(hits, stopped, attacker, defender);
         info.mentalState = mentalState;
 
-        string o = "itemActioned";
-        Dictionary<string, object> p = new Dictionary<string, object>
+        string eventName = "itemActioned";
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "action", "Melee" },
             { "itemID", attacker.ActiveItem.GetAssetName() },
@@ -687,13 +685,13 @@ public class Ruleset : MonoBehaviour
 	        { "userLevel", attacker.data.level },
 	        { "userXP", attacker.data.xp }
         };
-        Metrics.CustomEvent(o, p);
+        Metrics.CustomEvent(eventName, eventData);
 
         
         if (info.attackResult == AttackResult.OutOfAction)
         {
-            string o2 = "playerKill";
-            Dictionary<string, object> p2 = new Dictionary<string, object>
+            string killEventName = "playerKill";
+            Dictionary<string, object> killEventData = new Dictionary<string, object>
             {
                 { "targetID", "unused" },
                 { "targetType", defender.data.template },
@@ -702,7 +700,7 @@ public class Ruleset : MonoBehaviour
                 { "attackType", "Melee" },
                 { "injury", info.injury.ToString() }
             };
-            Metrics.CustomEvent(o2, p2);
+            Metrics.CustomEvent(killEventName, killEventData);
             
             AchievementManager.CheckCombatAchievements(attacker);
         }
@@ -731,10 +729,10 @@ public class Ruleset : MonoBehaviour
         {
             // The crit roll is made on every damaging hit even when parry is off, so the number of
             // RNG calls does not depend on parry.
-            bool critcal = rand.Chance(attacker.GetCriticalHitChance());
+            bool critical = rand.Chance(attacker.GetCriticalHitChance());
             int parryChance = parry ? defender.GetParryChance() : 0;
-            hits = critcal ? hits * 2 : hits;
-            info.critical = critcal;
+            hits = critical ? hits * 2 : hits;
+            info.critical = critical;
 
             if (!defender.isStunned() && parryChance > 0 && rand.Chance(parryChance))
             {
@@ -788,8 +786,8 @@ public class Ruleset : MonoBehaviour
     public int GetDamage(int strength)
     {
         int rolls = strength / 10;
-        int a = strength % 10 * 10;
-        if (a > 0 && rand.Chance(a))
+        int remainderChance = strength % 10 * 10;
+        if (remainderChance > 0 && rand.Chance(remainderChance))
             rolls += 1;
         return rolls;
     }
@@ -865,8 +863,8 @@ public class Ruleset : MonoBehaviour
         {
             info.result = item.Activate();
 
-            string o = "itemActioned";
-            Dictionary<string, object> p = new Dictionary<string, object>
+            string eventName = "itemActioned";
+            Dictionary<string, object> eventData = new Dictionary<string, object>
             {
                 { "action", "Item" },
                 { "itemID", item.GetAssetName() },
@@ -875,7 +873,7 @@ public class Ruleset : MonoBehaviour
 	            { "userLevel", character.data.level },
 	            { "userXP", character.data.xp }
             };
-            Metrics.CustomEvent(o, p);
+            Metrics.CustomEvent(eventName, eventData);
         }
 
         return info;
