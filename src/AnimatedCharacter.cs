@@ -702,28 +702,28 @@ public class AnimatedCharacter : MonoBehaviour
         yield return LoadItemVisual(data, ItemSlot.LeftHand);
         yield return LoadItemVisual(data, ItemSlot.Head);
 
-        GameObject LVisual = itemVisuals[(int)ItemVisual.Primary];
-        GameObject RVisual = itemVisuals[(int)ItemVisual.Secondary];
+        GameObject RVisual = itemVisuals[(int)ItemVisual.Primary];
+        GameObject LVisual = itemVisuals[(int)ItemVisual.Secondary];
 
-        if (LVisual != null)
+        if (RVisual != null)
         {
-            WeaponVisual weapon = LVisual.GetComponent<WeaponVisual>();
+            WeaponVisual weapon = RVisual.GetComponent<WeaponVisual>();
             if (weapon != null && weapon.grip)
             {
                 leftTarget = weapon.grip;
             }
         }
 
-        if (RVisual != null)
+        if (LVisual != null)
         {
-            WeaponVisual weapon = RVisual.GetComponent<WeaponVisual>();
+            WeaponVisual weapon = LVisual.GetComponent<WeaponVisual>();
             if (weapon != null)
             {
                 leftTarget = weapon.grip;
                 SetHandVisuals(weapon.handType);
-                if (LVisual != null && weapon.priority)
+                if (RVisual != null && weapon.priority)
                 {
-                    LVisual.SetActive(false);
+                    RVisual.SetActive(false);
                 }
             }
         }
