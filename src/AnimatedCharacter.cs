@@ -827,10 +827,10 @@ public class AnimatedCharacter : MonoBehaviour
             switch (slot)
             {
                 case ItemSlot.LeftHand:
-                    itemVisuals[1] = item;
+                    itemVisuals[(int)ItemVisual.Secondary] = item;
                     break;
                 case ItemSlot.RightHand:
-                    itemVisuals[2] = item;
+                    itemVisuals[(int)ItemVisual.Primary] = item;
                     break;
             }
 
