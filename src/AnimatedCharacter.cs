@@ -256,8 +256,7 @@ public class AnimatedCharacter : MonoBehaviour
         GameObject LVisual = itemVisuals[(int)ItemVisual.Secondary];
         GameObject RVisual = itemVisuals[(int)ItemVisual.Primary];
 
-        GameObject currentVisual = RVisual;
-        currentItemVisual = currentVisual;
+        currentItemVisual = RVisual;
 
         leftTarget = null;
         ResetEffect();
@@ -309,8 +308,7 @@ public class AnimatedCharacter : MonoBehaviour
         GameObject LVisual = itemVisuals[(int)ItemVisual.Secondary];
         GameObject RVisual = itemVisuals[(int)ItemVisual.Primary];
 
-        GameObject currentVisual = LVisual;
-        currentItemVisual = currentVisual;
+        currentItemVisual = LVisual;
         SetHandVisuals(HandType.Normal);
         ResetEffect();
         leftTarget = null;
@@ -448,8 +446,7 @@ public class AnimatedCharacter : MonoBehaviour
     {
         if (playSound)
         {
-            AudioClip sound = (AudioClip)obj;
-            source.clip = sound;
+            source.clip = (AudioClip)obj;
             // Pitch is varied between 0.75 and 1.25 so repeated clips do not sound identical.
             source.pitch = GetRNG().Range(0.75f, 1.25f);
             source.Play();
