@@ -437,7 +437,7 @@ public class AnimatedCharacter : MonoBehaviour
         {
             // Loads the dust prefab from Resources each step and parents it to the character,
             // keeping world position as-is except for being placed in local space.
-            GameObject particle = (GameObject)Instantiate((GameObject)Resources.Load("ParticleSystems/FootstepDust"));
+            GameObject particle = Instantiate((GameObject)Resources.Load("ParticleSystems/FootstepDust"));
             particle.transform.SetParent(transform, false);
         }
     }

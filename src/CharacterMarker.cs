@@ -27,18 +27,18 @@ public class CharacterMarker : MonoBehaviour {
 		var highlightCanvas = GameObject.Find("HighlightCanvas");
 		var overlayCanvas = GameObject.Find("OverlayCanvas");
 		
-		marker = (GameObject) Instantiate(markerPrefab);
+		marker = Instantiate(markerPrefab);
 		marker.transform.SetParent(highlightCanvas.transform, false);
 		AddHealthDisplay(marker);
 
 		highlight = marker.GetComponentInChildren<CharacterHighlight>(true);
 		
-		overlay = (GameObject) Instantiate(overlayPrefab);
+		overlay = Instantiate(overlayPrefab);
 		overlay.transform.SetParent(overlayCanvas.transform, false);
 		AddHealthDisplay(overlay);
 
 		if (particlePrefab) {
-			particleEffect = (GameObject) Instantiate(particlePrefab, transform, false);
+			particleEffect = Instantiate(particlePrefab, transform, false);
 			particleEffect.SetActive(false);
 		}
 	}
