@@ -787,7 +787,7 @@ public class BattleView : MonoBehaviour
 				}
 			}
             else
-            if (character.hiddenState > 0 && newState > 0)
+            if (character.hiddenState > HiddenState.None && newState > HiddenState.None)
 			{
 				cam.SetTarget(character.gameObject);
 			}
