@@ -941,22 +941,22 @@ public class BattleView : MonoBehaviour
 		Character leader = currentAction.character;
 		Player player = leader.player;
 
-		bool success = currentAction.info.result;
+		bool routed = currentAction.info.result;
 
         // Multi variants are used while more than one character is still alive.
-        ChanceEntry[] successChanceTable =
+        ChanceEntry[] rallyChanceTable =
             BuildChanceTableFromDialogOptions(
                 GetDialogOptions(player.GetWarbandType()),
                 leader.player.LiveCharacterCount() > 1 ? "rally_multi" : "rally");
 
-        ChanceEntry[] failChanceTable =
+        ChanceEntry[] routChanceTable =
             BuildChanceTableFromDialogOptions(
                 GetDialogOptions(player.GetWarbandType()),
                 leader.player.LiveCharacterCount() > 1 ? "rout_multi" : "rout");
 
-        // A successful result here shows a line from the fail table, and a failed one shows a
-        // success line and rallies. Tutorial battles use a fixed line instead of a random one.
-        if (success)
+        // A routed leader shows a line from the rout table, and one that holds shows a rally line
+        // and rallies. Tutorial battles use a fixed line instead of a random one.
+        if (routed)
 		{
 			if (BattleController.tutorialBattle)
 			{
@@ -969,7 +969,7 @@ public class BattleView : MonoBehaviour
 			{
 				player.ShowMessage(
 						leader,
-						(String) battleController.GetRNG().ChanceFromTable(failChanceTable),
+						(String) battleController.GetRNG().ChanceFromTable(routChanceTable),
 						3.0f);
 			}
 			cam.SetTarget(leader.position);
@@ -978,7 +978,7 @@ public class BattleView : MonoBehaviour
 		{
 			player.ShowMessage(
 					leader,
-					(String) battleController.GetRNG().ChanceFromTable(successChanceTable),
+					(String) battleController.GetRNG().ChanceFromTable(rallyChanceTable),
 					3.0f);
 			leader.Rally();
 		}
