@@ -513,8 +513,7 @@ public class BattleView : MonoBehaviour
 		// even if the last step stopped short.
 		for (float t = 0.0f; t < 1.0f; t += Time.deltaTime / aTime)
 		{
-			float value = Mathf.Lerp(alpha, aValue, t);
-			canvas.alpha = value;
+			canvas.alpha = Mathf.Lerp(alpha, aValue, t);
 
 			yield return null;
 		}
