@@ -256,8 +256,7 @@ public class AnimatedCharacter : MonoBehaviour
         GameObject LVisual = itemVisuals[(int)ItemVisual.Secondary];
         GameObject RVisual = itemVisuals[(int)ItemVisual.Primary];
 
-        GameObject currentVisual = RVisual;
-        currentItemVisual = currentVisual;
+        currentItemVisual = RVisual;
 
         leftTarget = null;
         ResetEffect();
@@ -309,8 +308,7 @@ public class AnimatedCharacter : MonoBehaviour
         GameObject LVisual = itemVisuals[(int)ItemVisual.Secondary];
         GameObject RVisual = itemVisuals[(int)ItemVisual.Primary];
 
-        GameObject currentVisual = LVisual;
-        currentItemVisual = currentVisual;
+        currentItemVisual = LVisual;
         SetHandVisuals(HandType.Normal);
         ResetEffect();
         leftTarget = null;
@@ -439,7 +437,7 @@ public class AnimatedCharacter : MonoBehaviour
         {
             // Loads the dust prefab from Resources each step and parents it to the character,
             // keeping world position as-is except for being placed in local space.
-            GameObject particle = (GameObject)Instantiate((GameObject)Resources.Load("ParticleSystems/FootstepDust"));
+            GameObject particle = Instantiate((GameObject)Resources.Load("ParticleSystems/FootstepDust"));
             particle.transform.SetParent(transform, false);
         }
     }
@@ -448,8 +446,7 @@ public class AnimatedCharacter : MonoBehaviour
     {
         if (playSound)
         {
-            AudioClip sound = (AudioClip)obj;
-            source.clip = sound;
+            source.clip = (AudioClip)obj;
             // Pitch is varied between 0.75 and 1.25 so repeated clips do not sound identical.
             source.pitch = GetRNG().Range(0.75f, 1.25f);
             source.Play();
@@ -702,28 +699,28 @@ public class AnimatedCharacter : MonoBehaviour
         yield return LoadItemVisual(data, ItemSlot.LeftHand);
         yield return LoadItemVisual(data, ItemSlot.Head);
 
-        GameObject LVisual = itemVisuals[(int)ItemVisual.Primary];
-        GameObject RVisual = itemVisuals[(int)ItemVisual.Secondary];
+        GameObject RVisual = itemVisuals[(int)ItemVisual.Primary];
+        GameObject LVisual = itemVisuals[(int)ItemVisual.Secondary];
 
-        if (LVisual != null)
+        if (RVisual != null)
         {
-            WeaponVisual weapon = LVisual.GetComponent<WeaponVisual>();
+            WeaponVisual weapon = RVisual.GetComponent<WeaponVisual>();
             if (weapon != null && weapon.grip)
             {
                 leftTarget = weapon.grip;
             }
         }
 
-        if (RVisual != null)
+        if (LVisual != null)
         {
-            WeaponVisual weapon = RVisual.GetComponent<WeaponVisual>();
+            WeaponVisual weapon = LVisual.GetComponent<WeaponVisual>();
             if (weapon != null)
             {
                 leftTarget = weapon.grip;
                 SetHandVisuals(weapon.handType);
-                if (LVisual != null && weapon.priority)
+                if (RVisual != null && weapon.priority)
                 {
-                    LVisual.SetActive(false);
+                    RVisual.SetActive(false);
                 }
             }
         }
@@ -827,10 +824,10 @@ public class AnimatedCharacter : MonoBehaviour
             switch (slot)
             {
                 case ItemSlot.LeftHand:
-                    itemVisuals[1] = item;
+                    itemVisuals[(int)ItemVisual.Secondary] = item;
                     break;
                 case ItemSlot.RightHand:
-                    itemVisuals[2] = item;
+                    itemVisuals[(int)ItemVisual.Primary] = item;
                     break;
             }
 

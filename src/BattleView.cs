@@ -513,8 +513,7 @@ public class BattleView : MonoBehaviour
 		// even if the last step stopped short.
 		for (float t = 0.0f; t < 1.0f; t += Time.deltaTime / aTime)
 		{
-			float value = Mathf.Lerp(alpha, aValue, t);
-			canvas.alpha = value;
+			canvas.alpha = Mathf.Lerp(alpha, aValue, t);
 
 			yield return null;
 		}
@@ -787,7 +786,7 @@ public class BattleView : MonoBehaviour
 				}
 			}
             else
-            if (character.hiddenState > 0 && newState > 0)
+            if (character.hiddenState > HiddenState.None && newState > HiddenState.None)
 			{
 				cam.SetTarget(character.gameObject);
 			}
@@ -941,22 +940,22 @@ public class BattleView : MonoBehaviour
 		Character leader = currentAction.character;
 		Player player = leader.player;
 
-		bool success = currentAction.info.result;
+		bool routed = currentAction.info.result;
 
         // Multi variants are used while more than one character is still alive.
-        ChanceEntry[] successChanceTable =
+        ChanceEntry[] rallyChanceTable =
             BuildChanceTableFromDialogOptions(
                 GetDialogOptions(player.GetWarbandType()),
                 leader.player.LiveCharacterCount() > 1 ? "rally_multi" : "rally");
 
-        ChanceEntry[] failChanceTable =
+        ChanceEntry[] routChanceTable =
             BuildChanceTableFromDialogOptions(
                 GetDialogOptions(player.GetWarbandType()),
                 leader.player.LiveCharacterCount() > 1 ? "rout_multi" : "rout");
 
-        // A successful result here shows a line from the fail table, and a failed one shows a
-        // success line and rallies. Tutorial battles use a fixed line instead of a random one.
-        if (success)
+        // A routed leader shows a line from the rout table, and one that holds shows a rally line
+        // and rallies. Tutorial battles use a fixed line instead of a random one.
+        if (routed)
 		{
 			if (BattleController.tutorialBattle)
 			{
@@ -969,7 +968,7 @@ public class BattleView : MonoBehaviour
 			{
 				player.ShowMessage(
 						leader,
-						(String) battleController.GetRNG().ChanceFromTable(failChanceTable),
+						(String) battleController.GetRNG().ChanceFromTable(routChanceTable),
 						3.0f);
 			}
 			cam.SetTarget(leader.position);
@@ -978,7 +977,7 @@ public class BattleView : MonoBehaviour
 		{
 			player.ShowMessage(
 					leader,
-					(String) battleController.GetRNG().ChanceFromTable(successChanceTable),
+					(String) battleController.GetRNG().ChanceFromTable(rallyChanceTable),
 					3.0f);
 			leader.Rally();
 		}
