@@ -41,28 +41,28 @@ public class Map : MonoBehaviour
         }
         hiddenMapPieces.Clear();
         // find all spawn points
-        var obj = GameObject.FindGameObjectsWithTag("Spawn");
+        var spawnObjects = GameObject.FindGameObjectsWithTag("Spawn");
         // One used flag per spawn, kept parallel to the spawns list by index.
-        used = new bool[obj.Length];
-        for (int i = 0; i < obj.Length; i++)
+        used = new bool[spawnObjects.Length];
+        for (int i = 0; i < spawnObjects.Length; i++)
         {
-            spawns.Add(obj[i].GetComponent<Spawn>());
+            spawns.Add(spawnObjects[i].GetComponent<Spawn>());
         }
         // find map rim edges
-        var objs = GameObject.FindGameObjectsWithTag("Edge");
-        edges = new Edge[objs.Length];
+        var edgeObjects = GameObject.FindGameObjectsWithTag("Edge");
+        edges = new Edge[edgeObjects.Length];
         for (int i = 0; i < edges.Length; i++)
         {
-            edges[i] = objs[i].GetComponent<Edge>();
+            edges[i] = edgeObjects[i].GetComponent<Edge>();
         }
 
         // setup objectives
         Component[] components = gameObject.GetComponentsInChildren(typeof(Objective), true);
         for (int i = 0; i < components.Length; i++)
         {
-            Objective o = (Objective)components[i];
+            Objective objective = (Objective)components[i];
             // Objectives start hidden, including inactive ones, until a scenario shows them.
-            o.SetVisible(false);
+            objective.SetVisible(false);
         }
     }
 
@@ -78,9 +78,9 @@ public class Map : MonoBehaviour
     /// </summary>
     void LoadBattleController()
     {
-        var b = GameObject.FindGameObjectWithTag("BattleController");
+        var battleControllerObject = GameObject.FindGameObjectWithTag("BattleController");
         // An existing but inactive controller counts as missing and another is spawned.
-        if (b == null || b.activeSelf == false)
+        if (battleControllerObject == null || battleControllerObject.activeSelf == false)
         {
             Object.Instantiate((GameObject)Resources.Load("BattleController"));
         }
@@ -193,10 +193,10 @@ public class Map : MonoBehaviour
         {
             return defenderSpawn.oppositeSpawn;
         }
-        var s = GetSpawnsForScenario(Scenario.Instance.type);
+        var candidates = GetSpawnsForScenario(Scenario.Instance.type);
         // Throws if no spawn allows the scenario, since the list is empty.
-        int i = Scenario.Instance.GetRNG().Range(0, s.Count);
-        defenderSpawn = s[i];
+        int i = Scenario.Instance.GetRNG().Range(0, candidates.Count);
+        defenderSpawn = candidates[i];
         return defenderSpawn;
     }
 
@@ -211,22 +211,22 @@ public class Map : MonoBehaviour
 
         if (defenderSpawn != null)
         {
-            var s = GetSpawnsForScenario(type);
-            int i = Scenario.Instance.GetRNG().Range(0, s.Count);
-            var spawn = s[i];
+            var candidates = GetSpawnsForScenario(type);
+            int i = Scenario.Instance.GetRNG().Range(0, candidates.Count);
+            var spawn = candidates[i];
             // Keeps drawing until it differs from the defender's spawn; with only that one spawn
             // available this never ends.
             while (spawn == defenderSpawn)
             {
-                i = Scenario.Instance.GetRNG().Range(0, s.Count);
-                spawn = s[i];
+                i = Scenario.Instance.GetRNG().Range(0, candidates.Count);
+                spawn = candidates[i];
             }
             return spawn;
         }
 
-        var o = spawns.FindAll(x => x.defender == true && (x.availableScenarios & type) != 0);
-        int u = Scenario.Instance.GetRNG().Range(0, o.Count);
-        defenderSpawn = o[u];
+        var defenderSpawns = spawns.FindAll(x => x.defender == true && (x.availableScenarios & type) != 0);
+        int index = Scenario.Instance.GetRNG().Range(0, defenderSpawns.Count);
+        defenderSpawn = defenderSpawns[index];
         return defenderSpawn;
     }
 
@@ -250,10 +250,10 @@ public class Map : MonoBehaviour
         var objs = GameObject.FindGameObjectsWithTag("NavMesh");
         for (int i = 0; i < objs.Length; i++)
         {
-            var a = objs[i].GetComponent<MeshRenderer>();
-            if (a != null)
+            var meshRenderer = objs[i].GetComponent<MeshRenderer>();
+            if (meshRenderer != null)
             {
-                a.enabled = showNavMeshes;
+                meshRenderer.enabled = showNavMeshes;
             }
         }
     }
@@ -264,10 +264,10 @@ public class Map : MonoBehaviour
         var objs = GameObject.FindGameObjectsWithTag("MapCollision");
         for (int i = 0; i < objs.Length; i++)
         {
-            var a = objs[i].GetComponent<MeshRenderer>();
-            if (a != null)
+            var meshRenderer = objs[i].GetComponent<MeshRenderer>();
+            if (meshRenderer != null)
             {
-                a.enabled = showCollision;
+                meshRenderer.enabled = showCollision;
             }
         }
     }
