@@ -131,8 +131,7 @@ public class Map : MonoBehaviour
             {
                 // Each plane faces along the test direction and passes through the point where
                 // cover was hit.
-                Plane p = new Plane(dirs[i], hit.point);
-                planes.Add(p);
+                planes.Add(new Plane(dirs[i], hit.point));
             }
         }
         return planes.ToArray();
@@ -232,7 +231,6 @@ public class Map : MonoBehaviour
 
     private Spawn RandomSpawn()
     {
-        Spawn startingPoint;
         int index = Scenario.Instance.GetRNG().Range(0, spawns.Count);
         // Redraws until an unused spawn comes up; once all are used this never ends.
         while (used[index] == true)
@@ -240,8 +238,7 @@ public class Map : MonoBehaviour
             index = Scenario.Instance.GetRNG().Range(0, spawns.Count);
         }
         used[index] = true;
-        startingPoint = spawns[index];
-        return startingPoint;
+        return spawns[index];
     }
 
     public void ToggleNavMeshes()
