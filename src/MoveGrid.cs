@@ -46,7 +46,7 @@ public class MoveGrid : MonoBehaviour
 			ruleset = battleObject.GetComponent<Ruleset>();
 		}
 
-		DateTime now = DateTime.Now;
+		DateTime startTime = DateTime.Now;
 		objectPool.Reset();
 		moveList.Clear();
 		List<RaycastHit> terrainHits = new List<RaycastHit>();
@@ -142,7 +142,7 @@ public class MoveGrid : MonoBehaviour
 			}
 		}
 
-		TimeSpan elapsed = DateTime.Now - now;
+		TimeSpan elapsed = DateTime.Now - startTime;
 		Debug.Log("pathCount: " + count + " buildMoveGridTime: " + (elapsed.Seconds * 1000 + elapsed.Milliseconds));
 	}
 
@@ -176,7 +176,7 @@ public class MoveGrid : MonoBehaviour
 	/// </summary>
 	public bool GetFleePosition(Character character, Character[] opponents, ref Vector3 result)
 	{
-		List<FleePoint> coverPoints = new List<FleePoint>();
+		List<FleePoint> fleePoints = new List<FleePoint>();
 
 		for(int i = 0; i < moveList.Count; i++)
 		{
@@ -195,17 +195,17 @@ public class MoveGrid : MonoBehaviour
 				dist /= opponents.Length;
 
 				fleePoint.score = dist;
-				coverPoints.Add(fleePoint);
+				fleePoints.Add(fleePoint);
 			}
 		}
 
-		coverPoints.Sort(delegate(FleePoint a, FleePoint b) {
+		fleePoints.Sort(delegate(FleePoint a, FleePoint b) {
 			return a.score.CompareTo(b.score) * -1;
 		});
 
-		if(coverPoints.Count > 0)
+		if(fleePoints.Count > 0)
 		{
-			result = coverPoints[0].position;
+			result = fleePoints[0].position;
 			return true;
 		}
 
@@ -217,17 +217,17 @@ public class MoveGrid : MonoBehaviour
 		if((character.availableActions & Actions.Move) != 0)
 		{
 			List<MoveCell> cells = new List<MoveCell>();
-			float distanceDefence = character.GetReach(1f);
+			float reach = character.GetReach(1f);
 
 			// Scans a grid of 2-unit steps around the opponent. With reach 2 it is 6 by 6 points,
 			// offset from -4 to +6.
-			for(int x = 0; x < distanceDefence * 3f; x++)
+			for(int x = 0; x < reach * 3f; x++)
 			{
-				for(int y = 0; y < distanceDefence * 3f; y++)
+				for(int y = 0; y < reach * 3f; y++)
 				{
 					Vector3 position = opponent.position;
-					position.x += -(distanceDefence * 2) + x * 2;
-					position.z += -(distanceDefence * 2) + y * 2;
+					position.x += -(reach * 2) + x * 2;
+					position.z += -(reach * 2) + y * 2;
 
 					// Uses the character's own player grid, which may differ from this instance.
 					MoveCell moveCell = character.player.moveGrid.FindCell(position);
