@@ -68,18 +68,18 @@ public class RadialMenu : MonoBehaviour
         mainButtons = new GameObject[2];
         SetupButton(RadialButtons.Skip, skipButtonPrefab, OnSkip);
         SetupButton(RadialButtons.Cancel, cancelButtonPrefab, OnCancel);
-        GameObject gameObject = UnityEngine.Object.Instantiate(characterDisplayPrefab);
-        gameObject.transform.SetParent(transform, false);
+        GameObject display = UnityEngine.Object.Instantiate(characterDisplayPrefab);
+        display.transform.SetParent(transform, false);
     }
 
     private void SetupButton(RadialButtons type, GameObject prefab, UnityEngine.Events.UnityAction call)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(prefab);
-        gameObject.transform.SetParent(transform, false);
-        gameObject.SetActive(false);
-        gameObject.GetComponent<Button>().onClick.AddListener(call);
+        GameObject button = UnityEngine.Object.Instantiate(prefab);
+        button.transform.SetParent(transform, false);
+        button.SetActive(false);
+        button.GetComponent<Button>().onClick.AddListener(call);
         // Main buttons start hidden and are shown through ButtonSetActive.
-        mainButtons[(int)type] = gameObject;
+        mainButtons[(int)type] = button;
     }
 
     private void OnCancel()
@@ -117,24 +117,24 @@ public class RadialMenu : MonoBehaviour
         {
             if (buttons[i].Action == type)
             {
-                Animator component = buttons[i].GetComponent<Animator>();
-                component.SetTrigger("Flash");
+                Animator animator = buttons[i].GetComponent<Animator>();
+                animator.SetTrigger("Flash");
             }
         }
         for (int j = 0; j < newButtons.Count; j++)
         {
             if (newButtons[j].Action == type)
             {
-                Animator component2 = newButtons[j].GetComponent<Animator>();
-                component2.SetTrigger("Flash");
+                Animator animator = newButtons[j].GetComponent<Animator>();
+                animator.SetTrigger("Flash");
             }
         }
     }
 
-    private IEnumerator SlideRoutine(Transform transform, Vector3 start, Vector3 end, float aTime)
+    private IEnumerator SlideRoutine(Transform transform, Vector3 start, Vector3 end, float duration)
     {
         // Stops cleanly if the button is destroyed mid-slide, such as when a Hide overlaps it.
-        for (float t = 0f; t < 1f; t += Time.deltaTime / aTime)
+        for (float t = 0f; t < 1f; t += Time.deltaTime / duration)
         {
             float x = Mathf.Lerp(start.x, end.x, t);
             float y = Mathf.Lerp(start.y, end.y, t);
