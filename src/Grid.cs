@@ -137,14 +137,14 @@ public class Grid : MonoBehaviour
             {
                 // The ray starts at height 50 and travels 50 down, so only ground between y 0 and
                 // 50 is found.
-                var points = Physics.RaycastAll(new Ray(new Vector3(x, 50, z), Vector3.down), 50, LayerMask.GetMask("Ground"));
-                if (points.Length > 0)
+                var hits = Physics.RaycastAll(new Ray(new Vector3(x, 50, z), Vector3.down), 50, LayerMask.GetMask("Ground"));
+                if (hits.Length > 0)
                 {
                     // check all hit points
-                    for (int i = 0; i < points.Length; i++)
+                    for (int i = 0; i < hits.Length; i++)
                     {
                         var cell = new CoverCell();
-                        cell.point = new Vector3(x, points[i].point.y, z);
+                        cell.point = new Vector3(x, hits[i].point.y, z);
                         cell.inCover = Map.PointInCover(cell.point);
                         coverAreas.Add(cell);
                     }
