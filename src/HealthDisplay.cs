@@ -37,13 +37,13 @@ public class HealthDisplay : MonoBehaviour {
 
 	private IEnumerator UpdateFill(float start, float end, float time) {
 		for(float t=0; t<1; t+=Time.deltaTime / time) {
-			float delta = Mathf.Lerp(start, end, t);
-			lastAmount = delta;
+			float current = Mathf.Lerp(start, end, t);
+			lastAmount = current;
 			// Fill is scaled by offset; with offset 1, amount 0.5 fills half the bar.
-			healthBar.fillAmount = Mathf.Lerp(0f, offset, delta);
+			healthBar.fillAmount = Mathf.Lerp(0f, offset, current);
 			if(!showTeamColour) {
 				// Hue runs from red at 0 to green at 1 (0 to 120 degrees).
-				healthBar.color = Color.HSVToRGB(120 * delta / 360.0f, 1.0f, 1.0f);
+				healthBar.color = Color.HSVToRGB(120 * current / 360.0f, 1.0f, 1.0f);
 			}
 			yield return null;
 		}
