@@ -29,9 +29,9 @@ public class HitDisplay : MonoBehaviour
         {
             // Lifting the anchor by offset keeps the label above the target; the screen z is kept
             // so depth sorting still follows distance.
-            Vector3 temp = position;
-            temp.y += offset;
-            Vector3 point = Camera.main.WorldToScreenPoint(temp);
+            Vector3 anchor = position;
+            anchor.y += offset;
+            Vector3 point = Camera.main.WorldToScreenPoint(anchor);
             transform.position = new Vector3(point.x, point.y, point.z);
         }
     }

@@ -53,11 +53,11 @@ public class InfoDisplay : MonoBehaviour
     void UpdatePosition()
     {
         // Add the offset and move amount, then convert world space position to canvas and move the text.
-        Vector3 temp = position;
+        Vector3 anchor = position;
         // With offset 2 and moveAmount 0.5 the popup sits 2.5 units above the stored position
         // before projection.
-        temp.y += offset + moveAmount;
-        Vector3 point = Camera.main.WorldToScreenPoint(temp);
+        anchor.y += offset + moveAmount;
+        Vector3 point = Camera.main.WorldToScreenPoint(anchor);
         transform.position = new Vector3(point.x, point.y, point.z);
     }
 
