@@ -66,12 +66,12 @@ public class RadialButton : MonoBehaviour
         if (!menu.Animating && callback != null)
         {
             string eventName = "uiInteraction";
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("UIAction", "Clicked");
-            dictionary.Add("UILocation", "Battle");
-            dictionary.Add("UIName", RadialButton.actionName[(int)Action]);
-            dictionary.Add("UIType", "RadialButton");
-            Metrics.CustomEvent(eventName, dictionary);
+            Dictionary<string, object> eventValue = new Dictionary<string, object>();
+            eventValue.Add("UIAction", "Clicked");
+            eventValue.Add("UILocation", "Battle");
+            eventValue.Add("UIName", RadialButton.actionName[(int)Action]);
+            eventValue.Add("UIType", "RadialButton");
+            Metrics.CustomEvent(eventName, eventValue);
             callback();
         }
     }
