@@ -180,16 +180,16 @@ public class TutorialManager : MonoBehaviour
         WarbandTemplateData template = WarbandTemplate.Instance.GetWarbandTemplate(warband);
         // The guide NPC comes from the warband's "agent" template. Its head item is taken from the
         // first equipment set.
-        WarriorTemplateData nick = template.GetWarriorTemplate("agent");
+        WarriorTemplateData agent = template.GetWarriorTemplate("agent");
         
         CharacterData data = new CharacterData();
         data.warband = WarbandTemplate.GetWarbandTypeFromString(warband);
         data.template = "agent";
         data.race = "human";
-        data.name = nick.nick;
-        data.hair = nick.hair;
-        data.head = nick.head;
-        data.items.SetSlotItem(ItemSlot.Head, nick.equipment[0].GetSlotItem(ItemSlot.Head));
+        data.name = agent.nick;
+        data.hair = agent.hair;
+        data.head = agent.head;
+        data.items.SetSlotItem(ItemSlot.Head, agent.equipment[0].GetSlotItem(ItemSlot.Head));
 
         return data;
     }
