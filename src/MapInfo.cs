@@ -89,23 +89,23 @@ public class MapInfo : MonoBehaviour
         
         string warband = mission.opponent != null && mission.opponent.Valid ? mission.opponent.type : "reikland";
 
-        string player = string.Empty;
+        string opponentName = string.Empty;
         if (mission.opponent != null && mission.opponent.Valid)
         {
-            player = mission.opponent.name;
+            opponentName = mission.opponent.name;
             WarbandTemplateData data = WarbandTemplate.Instance.GetWarbandTemplate(mission.opponent.type);
             // The name is left blank when it equals the localised template name, so the warband is
             // not named twice.
-            if (data && string.Compare(player, Localisation.GetString(data.name)) == 0)
+            if (data && string.Compare(opponentName, Localisation.GetString(data.name)) == 0)
             {
-                player = string.Empty;
+                opponentName = string.Empty;
             }
         }
 
         return Localisation.GetString(tag, new Dictionary<string, object>()
         {
             { "warband", Localisation.GetString("t.warband.label." + warband) },
-            { "name", player },
+            { "name", opponentName },
             { "location", locationName }
         });
     }
