@@ -199,7 +199,7 @@ public class TutorialManager : MonoBehaviour
         // The menu stack is cleared before fading. The fade object survives the scene change.
         MenuSystem.ClearMenuStack();
 
-        GameObject fade = Object.Instantiate(fadePrefab) as GameObject;
+        GameObject fade = Object.Instantiate(fadePrefab);
         DontDestroyOnLoad(fade);
 
         FadeAnim fadeAnim = fade.GetComponent<FadeAnim>();
@@ -218,7 +218,7 @@ public class TutorialManager : MonoBehaviour
 
     public void FadeToBattle()
     {
-        GameObject fade = Instantiate(fadePrefab) as GameObject;
+        GameObject fade = Instantiate(fadePrefab);
         FadeAnim fadeAnim = fade.GetComponent<FadeAnim>();
         fadeAnim.FadeCanvas(0, 1, fadeAnim.inDuration);
 
