@@ -39,8 +39,7 @@ public class InputHandler
     {
         cam = Camera.main;
         cameraScript = cam.gameObject.GetComponent<CameraScript>();
-        var o = GameObject.FindGameObjectWithTag("TargetPicker");
-        targetPicker = o.GetComponent<TargetPicker>();
+        targetPicker = GameObject.FindGameObjectWithTag("TargetPicker").GetComponent<TargetPicker>();
     }
 
     public void OnPointerDown(PointerEventData eventData)

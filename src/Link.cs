@@ -12,8 +12,7 @@ public class Link : MonoBehaviour {
 	/// Returns null when the off-mesh link object has no Link component.
 	/// </summary>
 	public static Link GetLinkFromOffMesh (OffMeshLink offMesh) {
-		GameObject go = offMesh.gameObject;
-		return go.GetComponent<Link>();
+		return offMesh.gameObject.GetComponent<Link>();
 	}
 
 	public bool ApplyRotation (Transform target) {

@@ -29,8 +29,7 @@ public class MapGhost : MonoBehaviour
         // show or hide.
         if( enabled )
         {
-			Renderer[] a = gameObject.GetComponentsInChildren<Renderer>(false);
-			renderList.AddRange( a );
+			renderList.AddRange( gameObject.GetComponentsInChildren<Renderer>(false) );
             for( int i = 0; i < renderList.Count; i++ )
             {
                 materials.Add(renderList[i], renderList[i].sharedMaterials);
