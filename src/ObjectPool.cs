@@ -40,8 +40,7 @@ class ObjectPool<T> where T : new()
     {
         var element = elements.Find(delegate(PoolItem<T> x)
         {
-            var valid = true;
-            return (x.valid == valid);
+            return (x.valid == true);
         });
 
         if (element != null)
