@@ -180,16 +180,16 @@ public class TutorialManager : MonoBehaviour
         WarbandTemplateData template = WarbandTemplate.Instance.GetWarbandTemplate(warband);
         // The guide NPC comes from the warband's "agent" template. Its head item is taken from the
         // first equipment set.
-        WarriorTemplateData nick = template.GetWarriorTemplate("agent");
+        WarriorTemplateData agent = template.GetWarriorTemplate("agent");
         
         CharacterData data = new CharacterData();
         data.warband = WarbandTemplate.GetWarbandTypeFromString(warband);
         data.template = "agent";
         data.race = "human";
-        data.name = nick.nick;
-        data.hair = nick.hair;
-        data.head = nick.head;
-        data.items.SetSlotItem(ItemSlot.Head, nick.equipment[0].GetSlotItem(ItemSlot.Head));
+        data.name = agent.nick;
+        data.hair = agent.hair;
+        data.head = agent.head;
+        data.items.SetSlotItem(ItemSlot.Head, agent.equipment[0].GetSlotItem(ItemSlot.Head));
 
         return data;
     }
@@ -199,7 +199,7 @@ public class TutorialManager : MonoBehaviour
         // The menu stack is cleared before fading. The fade object survives the scene change.
         MenuSystem.ClearMenuStack();
 
-        GameObject fade = Object.Instantiate(fadePrefab) as GameObject;
+        GameObject fade = Object.Instantiate(fadePrefab);
         DontDestroyOnLoad(fade);
 
         FadeAnim fadeAnim = fade.GetComponent<FadeAnim>();
@@ -218,7 +218,7 @@ public class TutorialManager : MonoBehaviour
 
     public void FadeToBattle()
     {
-        GameObject fade = Instantiate(fadePrefab) as GameObject;
+        GameObject fade = Instantiate(fadePrefab);
         FadeAnim fadeAnim = fade.GetComponent<FadeAnim>();
         fadeAnim.FadeCanvas(0, 1, fadeAnim.inDuration);
 
